@@ -1,0 +1,538 @@
+using TORMELIN.Core;
+using System;
+using System.ComponentModel;
+using System.Windows.Input;
+using System.IO;
+using System.Windows.Forms;
+using System.Threading.Tasks;
+
+namespace QualeBex.Core
+{
+    /// <summary>
+    /// Main view model; it holds the current page, license, settings and navigation commands, and
+    /// prepares local folders and databases on startup.
+    /// </summary>
+    public class ApplicationViewModel : BaseViewModel
+    {
+        private ApplicationPage _currentPage;
+
+        public ApplicationPage CurrentPage
+        {
+            get { return _currentPage; }
+            private set
+            {
+                // Skips the change notification when the page is already current, so re-selecting
+                // the same page does not rebuild the view.
+                if (_currentPage == value) return;
+                _currentPage = value;
+                OnPropertyChanged(nameof(CurrentPage));
+            }
+        }
+
+        private string _dbVersion;
+
+        public string DBVersion
+        {
+            get { return _dbVersion; }
+            set
+            {
+                if (string.Equals(_dbVersion, value, StringComparison.Ordinal)) return;
+                _dbVersion = value;
+                OnPropertyChanged(nameof(DBVersion));
+            }
+        }
+
+        private FirebaseDBAccess _firebaseDBAccess;
+
+        public FirebaseDBAccess FirebaseDBAccess
+        {
+            get { return _firebaseDBAccess; }
+            set
+            {
+                if (Object.Equals(_firebaseDBAccess, value)) return;
+                _firebaseDBAccess = value;
+                OnPropertyChanged(nameof(FirebaseDBAccess));
+            }
+        }
+
+        private TORMELINLicense _license;
+
+        public TORMELINLicense License
+        {
+            get { return _license; }
+            set
+            {
+                if (Object.Equals(_license, value)) return;
+                _license = value;
+                OnPropertyChanged(nameof(License));
+            }
+        }
+
+        private ECSetting _setting;
+
+        public ECSetting Setting
+        {
+            get { return _setting; }
+            set
+            {
+                if (Object.Equals(_setting, value)) return;
+                _setting = value;
+                OnPropertyChanged(nameof(Setting));
+            }
+        }
+
+        private ICommand _goToDashboardCommand;
+
+        public ICommand GoToDashboardCommand
+        {
+            get { return _goToDashboardCommand; }
+            set
+            {
+                if (Object.Equals(_goToDashboardCommand, value)) return;
+                _goToDashboardCommand = value;
+                OnPropertyChanged(nameof(GoToDashboardCommand));
+            }
+        }
+
+        private ICommand _goToSettingsCommmand;
+
+        public ICommand GoToSettingsCommand
+        {
+            get { return _goToSettingsCommmand; }
+            set
+            {
+                if (Object.Equals(_goToSettingsCommmand, value)) return;
+                _goToSettingsCommmand = value;
+                OnPropertyChanged(nameof(GoToSettingsCommand));
+            }
+        }
+
+        private ICommand _goToSQLSettingsCommmand;
+
+        public ICommand GoToSQLSettingsCommand
+        {
+            get { return _goToSQLSettingsCommmand; }
+            set
+            {
+                if (Object.Equals(_goToSQLSettingsCommmand, value)) return;
+                _goToSQLSettingsCommmand = value;
+                OnPropertyChanged(nameof(GoToSQLSettingsCommand));
+            }
+        }
+
+        private ICommand _goToAmeiseSettingsCommmand;
+
+        public ICommand GoToAmeiseSettingsCommand
+        {
+            get { return _goToAmeiseSettingsCommmand; }
+            set
+            {
+                if (Object.Equals(_goToAmeiseSettingsCommmand, value)) return;
+                _goToAmeiseSettingsCommmand = value;
+                OnPropertyChanged(nameof(GoToAmeiseSettingsCommand));
+            }
+        }
+
+        private ICommand _goToPotentialAnalysisCommmand;
+
+        public ICommand GoToPotentialAnalysisCommand
+        {
+            get { return _goToPotentialAnalysisCommmand; }
+            set
+            {
+                if (Object.Equals(_goToPotentialAnalysisCommmand, value)) return;
+                _goToPotentialAnalysisCommmand = value;
+                OnPropertyChanged(nameof(GoToPotentialAnalysisCommand));
+            }
+        }
+
+        private ICommand _goToStatisticsCommmand;
+
+        public ICommand GoToStatisticsCommand
+        {
+            get { return _goToStatisticsCommmand; }
+            set
+            {
+                if (Object.Equals(_goToStatisticsCommmand, value)) return;
+                _goToStatisticsCommmand = value;
+                OnPropertyChanged(nameof(GoToStatisticsCommand));
+            }
+        }
+
+        private ICommand _goToProductStatisticsCommmand;
+
+        public ICommand GoToProductStatisticsCommand
+        {
+            get { return _goToProductStatisticsCommmand; }
+            set
+            {
+                if (Object.Equals(_goToProductStatisticsCommmand, value)) return;
+                _goToProductStatisticsCommmand = value;
+                OnPropertyChanged(nameof(GoToProductStatisticsCommand));
+            }
+        }
+
+        private ICommand _goToRevenueStatisticsCommmand;
+
+        public ICommand GoToRevenueStatisticsCommand
+        {
+            get { return _goToRevenueStatisticsCommmand; }
+            set
+            {
+                if (Object.Equals(_goToRevenueStatisticsCommmand, value)) return;
+                _goToRevenueStatisticsCommmand = value;
+                OnPropertyChanged(nameof(GoToRevenueStatisticsCommand));
+            }
+        }
+
+        private ICommand _goToCustomerStatisticsCommmand;
+
+        public ICommand GoToCustomerStatisticsCommand
+        {
+            get { return _goToCustomerStatisticsCommmand; }
+            set
+            {
+                if (Object.Equals(_goToCustomerStatisticsCommmand, value)) return;
+                _goToCustomerStatisticsCommmand = value;
+                OnPropertyChanged(nameof(GoToCustomerStatisticsCommand));
+            }
+        }
+
+        private ICommand _goToLabelManagerCommmand;
+
+        public ICommand GoToLabelManagerCommand
+        {
+            get { return _goToLabelManagerCommmand; }
+            set
+            {
+                if (Object.Equals(_goToLabelManagerCommmand, value)) return;
+                _goToLabelManagerCommmand = value;
+                OnPropertyChanged(nameof(GoToLabelManagerCommand));
+            }
+        }
+
+        private ICommand _goToProductLabelManagerCommmand;
+
+        public ICommand GoToProductLabelManagerCommand
+        {
+            get { return _goToProductLabelManagerCommmand; }
+            set
+            {
+                if (Object.Equals(_goToProductLabelManagerCommmand, value)) return;
+                _goToProductLabelManagerCommmand = value;
+                OnPropertyChanged(nameof(GoToProductLabelManagerCommand));
+            }
+        }
+
+        private ICommand _goToCustomSQLExporterCommmand;
+
+        public ICommand GoToCustomSQLExporterCommand
+        {
+            get { return _goToCustomSQLExporterCommmand; }
+            set
+            {
+                if (Object.Equals(_goToCustomSQLExporterCommmand, value)) return;
+                _goToCustomSQLExporterCommmand = value;
+                OnPropertyChanged(nameof(GoToCustomSQLExporterCommand));
+            }
+        }
+
+        private ICommand _goToFunctionSettingsCommmand;
+
+        public ICommand GoToFunctionSettingsCommand
+        {
+            get { return _goToFunctionSettingsCommmand; }
+            set
+            {
+                if (Object.Equals(_goToFunctionSettingsCommmand, value)) return;
+                _goToFunctionSettingsCommmand = value;
+                OnPropertyChanged(nameof(GoToFunctionSettingsCommand));
+            }
+        }
+
+        private ICommand _updateSettingsCommmand;
+
+        public ICommand UpdateSettingsCommand
+        {
+            get { return _updateSettingsCommmand; }
+            set
+            {
+                if (Object.Equals(_updateSettingsCommmand, value)) return;
+                _updateSettingsCommmand = value;
+                OnPropertyChanged(nameof(UpdateSettingsCommand));
+            }
+        }
+
+        private ICommand _goToLogsCommmand;
+
+        public ICommand GoToLogsCommand
+        {
+            get { return _goToLogsCommmand; }
+            set
+            {
+                if (Object.Equals(_goToLogsCommmand, value)) return;
+                _goToLogsCommmand = value;
+                OnPropertyChanged(nameof(GoToLogsCommand));
+            }
+        }
+
+        public ApplicationViewModel()
+        {
+            // The handler only logs; it does not stop the process from terminating.
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+            // Init must run before GetVersion, because it creates the database files that the
+            // later SQLite reads depend on.
+            Init();
+
+            DBVersion = SQLiteAccess.GetVersion().Data;
+
+            GoToDashboardCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.Dashboard);
+            });
+
+            GoToSettingsCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.MainSettings);
+            });
+
+            GoToSQLSettingsCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.SQLSettings);
+            });
+
+            GoToAmeiseSettingsCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.AmeiseSettings);
+            });
+
+            GoToPotentialAnalysisCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.PotentialAnalysis);
+            });
+
+            GoToStatisticsCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.Statistics);
+            });
+
+            GoToProductStatisticsCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.ProductStatistics);
+            });
+
+            GoToRevenueStatisticsCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.RevenueStatistics);
+            });
+
+            GoToCustomerStatisticsCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.CustomerStatistics);
+            });
+
+            GoToProductLabelManagerCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.ProductLabelManager);
+            });
+
+            GoToCustomSQLExporterCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.CustomSQLExporter);
+            });
+
+            GoToFunctionSettingsCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.FunctionSettings);
+            });
+
+            GoToLabelManagerCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.LabelManager);
+            });
+
+            UpdateSettingsCommand = new RelayCommand(() =>
+            {
+                UpdateSettings();
+            });
+
+            GoToLogsCommand = new RelayCommand(() =>
+            {
+                GoToPage(ApplicationPage.Logs);
+            });
+        }
+
+        private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
+        {
+            Logger.Log("Unhandled Exception", e.ExceptionObject, LogLevel.Warning);
+        }
+
+        /// <summary>
+        /// The order matters: folders come before the databases placed in them, and the settings
+        /// are loaded before CheckReset compares against Setting.ResetCode.
+        /// </summary>
+        private void Init()
+        {
+            License = SQLiteAccess.GetLicense().Data;
+            // Without a license no Firebase access is created, and CheckReset then does nothing.
+            if (License != null)
+            {
+                FirebaseDBAccess = new FirebaseDBAccess(License);
+            }
+            CreateDirectories();
+            CreateDatabases();
+            CleanupDirectories();
+            UpdateSettings(true);
+            // The reset check runs in the background so the remote call does not block startup.
+            // Exceptions stay unobserved in that task and do not reach the caller.
+            Task.Run(async () =>
+            {
+                await CheckReset();
+            });
+        }
+
+        /// <summary>
+        /// Reloads the settings from the functions database. When a demo has expired, the settings
+        /// are written back and the change is announced again.
+        /// </summary>
+        public void UpdateSettings(bool checkDemo = true)
+        {
+            Setting = SQLiteAccess.GetFunctions().Data;
+            if (checkDemo && Setting.IsDemoOutdated())
+            {
+                SQLiteAccess.SetFunctions(Setting);
+                // The notification is raised explicitly because the Setting setter may have
+                // skipped it when the object was judged equal.
+                OnPropertyChanged(nameof(Setting));
+            }
+        }
+
+        /// <summary>
+        /// Applies a remote reset only when the remote code is not "void" and differs from the
+        /// stored one, so each code is applied once.
+        /// </summary>
+        public async Task CheckReset()
+        {
+            if (License != null)
+            {
+                string resetCode = await FirebaseDBAccess.GetResetCode();
+                // This reads Setting, which UpdateSettings must already have filled in; a null
+                // Setting here would throw.
+                if(resetCode != "void" && resetCode != Setting.ResetCode)
+                {
+                    Setting.Reset(resetCode);
+                    // The new ResetCode is saved together with the settings, so the same reset is
+                    // not applied again on the next start.
+                    SQLiteAccess.SetFunctions(Setting);
+                    OnPropertyChanged(nameof(Setting));
+                }
+            }
+        }
+
+        public void GoToPage(ApplicationPage page)
+        {
+            CurrentPage = page;
+        }
+
+        /// <summary>
+        /// Builds the application data tree under the vendor folder. CreateDirectory also creates
+        /// any missing parents, so the existence checks only avoid redundant calls.
+        /// </summary>
+        private void CreateDirectories()
+        {
+            var applicationData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            var vendorFolder = Path.Combine(applicationData, "Contoso Software");
+            var vendorApp = Path.Combine(vendorFolder, Application.ProductName);
+
+            var logDir = Path.Combine(vendorApp, "PersistenceManager");
+
+            var databaseDir = Path.Combine(vendorApp, "Databases");
+            var backupDir = Path.Combine(databaseDir, "Backup");
+
+            var tempDir = Path.Combine(vendorApp, "temp");
+            var importDir = Path.Combine(tempDir, "imports");
+
+            var logDir2 = Path.Combine(vendorApp, "log");
+
+            if (!Directory.Exists(vendorFolder))
+            {
+                Directory.CreateDirectory(vendorFolder);
+            }
+            if (!Directory.Exists(vendorApp))
+            {
+                Directory.CreateDirectory(vendorApp);
+            }
+            if (!Directory.Exists(logDir))
+            {
+                Directory.CreateDirectory(logDir);
+            }
+            if (!Directory.Exists(databaseDir))
+            {
+                Directory.CreateDirectory(databaseDir);
+            }
+            if (!Directory.Exists(tempDir))
+            {
+                Directory.CreateDirectory(tempDir);
+            }
+
+            // The "imported" and "failed" subfolders are created only together with a new imports
+            // folder. If imports already exists without them, they are not recreated.
+            if (!Directory.Exists(importDir))
+            {
+                Directory.CreateDirectory(importDir);
+                Directory.CreateDirectory(Path.Combine(importDir, "imported"));
+                Directory.CreateDirectory(Path.Combine(importDir, "failed"));
+            }
+
+            if (!Directory.Exists(logDir2))
+            {
+                Directory.CreateDirectory(logDir2);
+            }
+            if (!Directory.Exists(backupDir))
+            {
+                Directory.CreateDirectory(backupDir);
+            }
+        }
+
+        /// <summary>
+        /// Creates only the database files that are missing, one per SQLITEDB value; existing files
+        /// are left untouched.
+        /// </summary>
+        private void CreateDatabases()
+        {
+            var databases = Enum.GetValues(typeof(SQLITEDB));
+            foreach (SQLITEDB database in databases)
+            {
+                if (!File.Exists(Path.Combine(APPPATH.GetDbPath(), $"{database}.db")))
+                {
+                    // An enum value without a case here gets no file created.
+                    switch (database)
+                    {
+                        case SQLITEDB.Base:
+                            SQLiteAccess.CreateBaseDB(Path.Combine(APPPATH.GetDbPath(), $"{database}.db"));
+                            break;
+                        case SQLITEDB.Label:
+                            SQLiteAccess.CreateLabelDB(Path.Combine(APPPATH.GetDbPath(), $"{database}.db"));
+                            break;
+                        case SQLITEDB.Persistence:
+                            SQLiteAccess.CreatePersistenceDB(Path.Combine(APPPATH.GetDbPath(), $"{database}.db"));
+                            break;
+                        case SQLITEDB.Functions:
+                            SQLiteAccess.CreateFunctionsDB(Path.Combine(APPPATH.GetDbPath(), $"{database}.db"));
+                            break;
+                        case SQLITEDB.Logs:
+                            SQLiteAccess.CreateLogsDB(Path.Combine(APPPATH.GetDbPath(), $"{database}.db"));
+                            break;
+                    }
+                }
+            }
+        }
+
+        private void CleanupDirectories()
+        {
+            // Both the log and temp folders are pruned with the same arguments, 100 and true.
+            Helper.CleanupDirectory(APPPATH.GetLogPath(), 100, true);
+            Helper.CleanupDirectory(APPPATH.GetTempPath(), 100, true);
+        }
+    }
+}

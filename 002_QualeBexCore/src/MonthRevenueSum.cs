@@ -1,0 +1,8 @@
+namespace QualeBex.Core
+{
+	public class MonthRevenueSum
+	{
+		public int Month { get; set; }
+		public float Revenue { get; set; }
+	}
+}

@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace QualeBex.Core
+{
+    /// <summary>
+    /// One row of the yearly revenue table. Diff fields hold the change from the preceding row, and
+    /// Cumulative fields hold running totals.
+    /// </summary>
+    public class YearRevenueStatistics
+    {
+        public int Month { get; set; }
+        public float Revenue { get; set; }
+        public float RevenueDiff { get; set; }
+        public float RevenueCumulative { get; set; }
+        public float Cost { get; set; }
+        public float CostDiff { get; set; }
+        public float CostCumulative { get; set; }
+        public float Profit { get; set; }
+        public float ProfitDiff { get; set; }
+        public float ProfitCumulative { get; set; }
+        public float RetouredValue { get; set; }
+        public float RetouredValueDiff { get; set; }
+        public float RetouredValueCumulative { get; set; }
+        public float RetoureValueQuote { get; set; }
+        public float RetoureValueQuoteDiff { get; set; }
+        public float RetoureValueQuoteCumulative { get; set; }
+
+        public YearRevenueStatistics() { }
+
+        /// <summary>
+        /// A null origin yields an all-zero row.
+        /// </summary>
+        public YearRevenueStatistics(YearRevenueStatistics origin)
+        {
+            if (origin != null)
+            {
+                Month = origin.Month;
+                Revenue = origin.Revenue;
+                RevenueDiff = origin.RevenueDiff;
+                RevenueCumulative = origin.RevenueCumulative;
+                Cost = origin.Cost;
+                CostDiff = origin.CostDiff;
+                CostCumulative = origin.CostCumulative;
+                Profit = origin.Profit;
+                ProfitDiff = origin.ProfitDiff;
+                ProfitCumulative = origin.ProfitCumulative;
+                RetouredValue = origin.RetouredValue;
+                RetouredValueDiff = origin.RetouredValueDiff;
+                RetouredValueCumulative = origin.RetouredValueCumulative;
+                RetoureValueQuote = origin.RetoureValueQuote;
+                RetoureValueQuoteDiff = origin.RetoureValueQuoteDiff;
+                RetoureValueQuoteCumulative = origin.RetoureValueQuoteCumulative;
+            }
+        }
+
+        /// <summary>
+        /// Builds one row per month, from month 1 up to the last month in revenues; later months
+        /// are not added. revenues must be sorted by Month, 1-based and without duplicates, or the
+        /// padding loop never reaches its month. costs and retoures are read by position, so each
+        /// needs one entry per revenue entry, in the same order.
+        /// </summary>
+        public static List<YearRevenueStatistics> CalcYearSalesStatistics(List<MonthRevenueSum> revenues, List<MonthCostSum> costs, List<MonthRetoureSum> retoures)
+        {
+            List<YearRevenueStatistics> result = new List<YearRevenueStatistics>();
+            int monthIndex = 0;
+            int emptyMonths = 0;
+
+            foreach (MonthRevenueSum revenue in revenues)
+            {
+                // Inserts zero rows for the months missing before this entry.
+                while (revenue.Month != monthIndex + 1)
+                {
+                    result.Add(new YearRevenueStatistics
+                    {
+                        Month = monthIndex + 1,
+                        Revenue = 0f,
+                        RevenueDiff = 0f,
+                        RevenueCumulative = 0f,
+                        Cost = 0f,
+                        CostDiff = 0f,
+                        CostCumulative = 0f,
+                        Profit = 0f,
+                        ProfitDiff = 0f,
+                        ProfitCumulative = 0f,
+                        RetouredValue = 0f,
+                        RetouredValueDiff = 0f,
+                        RetouredValueCumulative = 0f,
+                        RetoureValueQuote = 0f,
+                        RetoureValueQuoteDiff = 0f,
+                        RetoureValueQuoteCumulative = 0f
+                    });
+                    monthIndex++;
+                    // Counts filler rows so that monthIndex - emptyMonths stays the position of
+                    // the current revenue entry in the input lists.
+                    emptyMonths++;
+                }
+
+                YearRevenueStatistics stats = new YearRevenueStatistics();
+                stats.Month = revenue.Month;
+                stats.Revenue = revenue.Revenue;
+                // Example: revenues for months 2 and 5 only. At month 5, monthIndex is 4 and
+                // emptyMonths is 3, so costs[1] is read.
+                stats.Cost = costs[monthIndex - emptyMonths].Cost;
+                stats.Profit = stats.Revenue - stats.Cost;
+                stats.RetouredValue = retoures[monthIndex - emptyMonths].RetouredValue;
+                // Return quote in percent: 10 retoured of 200 revenue gives 5.
+                stats.RetoureValueQuote = stats.RetouredValue * 100f / stats.Revenue;
+
+                // Only true when the first entry is month 1. Otherwise filler rows come first, and
+                // diffs are taken against a zero row.
+                if (result.Count == 0)
+                {
+                    stats.RevenueDiff = 0f;
+                    stats.RevenueCumulative = stats.Revenue;
+                    stats.CostDiff = 0f;
+                    stats.CostCumulative = stats.Cost;
+                    stats.ProfitDiff = 0f;
+                    stats.ProfitCumulative = stats.Profit;
+                    stats.RetouredValueDiff = 0f;
+                    stats.RetouredValueCumulative = stats.RetouredValue;
+                    stats.RetoureValueQuoteDiff = 0f;
+                }
+                else
+                {
+                    YearRevenueStatistics previous = result.Last();
+                    stats.RevenueDiff = stats.Revenue - previous.Revenue;
+                    stats.RevenueCumulative = stats.Revenue + previous.RevenueCumulative;
+                    stats.CostDiff = stats.Cost - previous.Cost;
+                    stats.CostCumulative = stats.Cost + previous.CostCumulative;
+                    stats.ProfitDiff = stats.Profit - previous.Profit;
+                    stats.ProfitCumulative = stats.Profit + previous.ProfitCumulative;
+                    stats.RetouredValueDiff = stats.RetouredValue - previous.RetouredValue;
+                    stats.RetouredValueCumulative = stats.RetouredValue + previous.RetouredValueCumulative;
+                    stats.RetoureValueQuoteDiff = stats.RetoureValueQuote - previous.RetoureValueQuote;
+                }
+                // Set in both branches: cumulative retoured over cumulative revenue, in percent.
+                // For example, 30 of 600 gives 5.
+                stats.RetoureValueQuoteCumulative = stats.RetouredValueCumulative * 100f / stats.RevenueCumulative;
+
+                result.Add(stats);
+                monthIndex++;
+            }
+            return result;
+        }
+    }
+}
