@@ -18,15 +18,15 @@ namespace QualeBex
             {
                 switch ((AmeiseTemplateType)value)
                 {
-                    case AmeiseTemplateType.text: { return Visibility.Visible; };
-                    case AmeiseTemplateType.ameise: { return Visibility.Collapsed; };
+                    case AmeiseTemplateType.Export: { return Visibility.Visible; };
+                    case AmeiseTemplateType.Import: { return Visibility.Collapsed; };
                     default: { return Visibility.Collapsed; };
                 }
             }
             switch ((AmeiseTemplateType)value)
             {
-                case AmeiseTemplateType.text: { return Visibility.Collapsed; };
-                case AmeiseTemplateType.ameise: { return Visibility.Visible; };
+                case AmeiseTemplateType.Export: { return Visibility.Collapsed; };
+                case AmeiseTemplateType.Import: { return Visibility.Visible; };
                 default: { return Visibility.Visible; };
             }
         }

@@ -22,7 +22,7 @@ namespace QualeBex
                     {
                         return ((JTLAttribute)value).Name + ": " + ((JTLAttribute)value).Value.DecimalValue.ToString();
                     }
-                case AttributeFieldType.Varchar:
+                case AttributeFieldType.String:
                     {
                         return ((JTLAttribute)value).Name + ": " + ((JTLAttribute)value).Value.VarcharValue;
                     }

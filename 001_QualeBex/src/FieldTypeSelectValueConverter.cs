@@ -21,7 +21,7 @@ namespace QualeBex
                     {
                         return ((AttributeValue)value).DecimalValue.ToString();
                     }
-                case AttributeFieldType.Varchar:
+                case AttributeFieldType.String:
                     {
                         return ((AttributeValue)value).VarcharValue;
                     }

@@ -54,6 +54,17 @@ namespace QualeBex
     }      
 
     /// <summary>
+    /// The native POINT: x and y in pixels.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct POINT
+    {
+        public int X;
+
+        public int Y;
+    }
+
+    /// <summary>
     /// The uint backing and these values mirror the Win32 MONITOR_DEFAULTTO* flags passed to native
     /// calls, so they must not be renumbered.
     /// </summary>

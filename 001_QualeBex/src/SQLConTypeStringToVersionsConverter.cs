@@ -19,9 +19,9 @@ namespace QualeBex
                 {
                     switch ((SQLCONTYPES)test)
                     {
-                        case SQLCONTYPES.jtl: { return Enum.GetValues(typeof(JTLVERSION)); }
-                        case SQLCONTYPES.custom: { return Enum.GetValues(typeof(CUSTOMVERSION)); }
-                        case SQLCONTYPES.econnect: { return Enum.GetValues(typeof(ECONNECTDBVERSION)); }
+                        case SQLCONTYPES.JTL: { return Enum.GetValues(typeof(JTLVERSION)); }
+                        case SQLCONTYPES.Custom: { return Enum.GetValues(typeof(CUSTOMVERSION)); }
+                        case SQLCONTYPES.eConnect: { return Enum.GetValues(typeof(ECONNECTDBVERSION)); }
                         default: { return Enum.GetValues(typeof(JTLVERSION)); }
                     }
                 }

@@ -10,13 +10,13 @@ namespace QualeBex
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Same mapping as SQLConTypeStringToVersionsConverter, but from the enum itself. The
-            // returned arrays contain every member, including None. Undefined values fall back to
+            // returned arrays contain every member. Undefined values fall back to
             // the JTLVERSION list.
             switch ((SQLCONTYPES)value)
             {
-                case SQLCONTYPES.jtl: { return Enum.GetValues(typeof(JTLVERSION)); }
-                case SQLCONTYPES.econnect: { return Enum.GetValues(typeof(ECONNECTDBVERSION)); }
-                case SQLCONTYPES.custom: { return Enum.GetValues(typeof(CUSTOMVERSION)); }
+                case SQLCONTYPES.JTL: { return Enum.GetValues(typeof(JTLVERSION)); }
+                case SQLCONTYPES.eConnect: { return Enum.GetValues(typeof(ECONNECTDBVERSION)); }
+                case SQLCONTYPES.Custom: { return Enum.GetValues(typeof(CUSTOMVERSION)); }
                 default: { return Enum.GetValues(typeof(JTLVERSION)); }
             }
         }

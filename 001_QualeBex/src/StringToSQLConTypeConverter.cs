@@ -9,7 +9,7 @@ namespace QualeBex
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // A null or unknown string displays as jtl. ConvertBack writes back the enum member's
+            // A null or unknown string displays as JTL. ConvertBack writes back the enum member's
             // name, so any value written back is a valid name.
             if (Enum.TryParse((string)value,out SQLCONTYPES result))
             {
@@ -18,7 +18,7 @@ namespace QualeBex
             }
             else
             {
-                return SQLCONTYPES.jtl;
+                return SQLCONTYPES.JTL;
             }
         }
 

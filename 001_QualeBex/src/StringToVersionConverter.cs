@@ -15,7 +15,7 @@ namespace QualeBex
         public override object Convert(object[] value, Type targetType, object parameter, CultureInfo culture)
         {
             // values[0] decides which version enum values[1] is parsed into. A null or unknown
-            // type string falls back to JTLVERSION.None.
+            // type string falls back to JTLVERSION.v14xx.
             if(Enum.TryParse((string)value[0], out SQLCONTYPES result))
             {
                 var sqlType = Enum.Parse(typeof(SQLCONTYPES), (string)value[0]);
@@ -23,9 +23,9 @@ namespace QualeBex
                 {
                     switch ((SQLCONTYPES)sqlType)
                     {
-                        case SQLCONTYPES.jtl: 
+                        case SQLCONTYPES.JTL: 
                             {
-                                // A null or unknown version string gives the None member of that
+                                // A null or unknown version string gives the default version of that
                                 // type's enum instead of an exception. A value that is not a
                                 // string throws on the cast.
                                 if (Enum.TryParse((string)value[1], out JTLVERSION result2))
@@ -34,10 +34,10 @@ namespace QualeBex
                                 }
                                 else
                                 {
-                                    return JTLVERSION.None;
+                                    return JTLVERSION.v14xx;
                                 }
                             }
-                        case SQLCONTYPES.custom:
+                        case SQLCONTYPES.Custom:
                             {
                                 if (Enum.TryParse((string)value[1], out CUSTOMVERSION result2))
                                 {
@@ -45,10 +45,10 @@ namespace QualeBex
                                 }
                                 else
                                 {
-                                    return CUSTOMVERSION.None;
+                                    return CUSTOMVERSION.vXXX;
                                 }
                             }
-                        case SQLCONTYPES.econnect:
+                        case SQLCONTYPES.eConnect:
                             {
                                 if (Enum.TryParse((string)value[1], out ECONNECTDBVERSION result2))
                                 {
@@ -56,20 +56,20 @@ namespace QualeBex
                                 }
                                 else
                                 {
-                                    return ECONNECTDBVERSION.None;
+                                    return ECONNECTDBVERSION.v100;
                                 }
                             }
-                        default: { return JTLVERSION.None; };
+                        default: { return JTLVERSION.v14xx; };
                     }
                 }
                 else
                 {
-                    return JTLVERSION.None;
+                    return JTLVERSION.v14xx;
                 }
             }
             else
             {
-                return JTLVERSION.None;
+                return JTLVERSION.v14xx;
             }
 
             
@@ -78,7 +78,7 @@ namespace QualeBex
         /// <summary>
         /// The runtime type of the selected enum decides the connection type. For example,
         /// "econnect" plus a version name converts to an ECONNECTDBVERSION value, which converts
-        /// back to SQLCONTYPES.econnect and the same name.
+        /// back to SQLCONTYPES.eConnect and the same name.
         /// </summary>
         public override object[] ConvertBack(object value, Type[] targetType, object parameter, CultureInfo culture)
         {
@@ -87,15 +87,15 @@ namespace QualeBex
             Console.WriteLine(value);
             if (type == typeof(JTLVERSION))
             {
-                return new object[] { SQLCONTYPES.jtl, ((JTLVERSION)value).ToString() };
+                return new object[] { SQLCONTYPES.JTL, ((JTLVERSION)value).ToString() };
             }
             if (type == typeof(CUSTOMVERSION))
             {
-                return new object[] { SQLCONTYPES.custom, ((CUSTOMVERSION)value).ToString() };
+                return new object[] { SQLCONTYPES.Custom, ((CUSTOMVERSION)value).ToString() };
             }
             if (type == typeof(ECONNECTDBVERSION))
             {
-                return new object[] { SQLCONTYPES.econnect, ((ECONNECTDBVERSION)value).ToString() };
+                return new object[] { SQLCONTYPES.eConnect, ((ECONNECTDBVERSION)value).ToString() };
             }
             return null;
         }

@@ -19,7 +19,7 @@ namespace QualeBex.Core
 
         public static string GetBackupPath()
         {
-            return Path.Combine(GetPath(), "Backup");
+            return Path.Combine(GetDbPath(), "Backup");
         }
 
         public static string GetTempPath()

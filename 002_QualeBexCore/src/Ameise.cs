@@ -2,7 +2,6 @@ using System;
 using System.Data.SQLite;
 using System.Windows;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Documents.Spreadsheet.Expressions.Functions;
 using System.Security.Cryptography;
 
 namespace QualeBex.Core

@@ -318,22 +318,22 @@ namespace QualeBex.Core
 
             GoToProductStatisticsCommand = new RelayCommand(() =>
             {
-                GoToPage(ApplicationPage.ProductStatistics);
+                GoToPage(ApplicationPage.ProductStatisticsPage);
             });
 
             GoToRevenueStatisticsCommand = new RelayCommand(() =>
             {
-                GoToPage(ApplicationPage.RevenueStatistics);
+                GoToPage(ApplicationPage.RevenueStatisticsPage);
             });
 
             GoToCustomerStatisticsCommand = new RelayCommand(() =>
             {
-                GoToPage(ApplicationPage.CustomerStatistics);
+                GoToPage(ApplicationPage.CustomerStatisticsPage);
             });
 
             GoToProductLabelManagerCommand = new RelayCommand(() =>
             {
-                GoToPage(ApplicationPage.ProductLabelManager);
+                GoToPage(ApplicationPage.ProductLabelsPage);
             });
 
             GoToCustomSQLExporterCommand = new RelayCommand(() =>
@@ -343,12 +343,12 @@ namespace QualeBex.Core
 
             GoToFunctionSettingsCommand = new RelayCommand(() =>
             {
-                GoToPage(ApplicationPage.FunctionSettings);
+                GoToPage(ApplicationPage.Functions);
             });
 
             GoToLabelManagerCommand = new RelayCommand(() =>
             {
-                GoToPage(ApplicationPage.LabelManager);
+                GoToPage(ApplicationPage.LabelStatisticsPage);
             });
 
             UpdateSettingsCommand = new RelayCommand(() =>
@@ -373,14 +373,14 @@ namespace QualeBex.Core
         /// </summary>
         private void Init()
         {
+            CreateDirectories();
+            CreateDatabases();
             License = SQLiteAccess.GetLicense().Data;
             // Without a license no Firebase access is created, and CheckReset then does nothing.
             if (License != null)
             {
                 FirebaseDBAccess = new FirebaseDBAccess(License);
             }
-            CreateDirectories();
-            CreateDatabases();
             CleanupDirectories();
             UpdateSettings(true);
             // The reset check runs in the background so the remote call does not block startup.
@@ -441,7 +441,7 @@ namespace QualeBex.Core
         private void CreateDirectories()
         {
             var applicationData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            var vendorFolder = Path.Combine(applicationData, "Contoso Software");
+            var vendorFolder = Path.Combine(applicationData, "Northwind Studio");
             var vendorApp = Path.Combine(vendorFolder, Application.ProductName);
 
             var logDir = Path.Combine(vendorApp, "PersistenceManager");

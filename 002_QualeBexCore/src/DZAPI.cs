@@ -13,7 +13,7 @@ namespace QualeBex.Core
 
         public static String BASE_URL()
         {
-            return baseUrl;
+            return System.Configuration.ConfigurationManager.AppSettings["DZAPI"] ?? baseUrl;
         }
 
         public static string TOKEN()

@@ -65,7 +65,7 @@ namespace QualeBex.Core
             ReinstallDatabasesCommand = new RelayCommand(() => { ReinstallDataBases(); });
 
             AppDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-            VendorPath = Path.Combine(this.AppDataPath, "CYRINIA Medien");
+            VendorPath = Path.Combine(this.AppDataPath, "Northwind Studio");
             // The product name of the running application is used as the folder name, so every
             // product from this vendor gets its own subfolder under the vendor folder.
             AppPath = Path.Combine(this.VendorPath, System.Windows.Forms.Application.ProductName);
@@ -94,7 +94,7 @@ namespace QualeBex.Core
             win.Content = "Interne Datenbanken wirklich löschen? Betroffen sind nur programminterne Datenbanken. Der Vorgang kann nicht rückgängig gemacht werden. Sie müssen die Datenbanken neu Installieren und alle Einstellungen neu setzen.";
             string appDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
 
-            string vendorPath = Path.Combine(appDataPath, "CYRINIA Medien");
+            string vendorPath = Path.Combine(appDataPath, "Northwind Studio");
 
 
             if (Directory.Exists(vendorPath))
@@ -114,7 +114,7 @@ namespace QualeBex.Core
             win.Content = "Interne Datenbanken wirklich löschen? Betroffen sind nur programminterne Datenbanken. Der Vorgang kann nicht rückgängig gemacht werden. Sie müssen die Datenbanken neu Installieren und alle Einstellungen neu setzen.";
             string appDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
 
-            string vendorPath = Path.Combine(appDataPath, "CYRINIA Medien");
+            string vendorPath = Path.Combine(appDataPath, "Northwind Studio");
 
             if (Directory.Exists(vendorPath))
             {
@@ -132,7 +132,7 @@ namespace QualeBex.Core
             this.DeleteDatabases2();
 
             string appDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-            string vendorPath = Path.Combine(appDataPath, "CYRINIA Medien");
+            string vendorPath = Path.Combine(appDataPath, "Northwind Studio");
             string appPath = Path.Combine(vendorPath, System.Windows.Forms.Application.ProductName);
             string persManPath = Path.Combine(appPath, "PersistenceManager");
             string dbFolderPath = Path.Combine(appPath, "Databases");

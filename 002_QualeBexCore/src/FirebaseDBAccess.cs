@@ -23,7 +23,7 @@ namespace QualeBex.Core
             IFirebaseConfig config = new FirebaseConfig
             {
                 AuthSecret = "YOUR_FIREBASE_AUTH_SECRET",
-                BasePath = "https://econnect-rtdb.example/",
+                BasePath = System.Configuration.ConfigurationManager.AppSettings["FirebaseDBAccess"] ?? "https://econnect-rtdb.example/",
             };
 
             try

@@ -278,4 +278,18 @@ namespace QualeBex.Core
         public object Value { get; set; }
         public bool IsCaseSensitive { get; set; }
     }
+
+    public class FilterSetting
+    {
+        public string ColumnUniqueName { get; set; }
+        public List<object> SelectedDistinctValues { get; private set; }
+        public FilterDescriptorProxy Filter1 { get; set; }
+        public FilterDescriptorProxy Filter2 { get; set; }
+        public Telerik.Windows.Data.FilterCompositionLogicalOperator FieldFilterLogicalOperator { get; set; }
+
+        public FilterSetting()
+        {
+            SelectedDistinctValues = new List<object>();
+        }
+    }
 }

@@ -1,6 +1,3 @@
-using QualeBex.Core.TORMELIN.Core.Codes;
-using QualeBex.Core.TORMELIN.Core.Constants;
-using QualeBex.Core.TORMELIN.Shipping.Packet;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -247,8 +244,8 @@ namespace QualeBex.Core
 
             // Adds the join only when an active filter names a tArtikel column; without it such a
             // filter's expression would reference a table absent from OrdersPos. Filters with
-            // SQLCondition.None are ignored here, just as in the append loop below.
-            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLCondition.None) != -1)
+            // SQLFILTERCONDITIONS.NULL are ignored here, just as in the append loop below.
+            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 expression.Append(" \r\n" +
 $@"						LEFT JOIN { db.Database }.dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
@@ -266,11 +263,11 @@ $@"						LEFT JOIN { db.Database }.dbo.tArtikel ON tbestellpos.tArtikel_kArtikel
 					WHERE
 						1 = 1 ");
 
-            // Filters with SQLCondition.None are skipped so they add no condition, matching the
+            // Filters with SQLFILTERCONDITIONS.NULL are skipped so they add no condition, matching the
             // check that decides on the tArtikel join.
             foreach (SQLFilter f in filters)
             {
-                if (f.Condition != SQLCondition.None)
+                if (f.Condition != SQLFILTERCONDITIONS.NULL)
                     expression.Append(f.GetExpression(false));
                 
             }

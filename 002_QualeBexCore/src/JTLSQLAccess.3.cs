@@ -183,7 +183,7 @@ namespace QualeBex.Core
 			// CTE below, so filters apply to cost, revenue and credits alike.
 			foreach (SQLFilter filter in filters)
 			{
-				if (filter.Condition != FilterCondition.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					query.Append(filter.GetExpression(false));
 				}
@@ -246,7 +246,7 @@ namespace QualeBex.Core
 			// Otherwise a filter expression on those columns would reference a table missing from
 			// the FROM clause. The tArtikel join requires an active condition, while the
 			// tliefartikel join is added for any filter naming that column.
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != FilterCondition.NONE) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
 				query.Append(" \r\n\t\t\t\t\t\t\t\t\t\tLEFT JOIN " + database + ".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
 			}
@@ -269,7 +269,7 @@ namespace QualeBex.Core
 
 			foreach (SQLFilter filter in filters)
 			{
-				if (filter.Condition != FilterCondition.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					query.Append(filter.GetExpression(false));
 				}
@@ -370,7 +370,7 @@ namespace QualeBex.Core
 
 			// The credit-note CTEs join on tGutschriftPos for article filters. The tliefartikel
 			// join here refers to tbestellpos, which is not part of this FROM clause.
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != FilterCondition.NONE) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 			{
 				query.Append(" \r\n\t\t\t\t\t\t\t\t\tLEFT JOIN " + database + ".dbo.tArtikel ON tGutschriftPos.tArtikel_kArtikel = tArtikel.kArtikel ");
 			}
@@ -388,7 +388,7 @@ namespace QualeBex.Core
 
 			foreach (SQLFilter filter in filters)
             {
-				if (filter.Condition != FilterCondition.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
                 {
 					query.Append(filter.GetExpression(false));			
                 }
@@ -421,7 +421,7 @@ namespace QualeBex.Core
 									LEFT JOIN trechnung ON tgutschrift.kRechnung = trechnung.kRechnung
 									LEFT JOIN tBestellung ON trechnung.tBestellung_kBestellung = tBestellung.kBestellung ");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != FilterCondition.NONE) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 			{
 				query.Append(" \r\n\t\t\t\t\t\t\t\t\tLEFT JOIN " + database + ".dbo.tArtikel ON tGutschriftPos.tArtikel_kArtikel = tArtikel.kArtikel ");
 			}
@@ -443,7 +443,7 @@ namespace QualeBex.Core
 
 			foreach (SQLFilter filter in filters)
 			{
-				if (filter.Condition != FilterCondition.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					query.Append(filter.GetExpression(false));
 				}

@@ -1,4 +1,3 @@
-using JTLConnect.Core;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Text;
@@ -36,14 +35,14 @@ namespace QualeBex.Core
 						FROM
 							" + db.Database + @".dbo.tBestellung ");
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLCompareMethod.None) != -1 ||
+            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1 ||
                 filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
             {
                 builder.Append(" \r\n" +
                     @"						LEFT JOIN " + db.Database + @".dbo.tbestellpos ON tBestellung.kBestellung = tbestellpos.tBestellung_kBestellung ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLCompareMethod.None) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(" \r\n" +
                     @"						LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
@@ -65,7 +64,7 @@ namespace QualeBex.Core
 							AND tbestellung.cType = 'B' ");
             foreach (var filter in filters)
 			{
-                if (filter.Condition != SQLCompareMethod.None)
+                if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
                     builder.Append(filter.GetExpression(false));
                 }
@@ -84,7 +83,7 @@ namespace QualeBex.Core
 								" + db.Database + @".dbo.tBestellung
 								LEFT JOIN " + db.Database + @".dbo.tbestellpos ON tBestellung.kBestellung = tbestellpos.tBestellung_kBestellung ");
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLCompareMethod.None) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(" \r\n" +
                    @"								LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
@@ -106,7 +105,7 @@ namespace QualeBex.Core
 
             foreach (var filter in filters)
             {
-                if (filter.Condition != SQLCompareMethod.None)
+                if (filter.Condition != SQLFILTERCONDITIONS.NULL)
                 {
                     builder.Append(filter.GetExpression(false));
                 }
@@ -140,7 +139,7 @@ namespace QualeBex.Core
 						" + db.Database + @".dbo.tBestellung
 						LEFT JOIN " + db.Database + @".dbo.tbestellpos ON tBestellung.kBestellung = tbestellpos.tBestellung_kBestellung ");
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLCompareMethod.None) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(" \r\n" +
                     @"						LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
@@ -163,7 +162,7 @@ namespace QualeBex.Core
 
             foreach (var filter in filters)
             {
-                if (filter.Condition != SQLCompareMethod.None)
+                if (filter.Condition != SQLFILTERCONDITIONS.NULL)
                 {
                     builder.Append(filter.GetExpression(false));
                 }
@@ -217,7 +216,7 @@ namespace QualeBex.Core
 
             foreach (var filter in filters)
             {
-                if (filter.Condition != SQLCompareMethod.None)
+                if (filter.Condition != SQLFILTERCONDITIONS.NULL)
                 {
                     builder.Append(filter.GetExpression(false));
                 }
@@ -252,7 +251,7 @@ namespace QualeBex.Core
 						" + db.Database + @".dbo.tBestellung
 						LEFT JOIN " + db.Database + @".dbo.tbestellpos ON tBestellung.kBestellung = tbestellpos.tBestellung_kBestellung ");
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLCompareMethod.None) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(" \r\n" +
                     @"						LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
@@ -275,7 +274,7 @@ namespace QualeBex.Core
 
             foreach (var filter in filters)
             {
-                if (filter.Condition != SQLCompareMethod.None)
+                if (filter.Condition != SQLFILTERCONDITIONS.NULL)
                 {
                     builder.Append(filter.GetExpression(false));
                 }
@@ -312,7 +311,7 @@ namespace QualeBex.Core
 									LEFT JOIN " + db.Database + @".dbo.tbestellpos ON tBestellung.kBestellung = tbestellpos.tBestellung_kBestellung
 									LEFT JOIN " + db.Database + @".dbo.tfirma ON tBestellung.kFirma = tfirma.kFirma");
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLCompareMethod.None) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(" \r\n" +
                     @"									LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
@@ -334,7 +333,7 @@ namespace QualeBex.Core
 
             foreach (var filter in filters)
             {
-                if (filter.Condition != SQLCompareMethod.None)
+                if (filter.Condition != SQLFILTERCONDITIONS.NULL)
                 {
                     builder.Append(filter.GetExpression(false));
                 }
@@ -369,7 +368,7 @@ namespace QualeBex.Core
 						" + db.Database + @".dbo.tBestellung
 						LEFT JOIN " + db.Database + @".dbo.tbestellpos ON tBestellung.kBestellung = tbestellpos.tBestellung_kBestellung ");
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLCompareMethod.None) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(" \r\n" +
                     @"						LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
@@ -392,7 +391,7 @@ namespace QualeBex.Core
 
             foreach (var filter in filters)
             {
-                if (filter.Condition != SQLCompareMethod.None)
+                if (filter.Condition != SQLFILTERCONDITIONS.NULL)
                 {
                     builder.Append(filter.GetExpression(false));
                 }
@@ -429,7 +428,7 @@ namespace QualeBex.Core
 									LEFT JOIN " + db.Database + @".dbo.tbestellpos ON tBestellung.kBestellung = tbestellpos.tBestellung_kBestellung
 									LEFT JOIN " + db.Database + @".dbo.tPlattform ON tBestellung.nPlatform = tPlattform.nPlattform");
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLCompareMethod.None) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(" \r\n" +
                     @"									LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
@@ -451,7 +450,7 @@ namespace QualeBex.Core
 
             foreach (var filter in filters)
             {
-                if (filter.Condition != SQLCompareMethod.None)
+                if (filter.Condition != SQLFILTERCONDITIONS.NULL)
                 {
                     builder.Append(filter.GetExpression(false));
                 }

@@ -1,5 +1,4 @@
 using System;
-using TORMELIN;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;

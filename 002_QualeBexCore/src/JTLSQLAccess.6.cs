@@ -10,7 +10,7 @@ namespace QualeBex.Core
 	/// connection model. So one class can serve any database the connection model names, and
 	/// queries reach the tables there even if the connection's default database differs.
 	/// </summary>
-	public class JTLSQLAccess : SQLAccess
+	public partial class JTLSQLAccess : SQLAccess
 	{
 		#region SQL Queries
 

@@ -2,12 +2,8 @@ using System;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
 using Dapper;
-using TORMELIN.Core.AccessObjects.SQL;
 using System.Text;
 using System.Collections.Generic;
-using TORMELIN.TransactionResult;
-using QualeBex.Core.Model;
-using QualeBex.Core.Util;
 
 namespace QualeBex.Core
 {
@@ -176,7 +172,7 @@ namespace QualeBex.Core
             // Filters with Condition None are skipped.
             foreach (SQLFilter f in filters)
             {
-                if (f.Condition != SQLFilter.FilterCondition.None)
+                if (f.Condition != SQLFILTERCONDITIONS.NULL)
                 {
                     strbQuery.Append(f.GetExpression(false));
 
@@ -237,7 +233,7 @@ namespace QualeBex.Core
             // added only when a filter names them, because the filter text refers to those
             // aliases. The tArtikel check also requires an active condition; the tliefartikel
             // check does not.
-            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFilter.FilterCondition.None) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 strbQuery.Append(@" 
 										LEFT JOIN " + database + @".dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
@@ -262,7 +258,7 @@ namespace QualeBex.Core
 
             foreach (SQLFilter f in filters)
             {
-                if (f.Condition != SQLFilter.FilterCondition.None)
+                if (f.Condition != SQLFILTERCONDITIONS.NULL)
                 {
                     strbQuery.Append(f.GetExpression(false));
 
@@ -367,7 +363,7 @@ namespace QualeBex.Core
 									LEFT JOIN Verkauf.tAuftrag ON tAuftragRechnung.kAuftrag = tAuftrag.kAuftrag  ");
             // The same filters are applied to credit notes, with article joins keyed on the credit
             // note line's article.
-            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFilter.FilterCondition.None) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 strbQuery.Append(@" 
 									LEFT JOIN " + database + @".dbo.tArtikel ON tGutschriftPos.tArtikel_kArtikel = tArtikel.kArtikel ");
@@ -386,7 +382,7 @@ namespace QualeBex.Core
 
             foreach (SQLFilter f in filters)
             {
-                if (f.Condition != SQLFilter.FilterCondition.None)
+                if (f.Condition != SQLFILTERCONDITIONS.NULL)
                 {
                     strbQuery.Append(f.GetExpression(false));
 
@@ -421,7 +417,7 @@ namespace QualeBex.Core
 									LEFT JOIN Rechnung.tRechnung ON tgutschrift.kRechnung = tRechnung.kRechnung
 									LEFT JOIN Verkauf.tAuftragRechnung ON tAuftragRechnung.kRechnung = tRechnung.kRechnung
 									LEFT JOIN Verkauf.tAuftrag ON tAuftragRechnung.kAuftrag = tAuftrag.kAuftrag ");
-            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFilter.FilterCondition.None) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 strbQuery.Append(@" 
 									LEFT JOIN " + database + @".dbo.tArtikel ON tGutschriftPos.tArtikel_kArtikel = tArtikel.kArtikel ");
@@ -443,7 +439,7 @@ namespace QualeBex.Core
 
             foreach (SQLFilter f in filters)
             {
-                if (f.Condition != SQLFilter.FilterCondition.None)
+                if (f.Condition != SQLFILTERCONDITIONS.NULL)
                 {
                     strbQuery.Append(f.GetExpression(false));
 

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Telerik.Windows.Documents.Spreadsheet.Model;
 using System.Dynamic;
 
 namespace QualeBex.Core
@@ -34,11 +33,11 @@ namespace QualeBex.Core
 						FROM
 							{ db.Database}.Verkauf.tAuftrag ");
 			// Join Optional Tables on Filter parameters
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SqlOperators.NONE) != -1 || filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1 || filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
 				sb.Append($@" 
 						LEFT JOIN { db.Database}.Verkauf.tAuftragPosition ON tAuftrag.kAuftrag = tAuftragPosition.kAuftrag ");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SqlOperators.NONE) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@" 
 						LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
@@ -56,7 +55,7 @@ namespace QualeBex.Core
 
 			foreach (var filter in filters)
 			{
-				if (filter.Condition != SqlOperators.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					sb.Append(filter.GetExpression(false));
 				}
@@ -75,7 +74,7 @@ namespace QualeBex.Core
 								{db.Database}.Verkauf.tAuftrag
 								LEFT JOIN { db.Database}.Verkauf.tAuftragPosition ON tAuftrag.kAuftrag = tAuftragPosition.kAuftrag ");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SqlOperators.NONE) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@" 
 								LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
@@ -88,7 +87,7 @@ namespace QualeBex.Core
 
 			foreach (var filter in filters)
 			{
-				if (filter.Condition != SqlOperators.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					sb.Append(filter.GetExpression(false));
 				}
@@ -118,7 +117,7 @@ namespace QualeBex.Core
 						LEFT JOIN {db.Database}.Verkauf.tAuftragPosition ON tAuftrag.kAuftrag = tAuftragPosition.kAuftrag ");
 
 			// Join Optional Tables on Filter parameters
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SqlOperators.NONE) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@" 
 						LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
@@ -136,7 +135,7 @@ namespace QualeBex.Core
 
 			foreach (var filter in filters)
 			{
-				if (filter.Condition != SqlOperators.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					sb.Append(filter.GetExpression(false));
 				}
@@ -188,7 +187,7 @@ namespace QualeBex.Core
 
 			foreach (var filter in filters)
 			{
-				if (filter.Condition != SqlOperators.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					sb.Append(filter.GetExpression(false));
 				}
@@ -216,7 +215,7 @@ namespace QualeBex.Core
 						LEFT JOIN {db.Database}.Verkauf.tAuftragPosition ON tAuftrag.kAuftrag = tAuftragPosition.kAuftrag ");
 
 			// Join Optional Tables on Filter parameters
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SqlOperators.NONE) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@" 
 						LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
@@ -234,7 +233,7 @@ namespace QualeBex.Core
 
 			foreach (var filter in filters)
 			{
-				if (filter.Condition != SqlOperators.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					sb.Append(filter.GetExpression(false));
 				}
@@ -271,7 +270,7 @@ namespace QualeBex.Core
 									LEFT JOIN {db.Database}.Verkauf.tAuftragPosition ON tAuftrag.kAuftrag = tAuftragPosition.kAuftrag
 									LEFT JOIN {db.Database}.dbo.tfirma ON tAuftrag.kFirmaHistory = tfirma.kFirma");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SqlOperators.NONE) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@" 
 									LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
@@ -289,7 +288,7 @@ namespace QualeBex.Core
 
 			foreach (var filter in filters)
 			{
-				if (filter.Condition != SqlOperators.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					sb.Append(filter.GetExpression(false));
 				}
@@ -317,7 +316,7 @@ namespace QualeBex.Core
 						LEFT JOIN {db.Database}.Verkauf.tAuftragPosition ON tAuftrag.kAuftrag = tAuftragPosition.kAuftrag ");
 
 			// Join Optional Tables on Filter parameters
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SqlOperators.NONE) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@" 
 						LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
@@ -335,7 +334,7 @@ namespace QualeBex.Core
 
 			foreach (var filter in filters)
 			{
-				if (filter.Condition != SqlOperators.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					sb.Append(filter.GetExpression(false));
 				}
@@ -372,7 +371,7 @@ namespace QualeBex.Core
 									LEFT JOIN {db.Database}.Verkauf.tAuftragPosition ON tAuftrag.kAuftrag = tAuftragPosition.kAuftrag
 									LEFT JOIN {db.Database}.dbo.tPlattform ON tAuftrag.kPlattform = tPlattform.nPlattform");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SqlOperators.NONE) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@" 
 									LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
@@ -390,7 +389,7 @@ namespace QualeBex.Core
 
 			foreach (var filter in filters)
 			{
-				if (filter.Condition != SqlOperators.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					sb.Append(filter.GetExpression(false));
 				}
@@ -418,7 +417,7 @@ namespace QualeBex.Core
 						LEFT JOIN {db.Database}.Verkauf.tAuftragPosition ON tAuftrag.kAuftrag = tAuftragPosition.kAuftrag ");
 
 			// Join Optional Tables on Filter parameters
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SqlOperators.NONE) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@" 
 						LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
@@ -436,7 +435,7 @@ namespace QualeBex.Core
 
 			foreach (var filter in filters)
 			{
-				if (filter.Condition != SqlOperators.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					sb.Append(filter.GetExpression(false));
 				}
@@ -473,7 +472,7 @@ namespace QualeBex.Core
 									LEFT JOIN {db.Database}.Verkauf.tAuftragPosition ON tAuftrag.kAuftrag = tAuftragPosition.kAuftrag
 									LEFT JOIN {db.Database}.dbo.tShop ON tAuftrag.kShop = tShop.kShop");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SqlOperators.NONE) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@" 
 									LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
@@ -491,7 +490,7 @@ namespace QualeBex.Core
 
 			foreach (var filter in filters)
 			{
-				if (filter.Condition != SqlOperators.NONE)
+				if (filter.Condition != SQLFILTERCONDITIONS.NULL)
 				{
 					sb.Append(filter.GetExpression(false));
 				}

@@ -1,4 +1,3 @@
-using QualeBex.Core.Models;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -6,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace QualeBex.Core
 {
-    public class JTLSQLAccess16:SQLAccess
+    public partial class JTLSQLAccess16:SQLAccess
     {
         #region SQLACCESSBYDATA
         public static async Task<Transact<List<GroupedDistribution>>> GetManufacturerDistributionsByYear(SQLConnectionModel db, int year, double level, List<SQLFilter> filters)

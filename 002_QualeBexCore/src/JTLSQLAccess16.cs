@@ -292,7 +292,7 @@ namespace QualeBex.Core
 			if(filters.FindIndex(
 				filter =>
 					filter.Column.Contains("tArtikel")
-					&& filter.Condition != SqlConditionType.None
+					&& filter.Condition != SQLFILTERCONDITIONS.NULL
 					) != -1)
 			{
 				query.Append(
@@ -322,7 +322,7 @@ namespace QualeBex.Core
 			{
 				// Filters with condition None are skipped here as well, matching the tArtikel join
 				// check.
-				if(filter.Condition != SqlConditionType.None)
+				if(filter.Condition != SQLFILTERCONDITIONS.NULL)
 					query.Append(
 										filter.GetExpression(false)
 					);

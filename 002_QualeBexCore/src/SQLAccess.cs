@@ -271,7 +271,7 @@ namespace QualeBex.Core
             }
         }
 
-        protected static async Task<Info> ExecuteAsync<T>(string query, T data, SQLConnectionModel db) where T : new()
+        protected static async Task<Info> ExecuteAsync<T>(string query, T data, SQLConnectionModel db)
         {
             using (IDbConnection dbconnection = new SqlConnection(Helper.GetSQLString(db)))
             {

@@ -377,7 +377,7 @@ namespace QualeBex.Core
             // strings point at.
             var path = System.IO.Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                    "CYRINIA Medien",
+                    "Northwind Studio",
                         Application.ProductName,
                             "Databases");
 

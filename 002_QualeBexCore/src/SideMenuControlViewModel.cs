@@ -110,7 +110,7 @@ namespace QualeBex.Core
             GoToSQLSettingsCommand = new RelayCommand(() => GoToPage(ApplicationPage.SQLSettings));
             GoToPotentialAnalysisCommand = new RelayCommand(() => GoToPage(ApplicationPage.PotentialAnalysis));
             GoToStatisticsCommand = new RelayCommand(() => GoToPage(ApplicationPage.Statistics));
-            GoToLabelManagerCommand = new RelayCommand(() => GoToPage(ApplicationPage.LabelManager));
+            GoToLabelManagerCommand = new RelayCommand(() => GoToPage(ApplicationPage.LabelStatisticsPage));
         }
 
         /// <summary>

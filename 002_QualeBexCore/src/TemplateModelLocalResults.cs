@@ -144,6 +144,7 @@ namespace QualeBex.Core
             this.BookedInReviewPeriod = copy.BookedInReviewPeriod;
             this.DefaultDeliveryTime = copy.DefaultDeliveryTime;
             this.ProductDeliveryTime = copy.ProductDeliveryTime;
+            this.FallbackDeliveryTime = copy.FallbackDeliveryTime;
             this.TotalEK = copy.TotalEK;
             this.PlausiblePotential = copy.PlausiblePotential;
             this.RealAvgSalesPrice = copy.RealAvgSalesPrice;

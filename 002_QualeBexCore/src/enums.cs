@@ -61,12 +61,6 @@ namespace QualeBex.Core
         T CreateDeepCopy();
     }
 
-    public enum JTLVERSION
-    {
-        v14xx,
-        v16xx
-    }
-
     public enum PERSISTENCELOCATIONS
     {
         PotentialanalysisResultGridView,
@@ -148,5 +142,41 @@ namespace QualeBex.Core
         v301,
         v302,
         v404
+    }
+
+    /// <summary>
+    /// The local SQLite databases; each is the file "{name}.db" under APPPATH.GetDbPath().
+    /// </summary>
+    public enum SQLITEDB
+    {
+        Base,
+        Label,
+        Persistence,
+        Functions,
+        Logs
+    }
+
+    public enum LogLevel
+    {
+        Warning,
+        Error
+    }
+
+    public enum ApplicationPage
+    {
+        Dashboard,
+        MainSettings,
+        SQLSettings,
+        AmeiseSettings,
+        PotentialAnalysis,
+        Statistics,
+        LabelStatisticsPage,
+        ProductStatisticsPage,
+        RevenueStatisticsPage,
+        CustomerStatisticsPage,
+        ProductLabelsPage,
+        CustomSQLExporter,
+        Functions,
+        Logs
     }
 }
