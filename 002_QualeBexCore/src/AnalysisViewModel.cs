@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows;
+using System.Threading;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Persistence;
 using Telerik.Windows.Persistence.Services;
@@ -13,16 +13,17 @@ namespace QualeBex.Core
     /// <summary>
     /// What every analysis page shares: the JTL connection choice, the docking layout kept under
     /// its PERSISTENCELOCATIONS entry, grid layouts through the PersistenceManager, and filling
-    /// controls on the dispatcher.
+    /// controls on the dispatcher. Controls are kept in object fields and touched only inside
+    /// methods that run with WPF, so the view model's logic also loads where WPF is missing (tests
+    /// under Mono).
     /// </summary>
     public class AnalysisViewModel : BaseViewModel
     {
-        static AnalysisViewModel()
-        {
-            ServiceProvider.RegisterPersistenceProvider<ICustomPropertyProvider>(typeof(RadGridView), new GridViewCustomPropertyProvider());
-        }
+        private static bool _gridProviderRegistered;
 
         private readonly PERSISTENCELOCATIONS _dockingLocation;
+
+        private readonly SynchronizationContext _uiContext = SynchronizationContext.Current;
 
         public AnalysisViewModel(PERSISTENCELOCATIONS dockingLocation)
         {
@@ -73,7 +74,9 @@ namespace QualeBex.Core
             }
         }
 
-        public RadDocking MyRadDocking { get; set; }
+        private object _myRadDocking;
+
+        public RadDocking MyRadDocking { get { return (RadDocking)_myRadDocking; } set { _myRadDocking = value; } }
 
         public PersistenceSetting DockingSetting { get; private set; }
 
@@ -102,6 +105,7 @@ namespace QualeBex.Core
         public void SaveGridLayout(RadGridView grid, PERSISTENCELOCATIONS location)
         {
             if (grid == null) return;
+            RegisterGridProvider();
             using (Stream stream = new PersistenceManager().Save(grid))
             using (MemoryStream bytes = new MemoryStream())
             {
@@ -114,10 +118,18 @@ namespace QualeBex.Core
         {
             PersistenceSetting setting = SQLiteAccess.GetSinglePersistenceSettingByLocation(location).Data;
             if (grid == null || setting?.SettingsStream == null) return;
+            RegisterGridProvider();
             using (MemoryStream stream = new MemoryStream(setting.SettingsStream))
             {
                 new PersistenceManager().Load(grid, stream);
             }
+        }
+
+        private static void RegisterGridProvider()
+        {
+            if (_gridProviderRegistered) return;
+            ServiceProvider.RegisterPersistenceProvider<ICustomPropertyProvider>(typeof(RadGridView), new GridViewCustomPropertyProvider());
+            _gridProviderRegistered = true;
         }
 
         /// <summary>
@@ -137,14 +149,14 @@ namespace QualeBex.Core
         }
 
         /// <summary>
-        /// Pages start Update() on a worker thread; controls are touched on the dispatcher. Without
-        /// a WPF application (tests) the action runs directly.
+        /// Pages start Update() on a worker thread; controls are touched on the UI thread that built
+        /// the view model. Without one (tests) the action runs directly.
         /// </summary>
         protected void Dispatch(Action action)
         {
-            if (Application.Current != null)
+            if (_uiContext != null)
             {
-                Application.Current.Dispatcher.Invoke(action);
+                _uiContext.Send(state => action(), null);
             }
             else
             {
