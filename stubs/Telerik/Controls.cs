@@ -12,11 +12,23 @@ using Telerik.Windows.SyntaxEditor.Core.Text;
 
 namespace Telerik.Windows.Controls
 {
-    /// <summary>A window-like content control. Alert shows nothing here.</summary>
+    /// <summary>
+    /// A window-like content holder. Alert shows nothing here. It derives from DependencyObject
+    /// (WindowsBase), not from a PresentationFramework control, and keeps Owner in an object field,
+    /// so Core methods that call Alert still load and run under Mono, which has no PresentationFramework.
+    /// </summary>
     [ContentProperty("Content")]
-    public class RadWindow : ContentControl
+    public class RadWindow : DependencyObject
     {
-        public ContentControl Owner { get; set; }
+        private object owner;
+
+        public object Content { get; set; }
+
+        public ContentControl Owner
+        {
+            get { return (ContentControl)owner; }
+            set { owner = value; }
+        }
 
         public static void Alert(object content)
         {
@@ -34,8 +46,8 @@ namespace Telerik.Windows.Controls
         public object Content { get; set; }
     }
 
-    /// <summary>ShowDialog opens nothing and leaves DialogResult false.</summary>
-    public class RadOpenFileDialog : Control
+    /// <summary>ShowDialog opens nothing and leaves DialogResult false. A DependencyObject, like RadWindow, so it loads under Mono.</summary>
+    public class RadOpenFileDialog : DependencyObject
     {
         public string InitialDirectory { get; set; }
 
@@ -49,8 +61,8 @@ namespace Telerik.Windows.Controls
         }
     }
 
-    /// <summary>ShowDialog opens nothing and leaves DialogResult false.</summary>
-    public class RadOpenFolderDialog : Control
+    /// <summary>ShowDialog opens nothing and leaves DialogResult false. A DependencyObject, like RadWindow, so it loads under Mono.</summary>
+    public class RadOpenFolderDialog : DependencyObject
     {
         public string InitialDirectory { get; set; }
 
