@@ -30,6 +30,17 @@ namespace Telerik.Windows.Controls
             set { owner = value; }
         }
 
+        public object DataContext { get; set; }
+
+        /// <summary>Shows nothing and returns at once.</summary>
+        public void ShowDialog()
+        {
+        }
+
+        public void Close()
+        {
+        }
+
         public static void Alert(object content)
         {
         }
