@@ -31,6 +31,9 @@ namespace QualeBex
             ViewModel.ComboBox1 = ComboBox1;
             ViewModel.ComboBox2 = ComboBox2;
             ViewModel.ComboBox3 = ComboBox3;
+            ViewModel.ProductHistoryChart = productHistoryChart;
+            ViewModel.QtyClassDoughnut = QtyClassDoughnut;
+            ViewModel.RevenueClassDoughnut = ProductGroupDoughnut;
 
             ViewModel.MyRadDocking = MyRadDocking;
 

@@ -36,11 +36,7 @@ namespace QualeBex.Core
             // cannot tell a failure from an empty result.
             if (!unfiltered.Info.Successfull)
             {
-                RadWindow.Alert(new DialogParameters()
-                {
-                    Header = "Ein Fehler ist aufgetreten",
-                    Content = unfiltered.Info.GetErrorTextBlock(400)
-                });
+                ShowError(unfiltered.Info);
                 return new List<PotentialanalysisModel>();
             }
 
@@ -396,6 +392,19 @@ namespace QualeBex.Core
 
             return pRows;
 
+        }
+
+        /// <summary>
+        /// A method of its own, so that AnalyseJTL does not name the WPF TextBlock and still loads
+        /// where WPF is missing (tests under Mono).
+        /// </summary>
+        private static void ShowError(Info info)
+        {
+            RadWindow.Alert(new DialogParameters()
+            {
+                Header = "Ein Fehler ist aufgetreten",
+                Content = info.GetErrorTextBlock(400)
+            });
         }
 
     }
