@@ -109,7 +109,7 @@ namespace QualeBex.Core
 				{
 					expr.Append(e.GetExpression());
 				}
-				return expr.ToString();
+				return expr.Append(") \r\n").ToString();
 			}
 
 			switch (this.Operator)

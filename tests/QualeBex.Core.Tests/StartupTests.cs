@@ -41,5 +41,27 @@ namespace QualeBex.Core.Tests
             Assert.Equal(written, File.GetLastWriteTimeUtc(basePath));
             Assert.Equal(size, new FileInfo(basePath).Length);
         }
+
+        [Fact]
+        public void ExpiredDemoIsSwitchedOffAndSaved()
+        {
+            ApplicationViewModel app = TestProfile.Start();
+            ECSetting stored = new ECSetting();
+            stored.RevenueStatistics.Demo = true;
+            stored.RevenueStatistics.Active = true;
+            stored.RevenueStatistics.DemoStartDate = DateTimeOffset.Now.AddDays(-15);
+            stored.CustomerStatistics.Demo = true;
+            stored.CustomerStatistics.Active = true;
+            stored.CustomerStatistics.DemoStartDate = DateTimeOffset.Now.AddDays(-3);
+            SQLiteAccess.SetFunctions(stored);
+
+            app.UpdateSettings();
+
+            ECSetting saved = SQLiteAccess.GetFunctions().Data;
+            Assert.False(saved.RevenueStatistics.Active);
+            Assert.False(saved.RevenueStatistics.Demo);
+            Assert.True(saved.CustomerStatistics.Active);
+            Assert.False(app.Setting.RevenueStatistics.Active);
+        }
     }
 }
