@@ -536,11 +536,11 @@ namespace QualeBex.Core
 		/// Ausführung eines SQL-Statements, dass von der Anhwendung aus übergeben wird.
 		/// </summary>
 		/// <returns>Task<Transact<List<object>>></returns>
-		public static async Task<Transact<List<Object>>> ExecuteCustomSQL(SQLConnectionModel db,string stmt)
+		public static async Task<Transact<List<Object>>> ExecuteCustomSQL(SQLConnectionModel db,string stmt, object parameters)
 		{
-			// The statement text is run exactly as given and the rows are returned as untyped
-			// objects.
-			return await GetAllAsync<Object>(stmt, db);
+			// The statement text is run exactly as given, with the parameters bound to its
+			// @names, and the rows are returned as untyped objects.
+			return await GetAllByDataAsync<Object, object>(stmt, parameters, db);
 		}
 
 		#endregion Custom

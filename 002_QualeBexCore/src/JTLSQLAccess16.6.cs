@@ -502,9 +502,9 @@ namespace QualeBex.Core
         /// <summary>
         /// Runs the given statement as is and returns each result row as an untyped object.
         /// </summary>
-        public static async Task<Transact<List<object>>> ExecuteCustomSQL(SQLConnectionModel db, string stmt)
+        public static async Task<Transact<List<object>>> ExecuteCustomSQL(SQLConnectionModel db, string stmt, object parameters)
         {
-            return await GetAllAsync<object>(stmt, db);
+            return await GetAllByDataAsync<object, object>(stmt, parameters, db);
 
         }
 
