@@ -44,11 +44,11 @@ namespace QualeBex
         }
 
         /// <summary>
-        /// On leaving, this page checks for an unsaved query file instead of saving its docking
-        /// layout.
+        /// On leaving, this page saves its docking layout and checks for an unsaved query file.
         /// </summary>
         private void CustomSQLExporterPage_Unloaded(object sender, RoutedEventArgs e)
         {
+            ViewModel.SaveDocking();
             ViewModel.CheckUnsavedFile();
         }
 

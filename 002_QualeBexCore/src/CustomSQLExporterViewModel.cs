@@ -30,11 +30,16 @@ namespace QualeBex.Core
             RemoveFieldCommand = new RelayCommand(RemoveField);
         }
 
-        public RadGridView MyResultGridView { get; set; }
+        // Controls in object fields, as in AnalysisViewModel, so the view model loads without WPF.
+        private object _myResultGridView;
+        private object _settingsGrid;
+        private object _settingsStack;
 
-        public Grid SettingsGrid { get; set; }
+        public RadGridView MyResultGridView { get { return (RadGridView)_myResultGridView; } set { _myResultGridView = value; } }
 
-        public StackPanel SettingsStack { get; set; }
+        public Grid SettingsGrid { get { return (Grid)_settingsGrid; } set { _settingsGrid = value; } }
+
+        public StackPanel SettingsStack { get { return (StackPanel)_settingsStack; } set { _settingsStack = value; } }
 
         public ICommand UpdateCommand { get; }
         public ICommand OpenCommand { get; }
@@ -62,10 +67,11 @@ namespace QualeBex.Core
         public string Statement => Document.CurrentSnapshot.GetText();
 
         /// <summary>
-        /// The file the statement was opened from or saved to, and its text as it was then.
+        /// The file the statement was opened from or saved to.
         /// </summary>
         public string FilePath { get; private set; }
 
+        // The statement's text as last opened or saved; CheckUnsavedFile compares against it.
         private string _savedText = string.Empty;
 
         public List<CustomSQLField> Fields { get; } = new List<CustomSQLField>();
@@ -93,11 +99,12 @@ namespace QualeBex.Core
 
         /// <summary>
         /// Runs the statement; the parameter values are bound only while the Filter function is
-        /// active. An empty editor (the page runs this on load) runs nothing.
+        /// active. Without a connection or with an empty editor (the page runs this on load)
+        /// nothing runs.
         /// </summary>
         public async Task Update()
         {
-            if (string.IsNullOrWhiteSpace(Statement)) return;
+            if (SelectedSQLConnection == null || string.IsNullOrWhiteSpace(Statement)) return;
             DynamicParameters parameters = new DynamicParameters();
             if (Setting.CustomSQLExporter.Filter.Active)
             {
@@ -116,7 +123,7 @@ namespace QualeBex.Core
             }
             Message = string.Empty;
             Rows = result.Data;
-            if (MyResultGridView != null)
+            if (_myResultGridView != null)
             {
                 Dispatch(() => MyResultGridView.ItemsSource = Rows);
             }
