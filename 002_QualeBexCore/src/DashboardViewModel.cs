@@ -76,6 +76,8 @@ namespace QualeBex.Core
             var updateResult = SQLiteAccess.UpdateLocalDB();
             DBVersion = updateResult.Data;
             Info = updateResult.Info;
+
+            CheckVersion();
         }
         #endregion Constructors
 
@@ -203,6 +205,20 @@ namespace QualeBex.Core
         private void OpenAppPath()
         {
             System.Diagnostics.Process.Start(AppPath);
+        }
+
+        /// <summary>
+        /// Fills the update notice from the vendor's latest version. Started from the constructor on
+        /// the UI thread, it resumes there, so the popup is built on that thread.
+        /// </summary>
+        private async void CheckVersion()
+        {
+            LatestVersion = (await DZMAPIConnector.CheckVersion()).Data;
+            UpdateAvailable = VersionHelper.IsUpdateAvailable(LatestVersion);
+            if (UpdateAvailable)
+            {
+                RadWindow.Alert(VersionHelper.UpdatePopup(LatestVersion));
+            }
         }
 
         private async Task UpdateLicense()

@@ -32,7 +32,7 @@ namespace QualeBex.Core
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Fehler bei der Datenbankverbindung.");
+                System.Windows.Forms.MessageBox.Show("Fehler bei der Datenbankverbindung.");
             }
         }
 
