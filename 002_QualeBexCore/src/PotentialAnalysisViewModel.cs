@@ -213,11 +213,7 @@ namespace QualeBex.Core
             {
                 AddInFilter(filters, "tArtikel.kWarengruppe", Keys(ProductGroups, g => g.Key));
                 AddInFilter(filters, "tArtikel.kHersteller", Keys(Manufacturers, m => m.Key));
-                List<int> vendors = Keys(Vendors, v => v.Key);
-                if (vendors.Count > 0)
-                {
-                    AddInFilter(filters, "tArtikel.kArtikel", new List<string> { $"SELECT tliefartikel.tArtikel_kArtikel FROM {db}.dbo.tliefartikel WHERE tliefartikel.tLieferant_kLieferant IN ({string.Join(",", vendors)})" });
-                }
+                AddInFilter(filters, "tliefartikel.tLieferant_kLieferant", Keys(Vendors, v => v.Key));
             }
             if (Setting.PotentialAnalysis.AttributeFilters.Active)
             {

@@ -188,12 +188,14 @@ namespace QualeBex.Core
         }
 
         /// <summary>
-        /// The variation groups chosen for the columns VarGroup1..3 (unset ones stay empty).
+        /// The variation groups chosen for the columns VarGroup1..3, by name; an unset one is null,
+        /// which leaves its column empty.
         /// </summary>
         public List<SQLFilter> BuildVarGroupFilters()
         {
             return new[] { Settings.VarGroup1, Settings.VarGroup2, Settings.VarGroup3 }
-                .Select(name => new SQLFilter("tEigenschaftSprache.cName", SQLOPERATORS.EQUAL, SQLFILTERCONDITIONS.MANDATORY, new List<string> { $"N'{name?.Replace("'", "''")}'" }))
+                .Select(name => string.IsNullOrEmpty(name) ? null
+                    : new SQLFilter("tEigenschaftSprache.cName", SQLOPERATORS.EQUAL, SQLFILTERCONDITIONS.MANDATORY, new List<string> { $"N'{name.Replace("'", "''")}'" }))
                 .ToList();
         }
 
