@@ -1683,7 +1683,14 @@ namespace QualeBex.Core
                     ");
 
 
-            return GetSingle<TopsellerLabel>(query.ToString(), SQLITEDB.Label, new { kConnection });
+            Transact<TopsellerLabel> label = GetSingle<TopsellerLabel>(query.ToString(), SQLITEDB.Label, new { kConnection });
+            if (label.Data != null)
+            {
+                // The flags are stored as text in either case; LabelManager reads the bools.
+                label.Data.UseRelativeThresholds = bool.Parse(label.Data.cUseRelativeThresholds);
+                label.Data.CalcLoosersToo = bool.Parse(label.Data.cCalcLoosersToo);
+            }
+            return label;
         }
         /// <summary>
         /// The bool properties are copied into their text columns before binding, which overwrites

@@ -30,11 +30,21 @@ namespace Telerik.Windows.Controls
             set { owner = value; }
         }
 
+        public object DataContext { get; set; }
+
         public static void Alert(object content)
         {
         }
 
         public static void Alert(DialogParameters dialogParameters)
+        {
+        }
+
+        public void ShowDialog()
+        {
+        }
+
+        public void Close()
         {
         }
     }
