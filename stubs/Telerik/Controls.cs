@@ -32,20 +32,19 @@ namespace Telerik.Windows.Controls
 
         public object DataContext { get; set; }
 
-        /// <summary>Shows nothing and returns at once.</summary>
-        public void ShowDialog()
-        {
-        }
-
-        public void Close()
-        {
-        }
-
         public static void Alert(object content)
         {
         }
 
         public static void Alert(DialogParameters dialogParameters)
+        {
+        }
+
+        public void ShowDialog()
+        {
+        }
+
+        public void Close()
         {
         }
     }
