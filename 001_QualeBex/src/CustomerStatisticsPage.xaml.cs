@@ -36,12 +36,13 @@ namespace QualeBex
         }
 
         /// <summary>
-        /// Saves the pane layout every time the page is unloaded, so it can be restored on the next
-        /// load.
+        /// Saves the pane and result grid layouts every time the page is unloaded, so they can be
+        /// restored on the next load.
         /// </summary>
         private void CustomerStatisticsPage_Unloaded(object sender, RoutedEventArgs e)
         {
             ViewModel.SaveDocking();
+            ViewModel.SaveGridLayout(ResultGridView, PERSISTENCELOCATIONS.CustomerStatisticsResultGridView);
         }
 
         /// <summary>
@@ -61,6 +62,7 @@ namespace QualeBex
             {
                 ViewModel.LoadDocking();
             }
+            ViewModel.LoadGridLayout(ResultGridView, PERSISTENCELOCATIONS.CustomerStatisticsResultGridView);
         }
 
         private void PageLoaded(object sender, RoutedEventArgs e)

@@ -17,8 +17,8 @@ namespace QualeBex
     public partial class RevenueStatisticsPage : BasePage<QualeBex.Core.RevenueStatisticsViewModel>
     {
         /// <summary>
-        /// Both grids and the docking control are given to the view model. Both grids are exported
-        /// through their own handlers below.
+        /// Both grids, the charts, the doughnuts and the docking control are given to the view
+        /// model. Both grids are exported through their own handlers below.
         /// </summary>
         public RevenueStatisticsPage()
         {
@@ -27,6 +27,13 @@ namespace QualeBex
             ViewModel.MyRadDocking = MyRadDocking;
             ViewModel.MyRevGridView = RevGridView;
             ViewModel.MySalesGridView = SalesGridView;
+            ViewModel.SalesChart = test;
+            ViewModel.RevenueChart = UmsatzPalette;
+            ViewModel.ProductGroupDoughnut = ProductGroupDoughnut;
+            ViewModel.ManufacturerDoughnut = ManufacturerDoughnut;
+            ViewModel.ShopDoughnut = ShopDoughnut;
+            ViewModel.PlatformDoughnut = PlatformDoughnut;
+            ViewModel.CompanyDoughnut = CompanyDoughnut;
 
             Loaded += RevenueStatisticsPage_Loaded;
             Unloaded += RevenueStatisticsPage_Unloaded;

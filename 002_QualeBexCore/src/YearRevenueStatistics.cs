@@ -57,14 +57,13 @@ namespace QualeBex.Core
         /// <summary>
         /// Builds one row per month, from month 1 up to the last month in revenues; later months
         /// are not added. revenues must be sorted by Month, 1-based and without duplicates, or the
-        /// padding loop never reaches its month. costs and retoures are read by position, so each
-        /// needs one entry per revenue entry, in the same order.
+        /// padding loop never reaches its month. costs and retoures are matched by Month, in any
+        /// order; a month missing from them counts as zero.
         /// </summary>
         public static List<YearRevenueStatistics> CalcYearSalesStatistics(List<MonthRevenueSum> revenues, List<MonthCostSum> costs, List<MonthRetoureSum> retoures)
         {
             List<YearRevenueStatistics> result = new List<YearRevenueStatistics>();
             int monthIndex = 0;
-            int emptyMonths = 0;
 
             foreach (MonthRevenueSum revenue in revenues)
             {
@@ -91,19 +90,14 @@ namespace QualeBex.Core
                         RetoureValueQuoteCumulative = 0f
                     });
                     monthIndex++;
-                    // Counts filler rows so that monthIndex - emptyMonths stays the position of
-                    // the current revenue entry in the input lists.
-                    emptyMonths++;
                 }
 
                 YearRevenueStatistics stats = new YearRevenueStatistics();
                 stats.Month = revenue.Month;
                 stats.Revenue = revenue.Revenue;
-                // Example: revenues for months 2 and 5 only. At month 5, monthIndex is 4 and
-                // emptyMonths is 3, so costs[1] is read.
-                stats.Cost = costs[monthIndex - emptyMonths].Cost;
+                stats.Cost = costs.Where(c => c.Month == revenue.Month).Sum(c => c.Cost);
                 stats.Profit = stats.Revenue - stats.Cost;
-                stats.RetouredValue = retoures[monthIndex - emptyMonths].RetouredValue;
+                stats.RetouredValue = retoures.Where(r => r.Month == revenue.Month).Sum(r => r.RetouredValue);
                 // Return quote in percent: 10 retoured of 200 revenue gives 5.
                 stats.RetoureValueQuote = stats.RetouredValue * 100f / stats.Revenue;
 

@@ -14,6 +14,10 @@ namespace Telerik.Windows.Controls
     public class RadCartesianChart : Control
     {
         public ObservableCollection<ChartSeries> Series { get; } = new ObservableCollection<ChartSeries>();
+
+        public CartesianAxis HorizontalAxis { get; set; }
+
+        public CartesianAxis VerticalAxis { get; set; }
     }
 
     [ContentProperty("Series")]
@@ -33,6 +37,25 @@ namespace Telerik.Windows.Controls.ChartView
     public class DoughnutSeries : ChartSeries
     {
         public DataPointBinding ValueBinding { get; set; }
+    }
+
+    public class BarSeries : ChartSeries
+    {
+        public DataPointBinding CategoryBinding { get; set; }
+
+        public DataPointBinding ValueBinding { get; set; }
+    }
+
+    public abstract class CartesianAxis : Control
+    {
+    }
+
+    public class CategoricalAxis : CartesianAxis
+    {
+    }
+
+    public class LinearAxis : CartesianAxis
+    {
     }
 
     public abstract class DataPointBinding
