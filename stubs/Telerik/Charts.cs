@@ -50,6 +50,10 @@ namespace Telerik.Windows.Controls.ChartView
     {
     }
 
+    public class BarSeries : CategoricalSeries
+    {
+    }
+
     public abstract class CartesianAxis : Control
     {
     }
