@@ -11,8 +11,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Data.ColumnChooser;
-using Telerik.Windows.Controls.SpreadsheetDialogs;
 using Telerik.Windows.Data;
 
 namespace QualeBex

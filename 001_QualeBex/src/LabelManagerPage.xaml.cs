@@ -4,7 +4,6 @@ using MySqlConnector;
 using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Data.PropertyGrid;
 
 namespace QualeBex
 {

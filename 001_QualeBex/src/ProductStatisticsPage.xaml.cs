@@ -8,8 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Data.ColumnChooser;
-using Telerik.Windows.Controls.Data.PropertyGrid;
 using Telerik.Windows.Data;
 
 namespace QualeBex

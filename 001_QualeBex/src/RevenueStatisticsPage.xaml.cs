@@ -6,8 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Data.ColumnChooser;
-using Telerik.Windows.Controls.Data.PropertyGrid;
 
 namespace QualeBex
 {

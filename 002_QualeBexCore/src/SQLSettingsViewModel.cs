@@ -316,8 +316,16 @@ namespace QualeBex.Core
             // the two stay in step.
             SelectedSQLConnection.cVersion = SelectedSQLConnection.Version.ToString();
             // The password is tested and stored in encrypted form. The form therefore holds the
-            // encrypted value from this point on.
-            SelectedSQLConnection.Pass = Helper.Encrypt(SelectedSQLConnection.Pass);
+            // encrypted value from this point on, and a password that already decrypts (a stored
+            // connection or a repeated attempt) is not encrypted again.
+            try
+            {
+                Helper.Decrypt(SelectedSQLConnection.Pass);
+            }
+            catch (Exception)
+            {
+                SelectedSQLConnection.Pass = Helper.Encrypt(SelectedSQLConnection.Pass);
+            }
             Info = SQLAccess.TrySqlConnect(SelectedSQLConnection);
             if (Info.Successfull == true)
             {
