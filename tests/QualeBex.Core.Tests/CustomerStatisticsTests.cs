@@ -34,7 +34,7 @@ namespace QualeBex.Core.Tests
         public async Task UpdateRanksCustomersAndThePickedOneGetsMonthlySalesAndHealth()
         {
             TestProfile.Start();
-            TestProfile.SetFunctions(s => s.CustomerStatistics.Active = s.CustomerStatistics.ABCAnalysis.Active = s.CustomerStatistics.HealthStatus.Active = true);
+            AnalysisStandIn.SetFunctions(TestProfile.Start(), s => s.CustomerStatistics.Active = s.CustomerStatistics.ABCAnalysis.Active = s.CustomerStatistics.HealthStatus.Active = true);
 
             using (TdsServer server = StartServer(new object[] { 1, "K1", 6, 30, 300.0, 300.0 }, new object[] { 2, "K2", 3, 15, 150.0, 150.0 }, new object[] { 3, "K3", 1, 5, 50.0, 50.0 }))
             {

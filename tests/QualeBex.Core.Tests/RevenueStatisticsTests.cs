@@ -13,7 +13,7 @@ namespace QualeBex.Core.Tests
         public async Task UpdateOnWawi16FillsSalesRevenueAndDistributionsForTheChosenShop()
         {
             TestProfile.Start();
-            TestProfile.SetFunctions(s => s.RevenueStatistics.Active = s.RevenueStatistics.Filter.Active = s.RevenueStatistics.Distribution.Active = true);
+            AnalysisStandIn.SetFunctions(TestProfile.Start(), s => s.RevenueStatistics.Active = s.RevenueStatistics.Filter.Active = s.RevenueStatistics.Distribution.Active = true);
 
             using (TdsServer server = new TdsServer().Start())
             {

@@ -30,16 +30,5 @@ namespace QualeBex.Core.Tests
             }
             return _app;
         }
-
-        /// <summary>
-        /// Stores function switches as a paying user's state and lets the program reload them.
-        /// </summary>
-        public static void SetFunctions(Action<ECSetting> change)
-        {
-            ECSetting setting = SQLiteAccess.GetFunctions().Data;
-            change(setting);
-            SQLiteAccess.SetFunctions(setting);
-            Start().UpdateSettings(false);
-        }
     }
 }
