@@ -8,6 +8,8 @@ namespace QualeBex
         public FunctionSettingsPage()
         {
             this.InitializeComponent();
+            // The page shows the server's credits and demo dates as soon as it opens.
+            this.Loaded += (sender, e) => ViewModel.RefreshCommand.Execute(null);
         }
     }
 }

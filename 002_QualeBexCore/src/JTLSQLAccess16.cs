@@ -492,7 +492,7 @@ namespace QualeBex.Core
 								LEFT JOIN { db.Database }.dbo.tEigenschaftWertSprache ON tEigenschaftWert.kEigenschaftWert = tEigenschaftWertSprache.kEigenschaftWert AND tEigenschaftWertSprache.kSprache = 1
 							WHERE
 								tEigenschaftKombiWert.kEigenschaftKombi = tArtikel.kEigenschaftKombi
-								AND ({ StandAloneCondition(varGroup) })
+								AND ({ varGroup.StandAloneCondition() })
 						)[VarGroup{ i + 1 }]");
 				}
 			}
@@ -840,7 +840,7 @@ namespace QualeBex.Core
 						LEFT JOIN { db.Database }.Verkauf.tAuftrag ON tAuftragPosition.kAuftrag = tAuftrag.kAuftrag
 						LEFT JOIN { db.Database }.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
-			if (filters.Exists(f => FilterNames(f, "tliefartikel")))
+			if (filters.Exists(f => f.Names("tliefartikel")))
 			{
 				query.Append($@"
 						LEFT JOIN { db.Database }.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel ");
@@ -858,39 +858,6 @@ namespace QualeBex.Core
 				if (f.Condition != SQLFILTERCONDITIONS.NULL)
 					query.Append(f.GetExpression(false));
 			}
-
-			return query.ToString();
-		}
-
-		/// <summary>
-		/// Body of the Products CTE: with soldOnly the products sold in Pos, otherwise every
-		/// product left by the active filters that name only tArtikel or tliefartikel columns.
-		/// </summary>
-		private static string ProductKeysQuery(SQLConnectionModel db, List<SQLFilter> filters, bool soldOnly)
-		{
-			if (soldOnly)
-			{
-				return @"
-					SELECT DISTINCT Pos.kArtikel FROM Pos ";
-			}
-
-			List<SQLFilter> productFilters = filters.FindAll(f => f.Condition != SQLFILTERCONDITIONS.NULL && IsProductFilter(f));
-			StringBuilder query = new StringBuilder($@"
-					SELECT DISTINCT
-						tArtikel.kArtikel
-					FROM
-						{ db.Database }.dbo.tArtikel ");
-
-			if (productFilters.Exists(f => FilterNames(f, "tliefartikel")))
-			{
-				query.Append($@"
-						LEFT JOIN { db.Database }.dbo.tliefartikel ON tArtikel.kArtikel = tliefartikel.tArtikel_kArtikel ");
-			}
-
-			query.Append(@"
-					WHERE
-						1 = 1 ");
-			productFilters.ForEach(f => query.Append(f.GetExpression(false)));
 
 			return query.ToString();
 		}
@@ -940,7 +907,7 @@ namespace QualeBex.Core
 									,ISNULL(CASE WHEN { otherPrice } > 0 THEN { otherPrice } ELSE Pos.fVKNetto END { fallback },0) AS 'EKFFB'
 									,ISNULL(CASE WHEN { listPrice } > 0 THEN { listPrice } ELSE Pos.fVKNetto END * @lower,0) AS 'LWR'
 									,ISNULL((CASE WHEN { listPrice } > 0 THEN { listPrice } ELSE Pos.fVKNetto END { fallback }) * @upper,0) AS 'UPR'
-									,{ (noCostFilter == null ? "0" : $"CASE WHEN { StandAloneCondition(noCostFilter) } THEN 1 ELSE 0 END") } AS 'NoCost'
+									,{ (noCostFilter == null ? "0" : $"CASE WHEN { noCostFilter.StandAloneCondition() } THEN 1 ELSE 0 END") } AS 'NoCost'
 								FROM
 									{ source }
 									LEFT JOIN { db.Database }.dbo.tLieferscheinPos ON tLieferscheinPos.kBestellPos = Pos.kAuftragPosition
@@ -952,35 +919,6 @@ namespace QualeBex.Core
 									LEFT JOIN { db.Database }.dbo.tliefartikel tstandardliefartikel ON Pos.kArtikel = tstandardliefartikel.tArtikel_kArtikel AND tstandardliefartikel.nStandard = 1
 									LEFT JOIN { db.Database }.dbo.tArtikel ON Pos.kArtikel = tArtikel.kArtikel
 							)CORE ";
-		}
-
-		/// <summary>
-		/// True when the filter, or one of its nested filters, names the given table.
-		/// </summary>
-		private static bool FilterNames(SQLFilter filter, string table)
-		{
-			return filter.NestedConditions != null
-				? filter.NestedConditions.Exists(f => FilterNames(f, table))
-				: filter.Column != null && filter.Column.Contains(table);
-		}
-
-		/// <summary>
-		/// True when the filter, and every nested filter, is on a tArtikel or tliefartikel column.
-		/// </summary>
-		private static bool IsProductFilter(SQLFilter filter)
-		{
-			return filter.NestedConditions != null
-				? filter.NestedConditions.TrueForAll(IsProductFilter)
-				: filter.Column != null && (filter.Column.StartsWith("tArtikel.") || filter.Column.StartsWith("tliefartikel."));
-		}
-
-		/// <summary>
-		/// The filter as a condition of its own: a filter without a condition is its bracketed
-		/// expression, any other is anchored on "1 = 1" so that its leading AND/OR has a left side.
-		/// </summary>
-		private static string StandAloneCondition(SQLFilter filter)
-		{
-			return (filter.Condition == SQLFILTERCONDITIONS.NULL ? "" : "1 = 1") + filter.GetExpression(false);
 		}
 	}
 }

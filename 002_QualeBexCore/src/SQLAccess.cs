@@ -5,6 +5,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace QualeBex.Core
@@ -359,5 +360,38 @@ namespace QualeBex.Core
                 }
             }
         }
-    }
+
+        /// <summary>
+        /// Body of the Products CTE: with soldOnly the products sold in Pos, otherwise every
+        /// product left by the active filters that name only tArtikel or tliefartikel columns.
+        /// </summary>
+        protected static string ProductKeysQuery(SQLConnectionModel db, List<SQLFilter> filters, bool soldOnly)
+        {
+            if (soldOnly)
+            {
+                return @"
+					SELECT DISTINCT Pos.kArtikel FROM Pos ";
+            }
+
+            List<SQLFilter> productFilters = filters.FindAll(f => f.Condition != SQLFILTERCONDITIONS.NULL && f.IsProductFilter());
+            StringBuilder query = new StringBuilder($@"
+					SELECT DISTINCT
+						tArtikel.kArtikel
+					FROM
+						{ db.Database }.dbo.tArtikel ");
+
+            if (productFilters.Exists(f => f.Names("tliefartikel")))
+            {
+                query.Append($@"
+						LEFT JOIN { db.Database }.dbo.tliefartikel ON tArtikel.kArtikel = tliefartikel.tArtikel_kArtikel ");
+            }
+
+            query.Append(@"
+					WHERE
+						1 = 1 ");
+            productFilters.ForEach(f => query.Append(f.GetExpression(false)));
+
+            return query.ToString();
+        }
+}
 }

@@ -157,6 +157,35 @@ namespace QualeBex.Core
 			expr.Append(") \r\n");
 			return expr.ToString();
 		}
+
+		/// <summary>
+		/// True when the filter, or one of its nested filters, names the given table.
+		/// </summary>
+		public bool Names(string table)
+		{
+			return NestedConditions != null
+				? NestedConditions.Exists(f => f.Names(table))
+				: Column != null && Column.Contains(table);
+		}
+
+		/// <summary>
+		/// True when the filter, and every nested filter, is on a tArtikel or tliefartikel column.
+		/// </summary>
+		public bool IsProductFilter()
+		{
+			return NestedConditions != null
+				? NestedConditions.TrueForAll(f => f.IsProductFilter())
+				: Column != null && (Column.StartsWith("tArtikel.") || Column.StartsWith("tliefartikel."));
+		}
+
+		/// <summary>
+		/// The filter as a condition of its own: a filter without a condition is its bracketed
+		/// expression, any other is anchored on "1 = 1" so that its leading AND/OR has a left side.
+		/// </summary>
+		public string StandAloneCondition()
+		{
+			return (Condition == SQLFILTERCONDITIONS.NULL ? "" : "1 = 1") + GetExpression(false);
+		}
 	}
 
 	/// <summary>
