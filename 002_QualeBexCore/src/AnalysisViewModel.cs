@@ -59,6 +59,21 @@ namespace QualeBex.Core
         {
         }
 
+        /// <summary>
+        /// Reads a connection's stored settings; when there are none, stores the defaults and reads
+        /// them back, so the returned settings carry their key.
+        /// </summary>
+        protected static T ReadOrAddSettings<T>(Func<T> read, Action addDefaults) where T : class
+        {
+            T settings = read();
+            if (settings == null)
+            {
+                addDefaults();
+                settings = read();
+            }
+            return settings;
+        }
+
         protected bool IsJTL16 => SelectedSQLConnection != null && SelectedSQLConnection.Version is JTLVERSION version && version == JTLVERSION.v16xx;
 
         private string _message;

@@ -105,13 +105,8 @@ namespace QualeBex.Core
 
         private static CustomerStatisticsSettings LoadSettings(int kConnection)
         {
-            CustomerStatisticsSettings settings = SQLiteAccess.GetCustomerStatisticsSettings(CONNECTIONTYPES.SQL, kConnection).Data;
-            if (settings == null)
-            {
-                SQLiteAccess.AddCustomerStatisticsSettings(new CustomerStatisticsSettings { kConnectionType = 1, kConnection = kConnection });
-                settings = SQLiteAccess.GetCustomerStatisticsSettings(CONNECTIONTYPES.SQL, kConnection).Data;
-            }
-            return settings;
+            return ReadOrAddSettings(() => SQLiteAccess.GetCustomerStatisticsSettings(CONNECTIONTYPES.SQL, kConnection).Data,
+                () => SQLiteAccess.AddCustomerStatisticsSettings(new CustomerStatisticsSettings { kConnectionType = 1, kConnection = kConnection }));
         }
 
         /// <summary>

@@ -131,13 +131,8 @@ namespace QualeBex.Core
                 return;
             }
             int key = SelectedSQLConnection.kSQLConnection;
-            TopsellerLabel label = SQLiteAccess.GetTopSellerLabelByConnection(CONNECTIONTYPES.SQL, key).Data;
-            if (label == null)
-            {
-                SQLiteAccess.AddTopSellerLabel(new TopsellerLabel { kConnectionType = SQLConnectionType, kConnection = key });
-                label = SQLiteAccess.GetTopSellerLabelByConnection(CONNECTIONTYPES.SQL, key).Data;
-            }
-            Label = label;
+            Label = ReadOrAddSettings(() => SQLiteAccess.GetTopSellerLabelByConnection(CONNECTIONTYPES.SQL, key).Data,
+                () => SQLiteAccess.AddTopSellerLabel(new TopsellerLabel { kConnectionType = SQLConnectionType, kConnection = key }));
         }
 
         /// <summary>

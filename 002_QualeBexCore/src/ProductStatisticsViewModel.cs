@@ -117,13 +117,8 @@ namespace QualeBex.Core
                 return;
             }
             int connection = SelectedSQLConnection.kSQLConnection;
-            ProductStatisticsSettings settings = SQLiteAccess.GetProductStatisticsSettings(CONNECTIONTYPES.SQL, connection).Data;
-            if (settings == null)
-            {
-                SQLiteAccess.AddProductStatisticsSettings(new ProductStatisticsSettings { kConnectionType = 1, kConnection = connection });
-                settings = SQLiteAccess.GetProductStatisticsSettings(CONNECTIONTYPES.SQL, connection).Data;
-            }
-            Settings = settings;
+            Settings = ReadOrAddSettings(() => SQLiteAccess.GetProductStatisticsSettings(CONNECTIONTYPES.SQL, connection).Data,
+                () => SQLiteAccess.AddProductStatisticsSettings(new ProductStatisticsSettings { kConnectionType = 1, kConnection = connection }));
         }
 
         public void SaveSettings()
