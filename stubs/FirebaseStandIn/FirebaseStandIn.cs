@@ -4,98 +4,29 @@
 // the node at path, creating it, and returns the body. The auth query value is ignored. The tree
 // starts EMPTY: no user, no functions, no credits; only a caller's own HTTP call puts data there.
 using System;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace FirebaseStandIn
 {
-    public class FirebaseServer : IDisposable
+    public class FirebaseServer : StandIns.LoopbackJsonServer
     {
         private readonly JObject root = new JObject();
-        private HttpListener listener;
 
-        public FirebaseServer(int port = 0)
+        public FirebaseServer(int port = 0) : base(port)
         {
-            Port = port;
         }
-
-        public int Port { get; private set; }
 
         /// <summary>With trailing slash, usable as FirebaseConfig.BasePath.</summary>
         public string BaseUrl { get { return "http://127.0.0.1:" + Port + "/"; } }
 
-        public void Start()
+        protected override string Answer(string method, string urlPath, string body, ref int status)
         {
-            if (Port == 0)
+            lock (root)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            listener = new HttpListener();
-            listener.Prefixes.Add(BaseUrl);
-            listener.Start();
-            Task.Run(Loop);
-        }
-
-        public void Stop()
-        {
-            if (listener != null && listener.IsListening)
-            {
-                listener.Close();
-            }
-        }
-
-        public void Dispose()
-        {
-            Stop();
-        }
-
-        private async Task Loop()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync().ConfigureAwait(false);
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                try
-                {
-                    string body;
-                    using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                    {
-                        body = reader.ReadToEnd();
-                    }
-                    int status = 200;
-                    string answer;
-                    lock (root)
-                    {
-                        answer = Handle(context.Request.HttpMethod, context.Request.Url.AbsolutePath, body, ref status);
-                    }
-                    byte[] bytes = Encoding.UTF8.GetBytes(answer);
-                    context.Response.StatusCode = status;
-                    context.Response.ContentType = "application/json; charset=utf-8";
-                    context.Response.ContentLength64 = bytes.Length;
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    context.Response.Close();
-                }
-                catch (Exception)
-                {
-                    context.Response.Abort();
-                }
+                return Handle(method, urlPath, body, ref status);
             }
         }
 

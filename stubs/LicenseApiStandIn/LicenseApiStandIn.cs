@@ -4,85 +4,24 @@
 // envelope {"status":"error","message":"...","data":null}, so DZMAPIConnector reads it as a refusal.
 // It makes no key and knows no licence.
 using System;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 
 namespace LicenseApiStandIn
 {
-    public class LicenseApiServer : IDisposable
+    public class LicenseApiServer : StandIns.LoopbackJsonServer
     {
         public const string Message = "Lizenz abgelehnt.";
-        private HttpListener listener;
 
-        public LicenseApiServer(int port = 0)
+        public LicenseApiServer(int port = 0) : base(port)
         {
-            Port = port;
         }
 
-        public int Port { get; private set; }
         public string BaseUrl { get { return "http://127.0.0.1:" + Port; } }
 
-        public void Start()
+        protected override string Answer(string method, string urlPath, string body, ref int status)
         {
-            if (Port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            listener = new HttpListener();
-            listener.Prefixes.Add(BaseUrl + "/");
-            listener.Start();
-            Task.Run(Loop);
-        }
-
-        public void Stop()
-        {
-            if (listener != null && listener.IsListening)
-            {
-                listener.Close();
-            }
-        }
-
-        public void Dispose()
-        {
-            Stop();
-        }
-
-        private async Task Loop()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync().ConfigureAwait(false);
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                try
-                {
-                    context.Request.InputStream.CopyTo(Stream.Null);
-                    byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { status = "error", message = Message, data = (object)null }));
-                    context.Response.StatusCode = 200;
-                    context.Response.ContentType = "application/json; charset=utf-8";
-                    context.Response.ContentLength64 = body.Length;
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-                catch (Exception)
-                {
-                    context.Response.Abort();
-                }
-            }
+            return JsonConvert.SerializeObject(new { status = "error", message = Message, data = (object)null });
         }
 
         public static void Main(string[] args)
