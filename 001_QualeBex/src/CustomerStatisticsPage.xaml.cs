@@ -60,7 +60,6 @@ namespace QualeBex
             {
                 ViewModel.LoadDocking();
             }
-            ViewModel.LoadGridLayout(ResultGridView, PERSISTENCELOCATIONS.CustomerStatisticsResultGridView);
         }
 
         private void PageLoaded(object sender, RoutedEventArgs e)

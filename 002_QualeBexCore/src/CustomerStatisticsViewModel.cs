@@ -16,6 +16,7 @@ namespace QualeBex.Core
     {
         // Kept in an object field, as in AnalysisViewModel, so the view model loads without WPF.
         private object _myResultGridView;
+        private bool _gridLayoutLoaded;
 
         public CustomerStatisticsViewModel() : base(PERSISTENCELOCATIONS.CustomerStatisticsDocking)
         {
@@ -119,7 +120,15 @@ namespace QualeBex.Core
             CustomerStatistics = await CustomerStatisticsAnalyser.CalcCustomerStatistics(Setting, SelectedSQLConnection, StatisticsSettings, null, From, To, BuyingCustomersOnly);
             if (_myResultGridView != null)
             {
-                Dispatch(() => MyResultGridView.ItemsSource = CustomerStatistics);
+                Dispatch(() =>
+                {
+                    MyResultGridView.ItemsSource = CustomerStatistics;
+                    if (!_gridLayoutLoaded)
+                    {
+                        LoadGridLayout(MyResultGridView, PERSISTENCELOCATIONS.CustomerStatisticsResultGridView);
+                        _gridLayoutLoaded = true;
+                    }
+                });
             }
             await UpdateCustomer();
         }
@@ -130,7 +139,9 @@ namespace QualeBex.Core
         public async Task UpdateCustomer()
         {
             CustomerStatistic customer = CustomerStatistics?.FirstOrDefault(c => c.CustomerNr == SelectedCustomerNumber);
-            CustomerMonthSales = customer == null ? null : (await JTLSQLAccess.GetCustomersYearSalesStatistics(SelectedSQLConnection, customer.Key, To.Year)).Data;
+            CustomerMonthSales = customer == null ? null : (IsJTL16
+                ? await JTLSQLAccess16.GetCustomersYearSalesStatistics(SelectedSQLConnection, customer.Key, To.Year)
+                : await JTLSQLAccess.GetCustomersYearSalesStatistics(SelectedSQLConnection, customer.Key, To.Year)).Data;
             bool health = customer != null && Setting.CustomerStatistics.HealthStatus.Active;
             CustomerTopMarks marks = health ? new CustomerTopMarks(CustomerStatistics) : null;
             List<CustomerHealthType> types = Enum.GetValues(typeof(CustomerHealthType)).Cast<CustomerHealthType>().ToList();

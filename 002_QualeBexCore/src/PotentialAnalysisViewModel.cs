@@ -266,9 +266,16 @@ namespace QualeBex.Core
         {
             PotentialanalysisModel row = SelectedResult;
             if (row == null || SelectedSQLConnection == null || !Setting.PotentialAnalysis.ProductHistory.Active) return;
-            SalesPerDay = (await JTLSQLAccess.GetProductSaleStatistics(SelectedSQLConnection, row.Key, new List<SQLFilter>())).Data;
-            SalesPerMonth = (await JTLSQLAccess.GetProductSaleStatisticsPerYear(SelectedSQLConnection, row.Key, To)).Data;
-            History = (await JTLSQLAccess.GetProductHistoryByProductKey(SelectedSQLConnection, row.Key, new List<SQLFilter>())).Data;
+            bool jtl16 = IsJTL16;
+            SalesPerDay = (jtl16
+                ? await JTLSQLAccess16.GetProductSaleStatistics(SelectedSQLConnection, row.Key, new List<SQLFilter>())
+                : await JTLSQLAccess.GetProductSaleStatistics(SelectedSQLConnection, row.Key, new List<SQLFilter>())).Data;
+            SalesPerMonth = (jtl16
+                ? await JTLSQLAccess16.GetProductSaleStatisticsPerYear(SelectedSQLConnection, row.Key, To)
+                : await JTLSQLAccess.GetProductSaleStatisticsPerYear(SelectedSQLConnection, row.Key, To)).Data;
+            History = (jtl16
+                ? await JTLSQLAccess16.GetProductHistoryByProductKey(SelectedSQLConnection, row.Key, new List<SQLFilter>())
+                : await JTLSQLAccess.GetProductHistoryByProductKey(SelectedSQLConnection, row.Key, new List<SQLFilter>())).Data;
             if (_myResultGridView == null) return;
             Dispatch(() =>
             {

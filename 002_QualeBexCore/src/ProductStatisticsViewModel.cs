@@ -202,7 +202,9 @@ namespace QualeBex.Core
         {
             ProductStatistic product = SelectedStatistic;
             if (product == null || SelectedSQLConnection == null || !Setting.ProductStatistics.StockHistory.Active) return;
-            StockHistory = (await JTLSQLAccess.GetProductHistoryByProductKey(SelectedSQLConnection, product.Key, new List<SQLFilter>())).Data;
+            StockHistory = (IsJTL16
+                ? await JTLSQLAccess16.GetProductHistoryByProductKey(SelectedSQLConnection, product.Key, new List<SQLFilter>())
+                : await JTLSQLAccess.GetProductHistoryByProductKey(SelectedSQLConnection, product.Key, new List<SQLFilter>())).Data;
             if (_productHistoryChart == null) return;
             Dispatch(() =>
             {

@@ -115,6 +115,20 @@ namespace Telerik.Windows.Controls
     [ContentProperty("Items")]
     public class RadDocking : ItemsControl
     {
+        /// <summary>The name a pane is matched by when a layout is loaded; it is only kept here.</summary>
+        public static readonly DependencyProperty SerializationTagProperty =
+            DependencyProperty.RegisterAttached("SerializationTag", typeof(string), typeof(RadDocking));
+
+        public static string GetSerializationTag(DependencyObject element)
+        {
+            return (string)element.GetValue(SerializationTagProperty);
+        }
+
+        public static void SetSerializationTag(DependencyObject element, string value)
+        {
+            element.SetValue(SerializationTagProperty, value);
+        }
+
         public void SaveLayout(Stream destination)
         {
             using (XmlWriter writer = XmlWriter.Create(destination, new XmlWriterSettings { CloseOutput = false }))

@@ -67,7 +67,7 @@ namespace QualeBex.Core.Tests
 
         /// <summary>
         /// The product groups chosen on the page reach the analysis query as WHERE text; the
-        /// selected row loads its details.
+        /// selected row loads its details, from the 1.6 tables for a Wawi 1.6 connection.
         /// </summary>
         [Fact]
         public void ChosenFiltersReachTheQueryAndSelectedRowLoadsDetails()
@@ -95,6 +95,13 @@ namespace QualeBex.Core.Tests
                 vm.SelectedResult = vm.Results.Single();
                 vm.LoadDetails().GetAwaiter().GetResult();
                 Assert.Equal(4, vm.SalesPerDay.Single().Sold);
+
+                // A Wawi 1.6 connection reads the details from the 1.6 tables.
+                server.AddResult("CONVERT(DATE,tAuftrag.dErstellt)", new[] { "SaleDay", "Sold", "Orders" }, new[] { "datetime", "int", "int" }, new object[] { new DateTime(2024, 5, 2), 6, 3 });
+                vm.SelectedSQLConnection = AnalysisStandIn.Connect(server, "v16xx");
+                vm.LoadDetails().GetAwaiter().GetResult();
+                Assert.Equal(6, vm.SalesPerDay.Single().Sold);
+                Assert.Contains("Verkauf.tAuftragPosition", server.Received.Last(r => r.Text.Contains("SaleDay")).Text);
             }
         }
 
