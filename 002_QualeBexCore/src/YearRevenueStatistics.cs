@@ -67,27 +67,29 @@ namespace QualeBex.Core
 
             foreach (MonthRevenueSum revenue in revenues)
             {
-                // Inserts zero rows for the months missing before this entry.
+                // Inserts rows for the months missing before this entry: their own values and
+                // diffs are zero, their running totals carry the previous row's on.
                 while (revenue.Month != monthIndex + 1)
                 {
+                    YearRevenueStatistics carried = result.LastOrDefault() ?? new YearRevenueStatistics();
                     result.Add(new YearRevenueStatistics
                     {
                         Month = monthIndex + 1,
                         Revenue = 0f,
                         RevenueDiff = 0f,
-                        RevenueCumulative = 0f,
+                        RevenueCumulative = carried.RevenueCumulative,
                         Cost = 0f,
                         CostDiff = 0f,
-                        CostCumulative = 0f,
+                        CostCumulative = carried.CostCumulative,
                         Profit = 0f,
                         ProfitDiff = 0f,
-                        ProfitCumulative = 0f,
+                        ProfitCumulative = carried.ProfitCumulative,
                         RetouredValue = 0f,
                         RetouredValueDiff = 0f,
-                        RetouredValueCumulative = 0f,
+                        RetouredValueCumulative = carried.RetouredValueCumulative,
                         RetoureValueQuote = 0f,
                         RetoureValueQuoteDiff = 0f,
-                        RetoureValueQuoteCumulative = 0f
+                        RetoureValueQuoteCumulative = carried.RetoureValueQuoteCumulative
                     });
                     monthIndex++;
                 }

@@ -27,9 +27,10 @@ namespace QualeBex.Core
         }
 
         /// <summary>
-        /// Returns copies of the entries, with zero rows inserted for months missing before each
-        /// one; trailing months are not added. origin must be sorted by Month, 1-based and without
-        /// duplicates, or the padding loop never reaches its month.
+        /// Returns copies of the entries, with rows inserted for months missing before each one
+        /// (no orders, the running figures carried on from the row before); trailing months are
+        /// not added. origin must be sorted by Month, 1-based and without duplicates, or the
+        /// padding loop never reaches its month.
         /// </summary>
         public static List<YearSalesStatistics> FillEmptyMonths(List<YearSalesStatistics> origin)
         {
@@ -40,14 +41,15 @@ namespace QualeBex.Core
             {
                 while (month.Month != monthIndex + 1)
                 {
+                    YearSalesStatistics carried = result.Count == 0 ? new YearSalesStatistics() : result[result.Count - 1];
                     result.Add(new YearSalesStatistics
                     {
                         Month = monthIndex + 1,
                         OrdersCount = 0,
-                        OrdersCountCumulative = 0,
+                        OrdersCountCumulative = carried.OrdersCountCumulative,
                         OrdersCountDiff = 0,
                         AvgBasket = 0f,
-                        AvgCumulativeBasket = 0f
+                        AvgCumulativeBasket = carried.AvgCumulativeBasket
                     });
                     monthIndex++;
                 }

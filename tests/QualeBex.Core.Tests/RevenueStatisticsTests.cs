@@ -35,6 +35,7 @@ namespace QualeBex.Core.Tests
                 await vm.Update();
 
                 Assert.Equal(new[] { 0, 4, 0, 0, 6 }, vm.SalesStatistics.Select(s => s.OrdersCount));
+                Assert.Equal(new[] { 0, 4, 4, 4, 10 }, vm.SalesStatistics.Select(s => s.OrdersCountCumulative));
                 Assert.Equal(new float[] { 0, 100, 0, 0, 300 }, vm.YearRevenues.Select(r => r.Revenue));
                 Assert.Equal(new float[] { 0, 0, 0, 0, 60 }, vm.YearRevenues.Select(r => r.Cost));
                 Assert.Equal(new float[] { 0, 2, 0, 0, 6 }, vm.YearRevenues.Select(r => r.RetouredValue));
@@ -47,7 +48,7 @@ namespace QualeBex.Core.Tests
         }
 
         [Fact]
-        public void CalcYearSalesStatisticsGivesEachMonthItsOwnCostsAndReturns()
+        public void CalcYearSalesStatisticsGivesEachMonthItsOwnCostsAndReturnsAndCarriesTotalsOverAnEmptyMonth()
         {
             List<YearRevenueStatistics> rows = YearRevenueStatistics.CalcYearSalesStatistics(
                 new List<MonthRevenueSum> { new MonthRevenueSum { Month = 1, Revenue = 100 }, new MonthRevenueSum { Month = 2, Revenue = 200 }, new MonthRevenueSum { Month = 4, Revenue = 400 } },
@@ -58,6 +59,8 @@ namespace QualeBex.Core.Tests
             Assert.Equal(new float[] { 10, 0, 0, 40 }, rows.Select(r => r.Cost));
             Assert.Equal(new float[] { 1, 2, 0, 4 }, rows.Select(r => r.RetouredValue));
             Assert.Equal(new float[] { 90, 200, 0, 360 }, rows.Select(r => r.Profit));
+            Assert.Equal(new float[] { 100, 300, 300, 700 }, rows.Select(r => r.RevenueCumulative));
+            Assert.Equal(new float[] { 90, 290, 290, 650 }, rows.Select(r => r.ProfitCumulative));
         }
     }
 }
