@@ -68,19 +68,21 @@ namespace QualeBex.Core
 
         /// <summary>
         /// Takes names, costs, credits and demo dates from the server into the current settings;
-        /// Firebase access needs a licence.
+        /// Firebase access needs a licence that passes the licence check. False when it is refused.
         /// </summary>
-        public async Task Refresh()
+        public async Task<bool> Refresh()
         {
-            if (App.License == null)
+            Transact<TORMELINLicense> check = App.License == null ? null : await LicenseHelper.CheckLicense();
+            if (check == null || !check.Info.Successfull)
             {
-                Message = LicenseNeeded;
+                Message = check == null ? LicenseNeeded : check.Info.Message;
             }
             else
             {
                 await App.FirebaseDBAccess.GetECSetting(App.Setting);
             }
             Load();
+            return check != null && check.Info.Successfull;
         }
 
         /// <summary>
@@ -92,8 +94,7 @@ namespace QualeBex.Core
         {
             string path = Functions.First(row => row.Function == function).Path;
             // Credits and demo dates are taken fresh from the server before they are judged.
-            await Refresh();
-            if (App.License == null)
+            if (!await Refresh())
             {
                 return;
             }

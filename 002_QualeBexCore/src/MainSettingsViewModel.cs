@@ -233,8 +233,9 @@ namespace QualeBex.Core
             }
 
             // User is re-read from the database so it reflects what was actually stored, not just
-            // the edited object.
+            // the edited object; from now on the form edits the stored row, as on a later visit.
             User = SQLiteAccess.GetLocalUser().Data;
+            NewUser = User ?? NewUser;
             // Only the save result reaches the snackbar; the line below overwrites Info with the
             // license result, which is bound but not queued.
             MessageQueue.Enqueue(Info.Message);
@@ -245,7 +246,8 @@ namespace QualeBex.Core
         public void SaveSyncSettings()
         {
             // As with the user, update or insert is chosen by whether a settings row already
-            // exists.
+            // exists. The row is tied to the stored user and re-read, so a later save updates it.
+            SyncSettings.kUser = User?.kUser ?? SyncSettings.kUser;
             if (SQLiteAccess.SyncSettingsExists())
             {
                 Info = SQLiteAccess.UpdateSyncSettings(SyncSettings);
@@ -254,6 +256,7 @@ namespace QualeBex.Core
             {
                 Info = SQLiteAccess.SetLocalSyncSettings(SyncSettings);
             }
+            SyncSettings = SQLiteAccess.GetLocalSyncSettings().Data ?? SyncSettings;
 
             // The message shown comes from whichever database call ran above.
             MessageQueue.Enqueue(Info.Message);

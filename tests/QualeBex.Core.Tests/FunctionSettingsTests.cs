@@ -105,6 +105,21 @@ namespace QualeBex.Core.Tests
         }
 
         [Fact]
+        public async Task TamperedLicenceIsRefusedAndNothingReachesTheServer()
+        {
+            UseLicense("TAMPERED");
+            app.License.cDomain = "other.example";
+            SQLiteAccess.UpdateLicense(app.License);
+            var vm = new FunctionSettingsViewModel();
+
+            await vm.Activate(Row(vm, "PotentialAnalysis"));
+
+            Assert.Equal("License corrupt. Renew License", vm.Message);
+            Assert.False(SQLiteAccess.GetFunctions().Data.PotentialAnalysis.Active);
+            Assert.Equal("null", services.Get("users/TAMPERED"));
+        }
+
+        [Fact]
         public async Task WithoutLicenceNothingChangesAndLicenceIsAskedFor()
         {
             FunctionSettingsViewModel vm = await Refreshed();

@@ -72,7 +72,7 @@ namespace QualeBex.Core.Tests
         }
 
         [Fact]
-        public async Task LocalUserAndSyncSettingsSavedAndReadBack()
+        public async Task LocalUserAndSyncSettingsSavedTwiceOnOnePageAndReadBack()
         {
             TestProfile.Start();
             using (LicenseApiServer licenseApi = new LicenseApiServer(47811))
@@ -86,18 +86,18 @@ namespace QualeBex.Core.Tests
                 vm.SyncSettings.EntryPath = "/srv/eingang";
                 vm.SaveSyncSettings();
 
-                // A second page finds both rows and updates them instead of adding new ones.
+                // A second save on the same page updates the rows it stored first.
+                vm.NewUser.City = "Hamburg";
+                await vm.SaveUser();
+                vm.SyncSettings.Interval = 30;
+                vm.SaveSyncSettings();
+
                 MainSettingsViewModel again = new MainSettingsViewModel();
                 Assert.Equal("Muster GmbH", again.User.Company);
+                Assert.Equal("Hamburg", again.User.City);
+                Assert.Equal(30, again.SyncSettings.Interval);
                 Assert.Equal("/srv/eingang", again.SyncSettings.EntryPath);
-                again.NewUser.City = "Hamburg";
-                await again.SaveUser();
-                again.SyncSettings.Interval = 30;
-                again.SaveSyncSettings();
-
-                Assert.Equal("Hamburg", SQLiteAccess.GetLocalUser().Data.City);
-                Assert.Equal("Muster GmbH", SQLiteAccess.GetLocalUser().Data.Company);
-                Assert.Equal(30, SQLiteAccess.GetLocalSyncSettings().Data.Interval);
+                Assert.Equal(again.User.kUser, again.SyncSettings.kUser);
             }
         }
     }
