@@ -137,7 +137,9 @@ namespace QualeBex.Core
 
         /// <summary>
         /// Calculates the labels of the active label functions for the days from LabelDateFrom to
-        /// LabelDateTo, adds them to the history and shows the newest label per product.
+        /// LabelDateTo, stores them in the history in place of an earlier run's labels for those days
+        /// (removed before the calculation, so they do not count as the latest labels there) and
+        /// shows the newest label per product.
         /// Long runners are read from the top-seller history, so top sellers come first.
         /// </summary>
         public async Task Update()
@@ -150,8 +152,11 @@ namespace QualeBex.Core
                 Message = "Labels werden berechnet ...";
                 await CreateMissingHistoryTables(db, v16);
                 ProductLabelManagerCoreFunction functions = Setting.ProductLabelManager;
+                // The days recorded: only LabelDateTo when LabelDateFrom is not before it.
+                DateTime from = LabelDateFrom < LabelDateTo ? LabelDateFrom : LabelDateTo;
                 if (functions.TopsellerLabel.Active)
                 {
+                    await (v16 ? JTLSQLAccess16.DeleteAllTopsellerLabelsBetween(db, from, LabelDateTo) : JTLSQLAccess.DeleteAllTopsellerLabelsBetween(db, from, LabelDateTo));
                     // A copy, because relative thresholds are recalculated on the label passed in.
                     List<TopsellerLabeledProduct> labels = await LabelManager.RecalcTopseller(db, LabelDateTo, LabelDateFrom, Steps, new TopsellerLabel(Label));
                     if (labels.Count > 0)
@@ -162,6 +167,7 @@ namespace QualeBex.Core
                 }
                 if (functions.LongrunnerLabel.Active)
                 {
+                    await (v16 ? JTLSQLAccess16.DeleteAllLongrunnerLabelsBetween(db, from, LabelDateTo) : JTLSQLAccess.DeleteAllLongrunnerLabelsBetween(db, from, LabelDateTo));
                     List<LongRunnerLabeledProduct> labels = await LabelManager.RecalcLongrunners(db, LabelDateTo, LabelDateFrom, Steps, new TopsellerLabel(Label));
                     if (labels.Count > 0)
                     {

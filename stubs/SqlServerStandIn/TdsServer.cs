@@ -34,6 +34,13 @@ namespace SqlServerStandIn
         public override string ToString() => Text;
     }
 
+    /// <summary>A row written by a bulk copy: the table as "insert bulk" named it and the values by column.</summary>
+    public sealed class ReceivedBulkRow
+    {
+        public string Table { get; set; }
+        public Dictionary<string, object> Values { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+    }
+
     public sealed class ReceivedLogin
     {
         public string User { get; set; }
@@ -47,6 +54,7 @@ namespace SqlServerStandIn
     {
         private readonly List<ResultEntry> entries = new List<ResultEntry>();
         private readonly List<ReceivedStatement> received = new List<ReceivedStatement>();
+        private readonly List<ReceivedBulkRow> bulkRows = new List<ReceivedBulkRow>();
         private readonly List<ReceivedLogin> logins = new List<ReceivedLogin>();
         private readonly List<TcpClient> clients = new List<TcpClient>();
         private readonly int requestedPort;
@@ -64,6 +72,7 @@ namespace SqlServerStandIn
             $"Server=127.0.0.1,{Port};Database={database};User Id=u;Password=p;Connect Timeout=5";
 
         public IReadOnlyList<ReceivedStatement> Received { get { lock (received) return received.ToArray(); } }
+        public IReadOnlyList<ReceivedBulkRow> BulkRows { get { lock (bulkRows) return bulkRows.ToArray(); } }
         public IReadOnlyList<ReceivedLogin> Logins { get { lock (logins) return logins.ToArray(); } }
 
         public TdsServer Start()
@@ -107,6 +116,7 @@ namespace SqlServerStandIn
         public void ClearReceived()
         {
             lock (received) received.Clear();
+            lock (bulkRows) bulkRows.Clear();
             lock (logins) logins.Clear();
         }
 
@@ -142,6 +152,11 @@ namespace SqlServerStandIn
         internal void Record(ReceivedStatement statement)
         {
             lock (received) received.Add(statement);
+        }
+
+        internal void Record(ReceivedBulkRow row)
+        {
+            lock (bulkRows) bulkRows.Add(row);
         }
 
         internal void Record(ReceivedLogin login)

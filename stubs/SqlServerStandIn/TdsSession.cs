@@ -1,11 +1,13 @@
 // Plain stand-in for Microsoft SQL Server: one client connection speaking TDS 7.x (PRELOGIN without encryption,
 // LOGIN7, SQL batch, RPC/sp_executesql, attention) and answering with the entries the TdsServer was given.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Numerics;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn
 {
@@ -18,6 +20,7 @@ namespace SqlServerStandIn
         private readonly Stream stream;
         private int packetSize = 4096;
         private byte packetId;
+        private string bulkTable; // named by the last "insert bulk"
 
         public TdsSession(TdsServer server, Stream stream)
         {
@@ -37,6 +40,7 @@ namespace SqlServerStandIn
                         case 0x10: Login(data); break;
                         case 0x01: Send(Answer(() => Batch(data))); break;
                         case 0x03: Send(Answer(() => Rpc(data))); break;
+                        case 0x07: Send(Answer(() => BulkLoad(data))); break;
                         case 0x06: Send(Tokens(w => Done(w, 0xFD, 0x20, 0, 0))); break; // attention: DONE_ATTN
                         default: Send(Tokens(w => Done(w, 0xFD, 0, 0, 0))); break;       // e.g. transaction manager
                     }
@@ -198,7 +202,15 @@ namespace SqlServerStandIn
             int start = BitConverter.ToInt32(d, 0); // ALL_HEADERS length (TDS 7.2+)
             var statement = new ReceivedStatement { Text = Encoding.Unicode.GetString(d, start, d.Length - start) };
             server.Record(statement);
-            return Tokens(w => Result(w, server.Find(statement.Text), 0xFD, false));
+            Match bulk = Regex.Match(statement.Text, @"^insert bulk (.+?) \(", RegexOptions.IgnoreCase);
+            if (bulk.Success) bulkTable = bulk.Groups[1].Value;
+            // SqlBulkCopy asks for @@trancount, the table's columns (FMTONLY) and its collations in one
+            // batch; each of the three is answered by its own entry.
+            string[] parts = Regex.Split(statement.Text, "(?=SET FMTONLY ON)|(?<=SET FMTONLY OFF)", RegexOptions.IgnoreCase);
+            return Tokens(w =>
+            {
+                for (int i = 0; i < parts.Length; i++) Result(w, server.Find(parts[i]), 0xFD, i < parts.Length - 1);
+            });
         }
 
         private byte[] Rpc(byte[] d)
@@ -234,6 +246,43 @@ namespace SqlServerStandIn
                     Done(w, 0xFE, (ushort)((more ? 0x01 : 0) | (entry?.Error != null ? 0x02 : 0)), 0, 0);
                 }
             });
+        }
+
+        /// <summary>
+        /// The bulk-load message that follows "insert bulk": COLMETADATA, a ROW token per row and DONE.
+        /// Each row is recorded under the table the statement named, and DONE answers with the row count.
+        /// </summary>
+        private byte[] BulkLoad(byte[] d)
+        {
+            var r = new Reader(d);
+            var columns = new List<KeyValuePair<string, int>>(); // name, position of its type in the COLMETADATA
+            int rows = 0;
+            while (r.Pos < d.Length && d[r.Pos] != 0xFD)
+            {
+                byte token = r.U8();
+                if (token == 0x81)
+                {
+                    for (int count = r.U16(), i = 0; i < count; i++)
+                    {
+                        r.Pos += 6; // user type, flags
+                        int info = r.Pos;
+                        byte type = r.U8();
+                        // TYPE_INFO of the types the project's bulk copies write: INTN, DATETIMN, NUMERICN, NVARCHAR
+                        r.Pos += type == 0x26 || type == 0x6F ? 1 : type == 0x6C ? 3 : type == 0xE7 ? 7
+                            : throw new NotSupportedException("bulk column type 0x" + type.ToString("X2"));
+                        columns.Add(new KeyValuePair<string, int>(r.Unicode(r.U8() * 2), info));
+                    }
+                }
+                else if (token == 0xD1)
+                {
+                    var row = new ReceivedBulkRow { Table = bulkTable };
+                    foreach (KeyValuePair<string, int> c in columns) row.Values[c.Key] = r.Value(new Reader(d) { Pos = c.Value });
+                    server.Record(row);
+                    rows++;
+                }
+                else throw new NotSupportedException("bulk-load token 0x" + token.ToString("X2"));
+            }
+            return Tokens(w => Done(w, 0xFD, 0x10, 0, rows));
         }
 
         private static string ProcName(int id)
@@ -318,7 +367,7 @@ namespace SqlServerStandIn
                         token = 0x6A;
                         precision = args.Length > 0 ? byte.Parse(args[0].Trim(), Inv) : (byte)28;
                         scale = args.Length > 1 ? byte.Parse(args[1].Trim(), Inv) : (byte)10;
-                        length = (byte)(precision <= 9 ? 5 : precision <= 19 ? 9 : precision <= 28 ? 13 : 17);
+                        length = 17; // SqlBulkCopy sends each value as sign and 16 bytes after the length declared here
                         break;
                     case "nvarchar": case "varchar": case "nchar": case "char": case "ntext": case "text": case "sysname": case "xml":
                         token = 0xE7;
@@ -418,14 +467,17 @@ namespace SqlServerStandIn
             public byte[] Bytes(int n) { var b = new byte[n]; Buffer.BlockCopy(d, Pos, b, 0, n); Pos += n; return b; }
             public string Unicode(int bytes) { Pos += bytes; return Encoding.Unicode.GetString(d, Pos - bytes, bytes); }
 
-            public object Value()
+            public object Value() => Value(this);
+
+            /// <summary>A value whose type and TYPE_INFO are read from info: this reader for an RPC parameter, the COLMETADATA for a bulk-load row.</summary>
+            public object Value(Reader info)
             {
-                byte type = U8();
+                byte type = info.U8();
                 switch (type)
                 {
                     case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24: // INTN BITN FLTN MONEYN DATETIMN GUID
                     {
-                        U8();
+                        info.U8();
                         int n = U8();
                         if (n == 0) return null;
                         byte[] b = Bytes(n);
@@ -440,8 +492,8 @@ namespace SqlServerStandIn
                     }
                     case 0x6A: case 0x6C: // DECIMALN NUMERICN
                     {
-                        U8(); U8();
-                        byte scale = U8();
+                        info.U8(); info.U8();
+                        byte scale = info.U8();
                         int n = U8();
                         if (n == 0) return null;
                         bool positive = U8() == 1;
@@ -451,7 +503,7 @@ namespace SqlServerStandIn
                     }
                     case 0x28: case 0x29: case 0x2A: case 0x2B: // DATEN TIMEN DATETIME2N DATETIMEOFFSETN
                     {
-                        byte scale = type == 0x28 ? (byte)0 : U8();
+                        byte scale = type == 0x28 ? (byte)0 : info.U8();
                         int n = U8();
                         if (n == 0) return null;
                         int timeBytes = type == 0x28 ? 0 : scale <= 2 ? 3 : scale <= 4 ? 4 : 5;
@@ -465,8 +517,8 @@ namespace SqlServerStandIn
                     }
                     case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD: // (N)VARCHAR (N)CHAR VARBINARY BINARY
                     {
-                        bool max = U16() == 0xFFFF;
-                        if (type != 0xA5 && type != 0xAD) Pos += 5; // collation
+                        bool max = info.U16() == 0xFFFF;
+                        if (type != 0xA5 && type != 0xAD) info.Pos += 5; // collation
                         byte[] b;
                         if (max) b = Plp();
                         else { int n = U16(); b = n == 0xFFFF ? null : Bytes(n); }
@@ -474,13 +526,13 @@ namespace SqlServerStandIn
                     }
                     case 0x63: case 0x23: case 0x22: // NTEXT TEXT IMAGE
                     {
-                        I32();
-                        if (type != 0x22) Pos += 5;
+                        info.I32();
+                        if (type != 0x22) info.Pos += 5;
                         int n = I32();
                         return Decode(type, n < 0 ? null : Bytes(n));
                     }
                     case 0xF1: // XML
-                        if (U8() != 0) throw new NotSupportedException("xml with schema");
+                        if (info.U8() != 0) throw new NotSupportedException("xml with schema");
                         return Decode(0xE7, Plp());
                     default:
                         throw new NotSupportedException("parameter type 0x" + type.ToString("X2"));

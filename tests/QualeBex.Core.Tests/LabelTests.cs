@@ -10,8 +10,9 @@ using Xunit;
 namespace QualeBex.Core.Tests
 {
     /// <summary>
-    /// Product labels (J12): label settings per connection, LabelManager's thresholds on rows of
-    /// the SQL Server stand-in, and the import through the JTL-Ameise stand-in.
+    /// Product labels (J12): label settings per connection, the labels LabelManager's thresholds
+    /// give on rows of the SQL Server stand-in and their way into the history, and the import
+    /// through the JTL-Ameise stand-in.
     /// </summary>
     public class LabelTests
     {
@@ -39,33 +40,53 @@ namespace QualeBex.Core.Tests
         }
 
         [Fact]
-        public async Task LabelManagerLabelsTopsellersAndLongrunnersAsItsThresholdsSay()
+        public async Task UpdateReplacesTheDaysLabelsInTheHistoryWithWhatTheThresholdsSay()
         {
-            TestProfile.Start();
+            AnalysisStandIn.SetFunctions(TestProfile.Start(), s => s.ProductLabelManager.Active = s.ProductLabelManager.TopsellerLabel.Active = s.ProductLabelManager.LongrunnerLabel.Active = true);
             using (TdsServer server = new TdsServer().Start())
             {
+                server.AddResult("@@trancount", new[] { "n" }, new[] { "int" }, new object[] { 0 });
+                AddHistoryTable(server, "tTORMELINTopsellerHistory", "kArtikel", "nLabeled", "dLabelDate", "fScore", "fMaxScore", "cLabel", "fRevenueSum", "fRevenueShare",
+                    "fRevenueScore", "fVolumeSum", "fVolumeShare", "fVolumeScore", "fAvgPrice", "fStdPrice", "cSKU", "cProductTitle");
+                AddHistoryTable(server, "tTORMELINLongrunnerHistory", "kArtikel", "nLabeled", "dLabelDate", "dLastTopsellerLabelDate", "cLabel", "nDaysLabeledAsTopseller", "nReviewPeriod", "fTopsellerQuote");
                 // Scores with the default thresholds: A 4 + 7, B 3 + 2 (just the target), C 1 + 0.
                 server.AddResult("WITH Totals AS", Shares, ShareTypes,
                     new object[] { 1, "A", "Alpha", 0.35, 0.6 },
                     new object[] { 2, "B", "Beta", 0.2, 0.15 },
                     new object[] { 3, "C", "Gamma", 0.12, 0.05 });
-                server.AddResult("SUM(Topseller.DaysLabeledAsTopseller) * 100", new[] { "Key", "SKU", "TopsellerQuote" }, new[] { "int", "nvarchar", "float" },
-                    new object[] { 1, "A", 60.0 },
-                    new object[] { 2, "B", 50.0 },
-                    new object[] { 3, "C", 49.9 });
+                string[] quotes = { "Key", "SKU", "LabelDate", "LastTopsellerLabelDate", "TopsellerQuote" };
+                string[] quoteTypes = { "int", "nvarchar", "datetime", "datetime", "float" };
+                server.AddResult("SUM(Topseller.DaysLabeledAsTopseller) * 100", quotes, quoteTypes,
+                    new object[] { 1, "A", DateTime.Today, DateTime.Today, 60.0 },
+                    new object[] { 2, "B", DateTime.Today, DateTime.Today, 50.0 },
+                    new object[] { 3, "C", DateTime.Today, DateTime.Today, 49.9 });
                 // Labeled earlier, missing now: handed back unlabeled.
-                server.AddResult("tTORMELINLongrunnerHistory", new[] { "Key", "SKU", "Labeled", "Label" }, new[] { "int", "nvarchar", "int", "nvarchar" },
-                    new object[] { 4, "D", 1, "Dauerbrenner" });
+                server.AddResult("tTORMELINLongrunnerHistory", quotes.Concat(new[] { "Labeled", "Label" }).ToArray(), quoteTypes.Concat(new[] { "int", "nvarchar" }).ToArray(),
+                    new object[] { 4, "D", DateTime.Today.AddDays(-3), DateTime.Today.AddDays(-3), 70.0, 1, "Dauerbrenner" });
                 server.AddResult("tTORMELINTopsellerHistory", new[] { "Key", "SKU", "Labeled", "Label" }, new[] { "int", "nvarchar", "int", "nvarchar" },
                     new object[] { 4, "D", 1, "Top Seller" });
-                SQLConnectionModel db = new SQLConnectionModel { Server = "127.0.0.1," + server.Port, Database = "eazybusiness", User = "sa", Pass = Helper.Encrypt("p"), MaxTimeout = 5 };
-                TopsellerLabel label = new TopsellerLabel { UseRelativeThresholds = false, TargetScore = 5 };
+                SQLConnectionModel db = AnalysisStandIn.Connect(server);
+                ProductLabelManagerViewModel vm = new ProductLabelManagerViewModel();
+                vm.SelectedSQLConnection = vm.SQLConnections.Single(c => c.kSQLConnection == db.kSQLConnection);
+                vm.Label.UseRelativeThresholds = false;
+                vm.Label.TargetScore = 5;
 
-                List<TopsellerLabeledProduct> topsellers = await LabelManager.CalcTopsellerLabel(db, DateTime.Today, label);
-                List<LongRunnerLabeledProduct> longrunners = await LabelManager.CalcLongrunnerLabel(db, DateTime.Today, label);
+                await vm.Update();
 
-                Assert.Equal(new[] { "A:1:Top Seller:11", "B:1:Top Seller:5", "D:0::0" }, topsellers.Select(t => $"{t.SKU}:{t.Labeled}:{t.Label}:{t.Score}"));
-                Assert.Equal(new[] { "A:1:Dauerbrenner", "B:1:Dauerbrenner", "D:0:" }, longrunners.Select(l => $"{l.SKU}:{l.Labeled}:{l.Label}"));
+                List<ReceivedStatement> received = server.Received.ToList();
+                int Index(string text, string table) => received.FindIndex(r => r.Text.Contains(text) && r.Text.Contains(table));
+                foreach (string table in new[] { "tTORMELINTopsellerHistory", "tTORMELINLongrunnerHistory" })
+                {
+                    // The day's earlier labels go before they could count as the latest ones, and the new ones are written after.
+                    ReceivedStatement delete = Assert.Single(received, r => r.Text.Contains("DELETE FROM") && r.Text.Contains(table));
+                    Assert.Equal(new object[] { DateTime.Today, DateTime.Today }, new[] { delete.Parameters["@from"], delete.Parameters["@to"] });
+                    Assert.InRange(received.IndexOf(delete), 0, Index("dLabelDate <= @toDate", table) - 1);
+                    Assert.InRange(Index("dLabelDate <= @toDate", table), 0, Index("insert bulk", table) - 1);
+                }
+                Assert.Equal(new[] { "A:1:Top Seller:11", "B:1:Top Seller:5", "D:0::0" }, server.BulkRows.Where(r => r.Table.EndsWith("tTORMELINTopsellerHistory"))
+                    .Select(r => $"{r.Values["cSKU"]}:{r.Values["nLabeled"]}:{r.Values["cLabel"]}:{r.Values["fScore"]}"));
+                Assert.Equal(new[] { "1:1:Dauerbrenner", "2:1:Dauerbrenner", "4:0:" }, server.BulkRows.Where(r => r.Table.EndsWith("tTORMELINLongrunnerHistory"))
+                    .Select(r => $"{r.Values["kArtikel"]}:{r.Values["nLabeled"]}:{r.Values["cLabel"]}"));
             }
         }
 
@@ -105,6 +126,18 @@ namespace QualeBex.Core.Tests
             Assert.True(info.Successfull);
             Assert.True(File.Exists(path));
             File.Delete(path);
+        }
+
+        /// <summary>
+        /// What SqlBulkCopy asks of a history table before it writes: its columns, typed by their
+        /// prefix, and their collations.
+        /// </summary>
+        private static void AddHistoryTable(TdsServer server, string table, params string[] columns)
+        {
+            server.AddResult("FMTONLY ON select * from [eazybusiness].dbo." + table, columns,
+                columns.Select(c => c == "nLabeled" ? "tinyint" : c[0] == 'f' ? "decimal(25,13)" : c[0] == 'c' ? "nvarchar(255)" : c[0] == 'd' ? "datetime" : "int").ToArray());
+            server.AddResult("sp_tablecollations_100 N'[dbo].[" + table + "]'", new[] { "colid", "name", "tds_collation", "collation_name" },
+                new[] { "int", "nvarchar", "varbinary", "nvarchar" }, columns.Select((c, i) => new object[] { i + 1, c, null, null }).ToArray());
         }
 
         private static void StoreAmeisePath(string path)
