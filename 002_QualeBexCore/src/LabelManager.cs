@@ -270,11 +270,12 @@ namespace QualeBex.Core
             {
                 if (labeledLongrunners.Where(k => k.Key == latest.Key).Count() == 0)
                 {
-                    // This copies the earlier labeled row, including its old LabelDate and
-                    // figures, and only resets the label fields.
+                    // This copies the earlier labeled row's figures, resets the label fields and
+                    // dates it LabelDate, so it supersedes the earlier label as top sellers do.
                     LongRunnerLabeledProduct missedProduct = new LongRunnerLabeledProduct(latest);
                     missedProduct.Labeled = 0;
                     missedProduct.Label = "";
+                    missedProduct.LabelDate = LabelDate;
                     labeledLongrunners.Add(missedProduct);
                 }
             }

@@ -87,6 +87,8 @@ namespace QualeBex.Core.Tests
                     .Select(r => $"{r.Values["cSKU"]}:{r.Values["nLabeled"]}:{r.Values["cLabel"]}:{r.Values["fScore"]}"));
                 Assert.Equal(new[] { "1:1:Dauerbrenner", "2:1:Dauerbrenner", "4:0:" }, server.BulkRows.Where(r => r.Table.EndsWith("tTORMELINLongrunnerHistory"))
                     .Select(r => $"{r.Values["kArtikel"]}:{r.Values["nLabeled"]}:{r.Values["cLabel"]}"));
+                // The unlabeled row of a product missing now supersedes its earlier label.
+                Assert.All(server.BulkRows, r => Assert.Equal(DateTime.Today, r.Values["dLabelDate"]));
             }
         }
 
