@@ -73,16 +73,17 @@ namespace QualeBex.Core
         public async Task<bool> Refresh()
         {
             Transact<TORMELINLicense> check = App.License == null ? null : await LicenseHelper.CheckLicense();
-            if (check == null || !check.Info.Successfull)
-            {
-                Message = check == null ? LicenseNeeded : check.Info.Message;
-            }
-            else
+            bool licensed = check != null && check.Info.Successfull;
+            if (licensed)
             {
                 await App.FirebaseDBAccess.GetECSetting(App.Setting);
             }
+            else
+            {
+                Message = check == null ? LicenseNeeded : check.Info.Message;
+            }
             Load();
-            return check != null && check.Info.Successfull;
+            return licensed;
         }
 
         /// <summary>
