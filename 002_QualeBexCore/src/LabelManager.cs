@@ -323,7 +323,7 @@ namespace QualeBex.Core
 
         // Import multiple labels at ones using ameise
 
-        public static async Task<Info> ImportTopsellerLabels(List<TopsellerLabeledProduct> labeledProducts, AmeiseTemplate importTemplate, SQLConnectionModel sql)
+        public static async Task<Info> ImportTopsellerLabels(List<TopsellerLabeledProduct> labeledProducts, string attributeName, AmeiseTemplate importTemplate, SQLConnectionModel sql)
         {
             // Null or empty input yields an unsuccessful Info and nothing is written or imported.
             if (labeledProducts == null || labeledProducts.Count == 0)
@@ -348,7 +348,7 @@ namespace QualeBex.Core
                 {
                     ProductKey = product.Key,
                     SKU = product.SKU,
-                    AttributeName = product.Label,
+                    AttributeName = attributeName,
                     AttributeValue = product.Labeled.ToString(),
                     DataType = "Checkbox"
                 });
@@ -356,7 +356,7 @@ namespace QualeBex.Core
             return await ImportLabelAttributes(labelAttributes, importTemplate, sql);
         }
 
-        public static async Task<Info> ImportLongrunnerLabels(List<LongRunnerLabeledProduct> labeledProducts, AmeiseTemplate importTemplate, SQLConnectionModel sql)
+        public static async Task<Info> ImportLongrunnerLabels(List<LongRunnerLabeledProduct> labeledProducts, string attributeName, AmeiseTemplate importTemplate, SQLConnectionModel sql)
         {
             if (labeledProducts == null || labeledProducts.Count == 0)
             {
@@ -379,7 +379,7 @@ namespace QualeBex.Core
                 {
                     ProductKey = product.Key,
                     SKU = product.SKU,
-                    AttributeName = product.Label,
+                    AttributeName = attributeName,
                     AttributeValue = product.Labeled.ToString(),
                     DataType = "Checkbox"
                 });

@@ -221,12 +221,12 @@ namespace QualeBex.Core
             List<string> messages = new List<string>();
             if (functions.TopsellerLabel.Active)
             {
-                Info info = await LabelManager.ImportTopsellerLabels(Topsellers, template, SelectedSQLConnection);
+                Info info = await LabelManager.ImportTopsellerLabels(Topsellers, Label.LabelName, template, SelectedSQLConnection);
                 messages.Add(info.Successfull ? "Topseller-Labels importiert." : info.Message);
             }
             if (functions.LongrunnerLabel.Active)
             {
-                Info info = await LabelManager.ImportLongrunnerLabels(Longrunners, template, SelectedSQLConnection);
+                Info info = await LabelManager.ImportLongrunnerLabels(Longrunners, Label.LongRunnerLabelName, template, SelectedSQLConnection);
                 messages.Add(info.Successfull ? "Dauerbrenner-Labels importiert." : info.Message);
             }
             Message = string.Join(" ", messages);

@@ -106,12 +106,15 @@ namespace QualeBex.Core.Tests
             string imported = Path.Combine(APPPATH.GetTempImportPath(), "imported");
             string[] before = Directory.GetFiles(imported);
 
-            Info info = await LabelManager.ImportTopsellerLabels(labels, new AmeiseTemplate { TemplateId = 7 }, db);
+            Info info = await LabelManager.ImportTopsellerLabels(labels, "Top Seller", new AmeiseTemplate { TemplateId = 7 }, db);
 
             Assert.True(info.Successfull, info.Message);
             string file = Assert.Single(Directory.GetFiles(imported).Except(before));
             // Only the newest label per product is handed over.
-            Assert.Equal(2, File.ReadAllLines(file).Length);
+            string[] lines = File.ReadAllLines(file);
+            Assert.Equal(2, lines.Length);
+            // The un-labeled row names the attribute whose checkbox it clears.
+            Assert.StartsWith("\"1\";\"A\";\"Top Seller\";\"0\";", lines[1]);
             Assert.Empty(Directory.GetFiles(APPPATH.GetTempImportPath()));
         }
 
