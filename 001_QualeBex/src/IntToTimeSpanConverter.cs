@@ -19,12 +19,11 @@ namespace QualeBex
 
         public override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Only that component is returned, not the total. For example, 30 with "hours"
-            // converts to 1 day 6 hours, which converts back to 6.
+            // The whole span is returned in that unit: 30 with "hours" converts back to 30.
             if ((string)parameter == "days") { return ((TimeSpan)value).Days; }
-            if ((string)parameter == "hours") { return ((TimeSpan)value).Hours; }
-            if ((string)parameter == "minutes") { return ((TimeSpan)value).Minutes; }
-            if ((string)parameter == "seconds") {return ((TimeSpan)value).Seconds; }
+            if ((string)parameter == "hours") { return (int)((TimeSpan)value).TotalHours; }
+            if ((string)parameter == "minutes") { return (int)((TimeSpan)value).TotalMinutes; }
+            if ((string)parameter == "seconds") {return (int)((TimeSpan)value).TotalSeconds; }
             return ((TimeSpan)value).Days;
         }
     }
