@@ -35,12 +35,13 @@ namespace QualeBex.Core
                     proc.StartInfo.CreateNoWindow = true;
                 }
 
-                //Start process and wait for it to finish
+                //Start process, read its output and wait for it to finish
                 proc.Start();
+                string output = template.IsSilent == 1 ? proc.StandardOutput.ReadToEnd() : "";
                 proc.WaitForExit();
                 if (proc.HasExited)
                 {
-                    if (template.IsSilent == 1 && proc.StandardOutput.ReadToEnd().Contains("Import Fehler! Der Vorgang wurde abgebrochen!"))
+                    if (template.IsSilent == 1 && output.Contains("Import Fehler! Der Vorgang wurde abgebrochen!"))
                     {
                         File.Move(info.FullName, info.Directory.FullName + "\\failed\\" + info.Name);
                         return new Info("Import Fehler! Der Vorgang wurde abgebrochen", false);

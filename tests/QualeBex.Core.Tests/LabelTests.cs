@@ -133,6 +133,23 @@ namespace QualeBex.Core.Tests
             File.Delete(path);
         }
 
+        [Fact]
+        public async Task SilentImportReadsAToolOutputLargerThanThePipe()
+        {
+            TestProfile.Start();
+            string tool = Path.Combine(TestProfile.Root, "chatty-ameise");
+            File.WriteAllText(tool, "#!/bin/sh\nhead -c 200000 /dev/zero | tr '\\0' x\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + tool).WaitForExit();
+            StoreAmeisePath(tool);
+            string path = Path.Combine(APPPATH.GetTempImportPath(), "chatty.csv");
+            File.WriteAllText(path, "\"ProductKey\"\n1\n");
+
+            Task<Info> import = AmeiseConnector.Import(new AmeiseTemplate { IsSilent = 1 }, new SQLConnectionModel { Pass = Helper.Encrypt("p") }, path);
+
+            Assert.Same(import, await Task.WhenAny(import, Task.Delay(20000)));
+            Assert.True(import.Result.Successfull, import.Result.Message);
+        }
+
         /// <summary>
         /// What SqlBulkCopy asks of a history table before it writes: its columns, typed by their
         /// prefix, and their collations.
