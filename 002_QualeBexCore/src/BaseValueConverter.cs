@@ -74,18 +74,17 @@ namespace QualeBex.Core
 
         public override object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Returns only that component, not the total: 01:30:00 with "minutes" gives 30, not
-            // 90. A round trip holds only while the value stays below the next larger unit.
+            // Returns the whole span in that unit: 01:30:00 with "minutes" gives 90.
             switch ((string)parameter)
             {
                 case "days":
                     return ((TimeSpan)value).Days;
                 case "hours":
-                    return ((TimeSpan)value).Hours;
+                    return (int)((TimeSpan)value).TotalHours;
                 case "minutes":
-                    return ((TimeSpan)value).Minutes;
+                    return (int)((TimeSpan)value).TotalMinutes;
                 case "seconds":
-                    return ((TimeSpan)value).Seconds;
+                    return (int)((TimeSpan)value).TotalSeconds;
                 default:
                     return ((TimeSpan)value).Days;
             }
