@@ -84,48 +84,46 @@ namespace QualeBex.Core
         #region Methods
 
         /// <summary>
-        /// Recursively deletes the whole vendor folder under AppData. This affects every product
-        /// stored there, not just this application's folder. When the folder does not exist, it
-        /// does nothing and shows no message.
+        /// After the user confirms, recursively deletes this application's database folder, so no
+        /// other product of the vendor folder is touched. When the folder does not exist, it does
+        /// nothing and shows no message.
         /// </summary>
         public void DeleteDatabases()
         {
-            // The window is given a message but is never shown, so the deletion goes ahead with no
-            // confirmation.
             RadWindow win = new RadWindow();
             win.Content = "Interne Datenbanken wirklich löschen? Betroffen sind nur programminterne Datenbanken. Der Vorgang kann nicht rückgängig gemacht werden. Sie müssen die Datenbanken neu Installieren und alle Einstellungen neu setzen.";
             string appDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
 
-            string vendorPath = Path.Combine(appDataPath, "Northwind Studio");
+            string dbFolderPath = Path.Combine(appDataPath, "Northwind Studio", System.Windows.Forms.Application.ProductName, "Databases");
 
 
-            if (Directory.Exists(vendorPath))
+            if (Directory.Exists(dbFolderPath) && System.Windows.Forms.MessageBox.Show((string)win.Content, "Interne Datenbanken löschen?", System.Windows.Forms.MessageBoxButtons.OKCancel) == System.Windows.Forms.DialogResult.OK)
             {
-                Directory.Delete(vendorPath, true);
+                Directory.Delete(dbFolderPath, true);
                 RadWindow.Alert("Interne Datenbanken gelöscht. Bitte Neuinstallation durchführen");
             }
 
         }
 
         /// <summary>
-        /// Same deletion as DeleteDatabases but without the alert, so ReinstallDataBases can show a
-        /// single message at the end.
+        /// Same deletion as DeleteDatabases but without the question and the alert, so
+        /// ReinstallDataBases can show a single message at the end.
         /// </summary>
         public void DeleteDatabases2()        {
             RadWindow win = new RadWindow();
             win.Content = "Interne Datenbanken wirklich löschen? Betroffen sind nur programminterne Datenbanken. Der Vorgang kann nicht rückgängig gemacht werden. Sie müssen die Datenbanken neu Installieren und alle Einstellungen neu setzen.";
             string appDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
 
-            string vendorPath = Path.Combine(appDataPath, "Northwind Studio");
+            string dbFolderPath = Path.Combine(appDataPath, "Northwind Studio", System.Windows.Forms.Application.ProductName, "Databases");
 
-            if (Directory.Exists(vendorPath))
+            if (Directory.Exists(dbFolderPath))
             {
-                Directory.Delete(vendorPath, true);
+                Directory.Delete(dbFolderPath, true);
             }
         }
 
         /// <summary>
-        /// Deletes the vendor folder, recreates the folder tree, then creates one database file for
+        /// Deletes the database folder, recreates the folder tree, then creates one database file for
         /// each SQLITEDB value. The deletion must come first so that every file is recreated empty
         /// rather than skipped as existing.
         /// </summary>
