@@ -354,6 +354,11 @@ namespace QualeBex.Core
         {
             var copy = (ECSetting)this.MemberwiseClone();
             copy.PotentialAnalysis = this.PotentialAnalysis.CreateDeepCopy();
+            copy.CustomSQLExporter = this.CustomSQLExporter.CreateDeepCopy();
+            copy.RevenueStatistics = this.RevenueStatistics.CreateDeepCopy();
+            copy.ProductStatistics = this.ProductStatistics.CreateDeepCopy();
+            copy.CustomerStatistics = this.CustomerStatistics.CreateDeepCopy();
+            copy.ProductLabelManager = this.ProductLabelManager.CreateDeepCopy();
 
             return copy;
         }

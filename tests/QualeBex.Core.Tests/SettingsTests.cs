@@ -100,5 +100,17 @@ namespace QualeBex.Core.Tests
                 Assert.Equal(again.User.kUser, again.SyncSettings.kUser);
             }
         }
+
+        [Fact]
+        public void DeepCopyOfTheFunctionSettingsSharesNoFunctionWithTheOriginal()
+        {
+            ECSetting original = new ECSetting();
+            ECSetting copy = original.CreateDeepCopy();
+            copy.CustomSQLExporter.Active = copy.RevenueStatistics.Active = copy.ProductStatistics.Active = true;
+            copy.CustomerStatistics.Active = copy.ProductLabelManager.Active = true;
+
+            Assert.False(original.CustomSQLExporter.Active || original.RevenueStatistics.Active || original.ProductStatistics.Active);
+            Assert.False(original.CustomerStatistics.Active || original.ProductLabelManager.Active);
+        }
     }
 }
