@@ -371,7 +371,7 @@ $@"
 					,OrderValue.RevBrutto AS 'GrossOrdersValue'
 					,OrderValue.RevCanceled AS 'NetCanceledOrdersValue'
 					,OrderValue.RevCanceledBrutto AS 'GrossCanceledOrdersValue'
-					,(OrderValue.Rev - OrderValue.RevCanceled) / (OrdersCount.OrdersCount - CanceledOrdersCount.OrdersCount) AS 'AvgBasket'
+					,(OrderValue.Rev - OrderValue.RevCanceled) / NULLIF(OrdersCount.OrdersCount - CanceledOrdersCount.OrdersCount, 0) AS 'AvgBasket'
 					--,OrderValue.tBestellung_kBestellung
 					,OrderValue.MaxOrder AS 'MaxOrderValue'
 					,OrderValue.MinOrder AS 'MinOrderValue'
