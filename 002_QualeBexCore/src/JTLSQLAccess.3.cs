@@ -368,8 +368,7 @@ namespace QualeBex.Core
 									LEFT JOIN trechnung ON tgutschrift.kRechnung = trechnung.kRechnung
 									LEFT JOIN tBestellung ON trechnung.tBestellung_kBestellung = tBestellung.kBestellung  ");
 
-			// The credit-note CTEs join on tGutschriftPos for article filters. The tliefartikel
-			// join here refers to tbestellpos, which is not part of this FROM clause.
+			// The credit-note CTEs join on tGutschriftPos for article and supplier filters.
 			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 			{
 				query.Append(" \r\n\t\t\t\t\t\t\t\t\tLEFT JOIN " + database + ".dbo.tArtikel ON tGutschriftPos.tArtikel_kArtikel = tArtikel.kArtikel ");
@@ -378,7 +377,7 @@ namespace QualeBex.Core
 			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
 			{
 				query.Append(@"
-									LEFT JOIN " + database + ".dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel \r\n\t\t\t\t");
+									LEFT JOIN " + database + ".dbo.tliefartikel ON tGutschriftPos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel \r\n\t\t\t\t");
 			}
 
 
@@ -429,7 +428,7 @@ namespace QualeBex.Core
 			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
 			{
 				query.Append(@"
-									LEFT JOIN " + database + ".dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel \r\n\t\t\t\t");
+									LEFT JOIN " + database + ".dbo.tliefartikel ON tGutschriftPos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel \r\n\t\t\t\t");
 			}
 
 
