@@ -16,9 +16,8 @@ namespace QualeBex.Core
 		{
 			
 			StringBuilder sb = new StringBuilder();
-			// Returns and credits are joined per order and article, so an article with several
-			// return or credit lines in one order repeats its order position and multiplies its
-			// revenue and quantity.
+			// Returns and credits are summed per order and article before they are joined, so an
+			// article with several return or credit lines in one order keeps one row per position.
 			sb.Append(
 				@"
 				WITH 
@@ -27,26 +26,28 @@ namespace QualeBex.Core
 							SELECT
 								tRMRetoure.kBestellung
 								,tRMRetourePos.kArtikel
-								,tRMRetourePos.fAnzahl
+								,SUM(tRMRetourePos.fAnzahl) AS 'fAnzahl'
 							FROM
 								"+db.Database+@".dbo.tRMRetourePos
 								LEFT JOIN "+db.Database+@".dbo.tRMRetoure ON tRMRetourePos.kRMRetoure = tRMRetoure.kRMRetoure
 								LEFT JOIN "+db.Database+@".dbo.tBestellung ON tRMRetoure.kBestellung = tBestellung.kBestellung
 							WHERE tBestellung.dErstellt BETWEEN @from AND @to
+							GROUP BY tRMRetoure.kBestellung, tRMRetourePos.kArtikel
 						)
 					,CreditPos AS
 						(
 							SELECT
 								tBestellung.kBestellung
 								,tGutschriftPos.tArtikel_kArtikel AS 'kArtikel'
-								,tGutschriftPos.nAnzahl
-								,tGutschriftPos.fVKNetto
+								,SUM(tGutschriftPos.nAnzahl) AS 'nAnzahl'
+								,SUM(tGutschriftPos.nAnzahl * tGutschriftPos.fVKNetto) AS 'CreditValue'
 							FROM
 								"+db.Database+@".dbo.tGutschriftPos
 								LEFT JOIN "+db.Database+@".dbo.tgutschrift ON tGutschriftPos.tGutschrift_kGutschrift = tgutschrift.kGutschrift
 								LEFT JOIN "+db.Database+@".dbo.tbestellpos ON tGutschriftPos.kBestellPos = tbestellpos.kBestellPos
 								LEFT JOIN "+db.Database+@".dbo.tBestellung ON tbestellpos.tBestellung_kBestellung = tBestellung.kBestellung
 								WHERE tBestellung.dErstellt BETWEEN @from AND @to
+								GROUP BY tBestellung.kBestellung, tGutschriftPos.tArtikel_kArtikel
 						)
 					,OrderPos AS
 						(
@@ -60,7 +61,7 @@ namespace QualeBex.Core
 								,tbestellpos.nAnzahl
 								,ISNULL(RetPos.fAnzahl,0) AS 'fAnzahl'
 								,ISNULL(CreditPos.nAnzahl,0) AS 'CreditCount'
-								,ISNULL(CreditPos.fVKNetto,0) AS 'CreditNetto'
+								,ISNULL(CreditPos.CreditValue,0) AS 'CreditNetto'
 							FROM
 								"+db.Database+@".dbo.tbestellpos
 								LEFT JOIN "+db.Database+@".dbo.tBestellung ON tbestellpos.tBestellung_kBestellung = tBestellung.kBestellung
@@ -128,7 +129,7 @@ namespace QualeBex.Core
 										,SUM(OrderPos.nAnzahl) AS 'QtySum'
 										,SUM(OrderPos.fAnzahl) AS 'RetQtySum'
 										,SUM(OrderPos.CreditCount) AS 'CreditCount'
-										,SUM(OrderPos.CreditCount * OrderPos.CreditNetto) AS 'CreditValue'
+										,SUM(OrderPos.CreditNetto) AS 'CreditValue'
 					
 									FROM
 										OrderPos
