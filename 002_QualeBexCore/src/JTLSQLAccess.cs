@@ -158,7 +158,7 @@ namespace QualeBex.Core
 					,CASE
 						WHEN tFeldTyp.nDatenTyp = 0 THEN CONVERT(VARCHAR,tArtikelAttributSprache.nWertInt)
 						WHEN tFeldTyp.nDatenTyp = 1 THEN CONVERT(VARCHAR,tArtikelAttributSprache.fWertDecimal)
-						WHEN tFeldTyp.nDatenTyp = 2 THEN CONVERT(VARCHAR,tArtikelAttributSprache.cWertVarchar)
+						WHEN tFeldTyp.nDatenTyp = 2 THEN CONVERT(NVARCHAR(MAX),tArtikelAttributSprache.cWertVarchar)
 						ELSE CONVERT(VARCHAR,tArtikelAttributSprache.dWertDateTime,104)
 					END AS 'FormatedValue'
 				FROM
