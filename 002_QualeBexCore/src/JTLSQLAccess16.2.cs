@@ -219,7 +219,7 @@ namespace QualeBex.Core
 			
 										,tAuftragPosition.fAnzahl * tAuftragPosition.fVKNetto * ((100 - tAuftragPosition.fRabatt) / 100) AS 'Revenue'
 										,tAuftragPosition.fAnzahl * tAuftragPosition.fVKNetto * ((tAuftragPosition.fMwSt + 100) / 100) * ((100 - tAuftragPosition.fRabatt) / 100 ) AS 'RevenueBrutto'
-										,(tAuftragPosition.fAnzahl * tAuftragPosition.fVKNetto * ((tAuftragPosition.fMwSt + 100) / 100) * ((100 - tAuftragPosition.fRabatt) / 100 )) - tAuftragPosition.fAnzahl * tAuftragPosition.fVKNetto AS 'USt'
+										,(tAuftragPosition.fAnzahl * tAuftragPosition.fVKNetto * ((tAuftragPosition.fMwSt + 100) / 100) * ((100 - tAuftragPosition.fRabatt) / 100 )) - tAuftragPosition.fAnzahl * tAuftragPosition.fVKNetto * ((100 - tAuftragPosition.fRabatt) / 100) AS 'USt'
 
 
 			
