@@ -78,6 +78,11 @@ namespace QualeBex.Core
 				sb.Append($@" 
 								LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+				sb.Append($@"
+								LEFT JOIN { db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel 
+				");
+
 			sb.Append($@"
 							WHERE 
 								tAuftragPosition.kArtikel != 0
