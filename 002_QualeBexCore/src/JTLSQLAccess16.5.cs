@@ -22,9 +22,9 @@ namespace QualeBex.Core
             StringBuilder sb = new StringBuilder();
 
             // Every {n} placeholder except 1 and 2 is the same db.Database name, so all tables are
-            // read from one catalog. RetPos and CreditPos are joined to order lines on article and
-            // order. If an order has several return or credit lines for the same article, that
-            // order line repeats, and its quantity and revenue are counted once per match.
+            // read from one catalog. RetPos and CreditPos are summed per order and article, with
+            // the credit price weighted by quantity, before they are joined to order lines on
+            // article and order, so several return or credit lines do not repeat an order line.
             // CancelQuote uses integer division, so 1 cancelled of 3 orders gives 100/3 = 33.
             // RetQuote is computed on whatever types fAnzahl has, and its zero guard only avoids
             // dividing by a zero QtySum. LastOrder looks at all order types and all dates, not
@@ -41,26 +41,28 @@ USE {0};
 							SELECT
 								tRMRetoure.kBestellung
 								,tRMRetourePos.kArtikel
-								,tRMRetourePos.fAnzahl
+								,SUM(tRMRetourePos.fAnzahl) AS 'fAnzahl'
 							FROM
 								{3}.dbo.tRMRetourePos
 								LEFT JOIN {4}.dbo.tRMRetoure ON tRMRetourePos.kRMRetoure = tRMRetoure.kRMRetoure
 								LEFT JOIN {5}.Verkauf.tAuftrag ON tRMRetoure.kBestellung = tAuftrag.kAuftrag
 							WHERE tAuftrag.dErstellt BETWEEN @from AND @to
+							GROUP BY tRMRetoure.kBestellung, tRMRetourePos.kArtikel
 						)
 					,CreditPos AS
 						(
 							SELECT
 								tAuftrag.kAuftrag
 								,tGutschriftPos.tArtikel_kArtikel AS 'kArtikel'
-								,tGutschriftPos.nAnzahl
-								,tGutschriftPos.fVKNetto
+								,SUM(tGutschriftPos.nAnzahl) AS 'nAnzahl'
+								,SUM(tGutschriftPos.nAnzahl * tGutschriftPos.fVKNetto) / NULLIF(SUM(tGutschriftPos.nAnzahl), 0) AS 'fVKNetto'
 							FROM
 								{6}.dbo.tGutschriftPos
 								LEFT JOIN {7}.dbo.tgutschrift ON tGutschriftPos.tGutschrift_kGutschrift = tgutschrift.kGutschrift
 								LEFT JOIN {8}.Verkauf.tAuftragPosition ON tGutschriftPos.kBestellPos = tAuftragPosition.kAuftragPosition
 								LEFT JOIN {9}.Verkauf.tAuftrag ON tAuftragPosition.kAuftrag = tAuftrag.kAuftrag
 								WHERE tAuftrag.dErstellt BETWEEN @from AND @to
+								GROUP BY tAuftrag.kAuftrag, tGutschriftPos.tArtikel_kArtikel
 						)
 					,OrderPos AS
 						(
