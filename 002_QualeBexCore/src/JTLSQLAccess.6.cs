@@ -324,7 +324,7 @@ namespace QualeBex.Core
 							,Core.dLabelDate AS dLabelDate
 							,Case
 								WHEN LAG(Core.nLabeled,1) OVER (PARTITION BY Core.kArtikel ORDER BY Core.kArtikel,Core.dLabelDate) = 1 
-									THEN ISNULL(( DATEDIFF( DAY, LAG(Core.dLabelDate,1) OVER (PARTITION BY Core.kArtikel ORDER BY Core.kArtikel, Core.dLabelDate), Core.dLabelDate ) ),0)
+									THEN ISNULL(( DATEDIFF( DAY, CASE WHEN LAG(Core.dLabelDate,1) OVER (PARTITION BY Core.kArtikel ORDER BY Core.kArtikel, Core.dLabelDate) < DATEADD(MONTH,-@months,@labelDate) THEN DATEADD(MONTH,-@months,@labelDate) ELSE LAG(Core.dLabelDate,1) OVER (PARTITION BY Core.kArtikel ORDER BY Core.kArtikel, Core.dLabelDate) END, Core.dLabelDate ) ),0)
 								ELSE 0
 							END AS 'DaysLabeledAsTopseller'
 			
