@@ -82,7 +82,6 @@ namespace QualeBex.Core
         {
             float initAvgVolume = InitVolumeSum / InitProductCount;
             float nowAvgVolume = volumeSum / productCount;
-            float initAvgRevenue = InitRevenueSum / InitProductCount;
             float nowAvgRevenue = revenueSum / productCount;
 
             int i = 0;
@@ -96,7 +95,7 @@ namespace QualeBex.Core
             i = 0;
             foreach (ProductLabelThreshold revThreshold in RevenueThresholds)
             {
-                float initThreshold = (revThreshold.Threshold * InitRevenueSum / 100) / initAvgRevenue * nowAvgRevenue;
+                float initThreshold = revThreshold.Threshold * InitProductCount / 100 * nowAvgRevenue;
                 RevenueThresholds[i].Threshold = revenueSum / initThreshold;
                 i++;
             }

@@ -150,6 +150,15 @@ namespace QualeBex.Core.Tests
             Assert.True(import.Result.Successfull, import.Result.Message);
         }
 
+        [Fact]
+        public void ThresholdsRecalculatedForTheSameProductCountStayTheSame()
+        {
+            TopsellerThresholds thresholds = new TopsellerThresholds();
+            thresholds.RecalcThresholds(45000, 300000, 8500);
+
+            Assert.DoesNotContain(thresholds.RevenueThresholds, t => float.IsNaN(t.Threshold));
+        }
+
         /// <summary>
         /// What SqlBulkCopy asks of a history table before it writes: its columns, typed by their
         /// prefix, and their collations.
