@@ -448,9 +448,9 @@ namespace QualeBex.Core
                 {
                     await RunCommand(() => InstallingSQL, async () =>
                     {
-                        // Process.Start returns once the installer process has started, not when
-                        // it exits. Task.Run only keeps that call off the UI thread.
-                        await Task.Run(() => Process.Start(this.Installer, args));
+                        // The installer is waited for, so the probes below run against the
+                        // installed instance. Task.Run keeps the wait off the UI thread.
+                        await Task.Run(() => Process.Start(this.Installer, args).WaitForExit());
                     });
                 }
             }
