@@ -175,6 +175,12 @@ namespace QualeBex.Core
             this.ExpectedPurchasePriceTotal = copy.ExpectedPurchasePriceTotal;
             this.AvgStdSalesPriceDiff = copy.AvgStdSalesPriceDiff;
             this.LatestOrderDate = copy.LatestOrderDate;
+            this.DaysToLatestOrderDate = copy.DaysToLatestOrderDate;
+            this.OrderPriority = copy.OrderPriority;
+            this.DeliveryTimeOrderQty = copy.DeliveryTimeOrderQty;
+            this.DeliveryTimeExpectedDemand = copy.DeliveryTimeExpectedDemand;
+            this.DeliveryTimeExpectedAdditionalDemand = copy.DeliveryTimeExpectedAdditionalDemand;
+            this.DeliveryTimeDemandStockDifference = copy.DeliveryTimeDemandStockDifference;
         }
     }
 }
