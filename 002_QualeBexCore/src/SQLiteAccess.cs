@@ -397,49 +397,54 @@ namespace QualeBex.Core
             // The order of the cases matters. Each version string must map to the step that
             // produces the next one. A new schema step needs a new case keyed on the current
             // latest version, and VERSION.DBVERSION must be raised to match.
+            Transact<string> step;
             while (version != VERSION.DBVERSION)
             {
                 switch (version)
                 {
                     case "1.0.0":
-                        version = updateTo101().Data;
+                        step = updateTo101();
                         break;
                     case "1.0.1":
-                        version = updateTo102().Data;
+                        step = updateTo102();
                         break;
                     case "1.0.2":
-                        version = updateTo110().Data;
+                        step = updateTo110();
                         break;
                     case "1.1.0":
-                        version = updateTo111().Data;
+                        step = updateTo111();
                         break;
                     case "1.1.1":
-                        version = updateTo112().Data;
+                        step = updateTo112();
                         break;
                     case "1.1.2":
-                        version = updateTo113().Data;
+                        step = updateTo113();
                         break;
                     case "1.1.3":
-                        version = updateTo114().Data;
+                        step = updateTo114();
                         break;
                     case "1.1.4":
-                        version = updateTo120().Data;
+                        step = updateTo120();
                         break;
                     case "1.2.0":
-                        version = updateTo121().Data;
+                        step = updateTo121();
                         break;
                     case "1.2.1":
-                        version = updateTo130().Data;
+                        step = updateTo130();
                         break;
                     case "1.3.0":
-                        version = updateTo131().Data;
+                        step = updateTo131();
                         break;
                     // Reached for a database with no readable version. updateTo100 creates
                     // tVersion and tLicense and records 1.0.0.
                     default:
-                        version = updateTo100().Data;
+                        step = updateTo100();
                         break;
                 }
+                // A failed step stops the update at the version it started from.
+                if (!step.Info.Successfull)
+                    return new Transact<string>(version, step.Info);
+                version = step.Data;
             }
 
             return new Transact<string>(version, new Info("Database-Update successfull - Current Version: " + version, true));
@@ -475,12 +480,11 @@ namespace QualeBex.Core
                     ,PRIMARY KEY('kLicense' AUTOINCREMENT)
                 ); ";
 
-            Execute(create1, new { }, SQLITEDB.Base);
-            Execute(create2, new { }, SQLITEDB.Base);
+            Info info = Execute(create1, new { }, SQLITEDB.Base);
+            if (info.Successfull) info = Execute(create2, new { }, SQLITEDB.Base);
 
-            // The result of the insert is passed back. The two CREATE statements before it are not
-            // checked.
-            return new Transact<string>("1.0.0", Execute(insert1, new { }, SQLITEDB.Base));
+            // The first failed statement is passed back, else the result of the insert.
+            return new Transact<string>("1.0.0", info.Successfull ? Execute(insert1, new { }, SQLITEDB.Base) : info);
 
         }
         /// <summary>
@@ -506,8 +510,8 @@ namespace QualeBex.Core
                 WHERE 
                     kVersion = 1";
 
-            Execute(update1, new { }, SQLITEDB.Base);
-            return new Transact<string>("1.0.1", Execute(update2, new { }, SQLITEDB.Base));
+            Info info = Execute(update1, new { }, SQLITEDB.Base);
+            return new Transact<string>("1.0.1", info.Successfull ? Execute(update2, new { }, SQLITEDB.Base) : info);
         }
         private static Transact<string> updateTo102()
         {
@@ -523,8 +527,8 @@ namespace QualeBex.Core
                 WHERE 
                     kVersion = 1";
 
-            Execute(update1, new { }, SQLITEDB.Base);
-            return new Transact<string>("1.0.2", Execute(update2, new { }, SQLITEDB.Base));
+            Info info = Execute(update1, new { }, SQLITEDB.Base);
+            return new Transact<string>("1.0.2", info.Successfull ? Execute(update2, new { }, SQLITEDB.Base) : info);
         }
         /// <summary>
         /// Adds the connection-type lookup. The single 'SQL' row is inserted into a fresh
@@ -564,15 +568,15 @@ namespace QualeBex.Core
                 WHERE 
                     kVersion = 1";
 
-            Execute(create1, new { }, SQLITEDB.Base);
-            Execute(insert1, new { }, SQLITEDB.Base);
+            Info info = Execute(create1, new { }, SQLITEDB.Base);
+            if (info.Successfull) info = Execute(insert1, new { }, SQLITEDB.Base);
 
-            Execute(update1, new { }, SQLITEDB.Base);
+            if (info.Successfull) info = Execute(update1, new { }, SQLITEDB.Base);
             // Sets every existing connection to type 1 explicitly, in addition to the column
             // default.
-            Execute(update2, new { }, SQLITEDB.Base);
+            if (info.Successfull) info = Execute(update2, new { }, SQLITEDB.Base);
 
-            return new Transact<string>("1.1.0", Execute(update3, new { }, SQLITEDB.Base));
+            return new Transact<string>("1.1.0", info.Successfull ? Execute(update3, new { }, SQLITEDB.Base) : info);
 
         }
         private static Transact<string> updateTo111()
@@ -601,9 +605,9 @@ namespace QualeBex.Core
                 WHERE 
                     kVersion = 1";
 
-            Execute(create1, new { }, SQLITEDB.Base);
+            Info info = Execute(create1, new { }, SQLITEDB.Base);
 
-            return new Transact<string>("1.1.1", Execute(update1, new { }, SQLITEDB.Base));
+            return new Transact<string>("1.1.1", info.Successfull ? Execute(update1, new { }, SQLITEDB.Base) : info);
 
         }
         /// <summary>
@@ -625,8 +629,8 @@ namespace QualeBex.Core
                 WHERE 
                     kVersion = 1";
 
-            Execute(update1, new { }, SQLITEDB.Base);
-            return new Transact<string>("1.1.2", Execute(update2, new { }, SQLITEDB.Base));
+            Info info = Execute(update1, new { }, SQLITEDB.Base);
+            return new Transact<string>("1.1.2", info.Successfull ? Execute(update2, new { }, SQLITEDB.Base) : info);
 
         }
         private static Transact<string> updateTo113()
@@ -652,9 +656,9 @@ namespace QualeBex.Core
                 WHERE 
                     kVersion = 1";
 
-            Execute(create1, new { }, SQLITEDB.Base);
+            Info info = Execute(create1, new { }, SQLITEDB.Base);
 
-            return new Transact<string>("1.1.3", Execute(update1, new { }, SQLITEDB.Base));
+            return new Transact<string>("1.1.3", info.Successfull ? Execute(update1, new { }, SQLITEDB.Base) : info);
         }
         private static Transact<string> updateTo114()
         {
@@ -670,8 +674,8 @@ namespace QualeBex.Core
                 WHERE 
                     kVersion = 1";
 
-            Execute(update1, new { }, SQLITEDB.Base);
-            return new Transact<string>("1.1.4", Execute(update2, new { }, SQLITEDB.Base));
+            Info info = Execute(update1, new { }, SQLITEDB.Base);
+            return new Transact<string>("1.1.4", info.Successfull ? Execute(update2, new { }, SQLITEDB.Base) : info);
         }
         /// <summary>
         /// This step only bumps the recorded version. The schema is unchanged between 1.1.4 and
@@ -735,10 +739,10 @@ namespace QualeBex.Core
                 WHERE 
                     kVersion = 1";
 
-            Execute(create1, new { }, SQLITEDB.Base);
-            Execute(create2, new { }, SQLITEDB.Base);
+            Info info = Execute(create1, new { }, SQLITEDB.Base);
+            if (info.Successfull) info = Execute(create2, new { }, SQLITEDB.Base);
 
-            return new Transact<string>("1.2.1", Execute(update, new { }, SQLITEDB.Base));
+            return new Transact<string>("1.2.1", info.Successfull ? Execute(update, new { }, SQLITEDB.Base) : info);
         }
         /// <summary>
         /// The new licence table must exist before LicenseHelper.UpdateToTORMELINLicense runs, and the
@@ -772,11 +776,11 @@ namespace QualeBex.Core
                 WHERE 
                     kVersion = 1";
 
-            Execute(create8, new { }, SQLITEDB.Base);
+            Info info = Execute(create8, new { }, SQLITEDB.Base);
 
             LicenseHelper.UpdateToTORMELINLicense();
 
-            return new Transact<string>("1.3.0", Execute(update, new { }, SQLITEDB.Base));
+            return new Transact<string>("1.3.0", info.Successfull ? Execute(update, new { }, SQLITEDB.Base) : info);
         }
         /// <summary>
         /// Removes the stored docking layouts for three views from the Persistence database. Those

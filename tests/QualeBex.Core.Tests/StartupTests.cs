@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Data.SQLite;
 using System.Linq;
 using QualeBex.Core;
 using Xunit;
@@ -40,6 +41,30 @@ namespace QualeBex.Core.Tests
 
             Assert.Equal(written, File.GetLastWriteTimeUtc(basePath));
             Assert.Equal(size, new FileInfo(basePath).Length);
+        }
+
+        [Fact]
+        public void FailedUpdateStepKeepsTheVersionAndReportsTheError()
+        {
+            TestProfile.Start();
+            string basePath = Path.Combine(APPPATH.GetDbPath(), "Base.db");
+            File.Copy(basePath, basePath + ".saved", true);
+            try
+            {
+                // The tables of 1.2.1 exist already, so that step's CREATE fails.
+                using (SQLiteConnection conn = new SQLiteConnection(Helper.GetSQLiteConnectionString(SQLITEDB.Base)))
+                {
+                    conn.Open();
+                    new SQLiteCommand("UPDATE tVersion SET cVersion = '1.2.0'", conn).ExecuteNonQuery();
+                }
+
+                Assert.False(SQLiteAccess.UpdateLocalDB().Info.Successfull);
+                Assert.Equal("1.2.0", SQLiteAccess.GetVersion().Data);
+            }
+            finally
+            {
+                File.Copy(basePath + ".saved", basePath, true);
+            }
         }
 
         [Fact]
