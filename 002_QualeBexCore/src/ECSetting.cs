@@ -437,6 +437,14 @@ namespace QualeBex.Core
         {
             var copy = (PotentialAnalysisCoreFunction)base.MemberwiseClone();
             copy.Export = this.Export.CreateDeepCopy();
+            copy.ProductHistory = this.ProductHistory.CreateDeepCopy();
+            copy.AdditionalFactors = this.AdditionalFactors.CreateDeepCopy();
+            copy.AttributeFilters = this.AttributeFilters.CreateDeepCopy();
+            copy.TopMarks = this.TopMarks.CreateDeepCopy();
+            copy.FooterGroups = this.FooterGroups.CreateDeepCopy();
+            copy.VisibilityFilters = this.VisibilityFilters.CreateDeepCopy();
+            copy.DefaultFilters = this.DefaultFilters.CreateDeepCopy();
+            copy.LastOrderDate = this.LastOrderDate.CreateDeepCopy();
 
             return copy;
         }

@@ -108,9 +108,11 @@ namespace QualeBex.Core.Tests
             ECSetting copy = original.CreateDeepCopy();
             copy.CustomSQLExporter.Active = copy.RevenueStatistics.Active = copy.ProductStatistics.Active = true;
             copy.CustomerStatistics.Active = copy.ProductLabelManager.Active = true;
+            copy.PotentialAnalysis.ProductHistory.Active = copy.PotentialAnalysis.LastOrderDate.Active = true;
 
             Assert.False(original.CustomSQLExporter.Active || original.RevenueStatistics.Active || original.ProductStatistics.Active);
             Assert.False(original.CustomerStatistics.Active || original.ProductLabelManager.Active);
+            Assert.False(original.PotentialAnalysis.ProductHistory.Active || original.PotentialAnalysis.LastOrderDate.Active);
         }
     }
 }
