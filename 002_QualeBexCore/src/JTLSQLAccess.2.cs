@@ -365,13 +365,13 @@ $@"
 					Months.MonthNum AS 'Month'
 					,OrdersCount.OrdersCount AS 'Orders'
 					,CanceledOrdersCount.OrdersCount AS 'CanceledOrders'
-					,OrdersCount.OrdersCount - CanceledOrdersCount.OrdersCount AS 'NotCanceledOrders'
+					,OrdersCount.OrdersCount - ISNULL(CanceledOrdersCount.OrdersCount, 0) AS 'NotCanceledOrders'
 					,CAST(CONVERT(FLOAT,CanceledOrdersCount.OrdersCount) / CONVERT(FLOAT,OrdersCount.OrdersCount) * 100 as decimal(34,2)) AS 'CancelRate'
 					,OrderValue.Rev AS 'NetOrdersValue'
 					,OrderValue.RevBrutto AS 'GrossOrdersValue'
 					,OrderValue.RevCanceled AS 'NetCanceledOrdersValue'
 					,OrderValue.RevCanceledBrutto AS 'GrossCanceledOrdersValue'
-					,(OrderValue.Rev - OrderValue.RevCanceled) / NULLIF(OrdersCount.OrdersCount - CanceledOrdersCount.OrdersCount, 0) AS 'AvgBasket'
+					,(OrderValue.Rev - OrderValue.RevCanceled) / NULLIF(OrdersCount.OrdersCount - ISNULL(CanceledOrdersCount.OrdersCount, 0), 0) AS 'AvgBasket'
 					--,OrderValue.tBestellung_kBestellung
 					,OrderValue.MaxOrder AS 'MaxOrderValue'
 					,OrderValue.MinOrder AS 'MinOrderValue'
@@ -385,8 +385,8 @@ $@"
 			"
             );
             // Months without orders yield NULL for the counts and values, and a month with orders
-            // but no cancellations also gives NULL CanceledOrders, NotCanceledOrders and
-            // CancelRate because the LEFT JOIN supplies NULL.
+            // but no cancellations also gives NULL CanceledOrders and CancelRate because the LEFT
+            // JOIN supplies NULL.
             return await GetAllByDataAsync<MonthSalesStatistics, object>(expression.ToString(), new {year = year }, db);
         }
 
