@@ -192,7 +192,7 @@ namespace QualeBex.Core
 
 			// Sales sums each invoice's position revenue. Example: 2 × 50 net with a 10% discount
 			// gives 90 net. At 19% VAT that is 107.10 gross. The USt column subtracts the
-			// undiscounted net amount (100), not the discounted one, so it comes to 7.10 here.
+			// discounted net amount (90), so it comes to 17.10 here.
 			query.Append(@"
 
 											)CORE
@@ -231,7 +231,7 @@ namespace QualeBex.Core
 			
 										,tbestellpos.nAnzahl * tbestellpos.fVKNetto * ((100 - tbestellpos.fRabatt) / 100) AS 'Revenue'
 										,tbestellpos.nAnzahl * tbestellpos.fVKNetto * ((tbestellpos.fMwSt + 100) / 100) * ((100 - tbestellpos.fRabatt) / 100 ) AS 'RevenueBrutto'
-										,(tbestellpos.nAnzahl * tbestellpos.fVKNetto * ((tbestellpos.fMwSt + 100) / 100) * ((100 - tbestellpos.fRabatt) / 100 )) - tbestellpos.nAnzahl * tbestellpos.fVKNetto AS 'USt'
+										,(tbestellpos.nAnzahl * tbestellpos.fVKNetto * ((tbestellpos.fMwSt + 100) / 100) * ((100 - tbestellpos.fRabatt) / 100 )) - tbestellpos.nAnzahl * tbestellpos.fVKNetto * ((100 - tbestellpos.fRabatt) / 100) AS 'USt'
 
 
 			
