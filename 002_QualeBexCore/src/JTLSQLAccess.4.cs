@@ -31,7 +31,7 @@ namespace QualeBex.Core
 					(
 						SELECT
 							MONTH(dErstellt) AS 'Month'
-							,COUNT(tBestellung.kBestellung) AS 'OrdersCount'
+							,COUNT(DISTINCT tBestellung.kBestellung) AS 'OrdersCount'
 						FROM
 							" + db.Database + @".dbo.tBestellung ");
 
