@@ -251,9 +251,9 @@ namespace QualeBex.Core
 $@"						LEFT JOIN { db.Database }.dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
             }
 
-            // Unlike the tArtikel check, this join is added for any filter naming tliefartikel,
-            // regardless of its condition.
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            // Like the tArtikel check, this join is added only for an active filter naming
+            // tliefartikel, so a skipped filter does not repeat each position per supplier.
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 expression.Append(@"
 						LEFT JOIN " + db.Database + ".dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel \r\n\t\t\t\t");
@@ -782,7 +782,7 @@ $@"
 						LEFT JOIN { db.Database }.dbo.tBestellung ON tbestellpos.tBestellung_kBestellung = tBestellung.kBestellung
 						LEFT JOIN { db.Database }.dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
 
-            if (filters.Exists(f => f.Names("tliefartikel")))
+            if (filters.Exists(f => f.Condition != SQLFILTERCONDITIONS.NULL && f.Names("tliefartikel")))
             {
                 query.Append($@"
 						LEFT JOIN { db.Database }.dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel ");

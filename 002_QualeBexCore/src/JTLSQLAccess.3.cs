@@ -244,14 +244,14 @@ namespace QualeBex.Core
 
 			// The Sales CTE joins tArtikel and tliefartikel only when a filter mentions them.
 			// Otherwise a filter expression on those columns would reference a table missing from
-			// the FROM clause. The tArtikel join requires an active condition, while the
-			// tliefartikel join is added for any filter naming that column.
+			// the FROM clause. Both joins require an active condition, so a skipped filter does
+			// not repeat each position per supplier.
 			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
 				query.Append(" \r\n\t\t\t\t\t\t\t\t\t\tLEFT JOIN " + database + ".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
 			}
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 			{
 				query.Append(@"
 										LEFT JOIN " + database + ".dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel \r\n\t\t\t\t");
@@ -374,7 +374,7 @@ namespace QualeBex.Core
 				query.Append(" \r\n\t\t\t\t\t\t\t\t\tLEFT JOIN " + database + ".dbo.tArtikel ON tGutschriftPos.tArtikel_kArtikel = tArtikel.kArtikel ");
 			}
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 			{
 				query.Append(@"
 									LEFT JOIN " + database + ".dbo.tliefartikel ON tGutschriftPos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel \r\n\t\t\t\t");
@@ -425,7 +425,7 @@ namespace QualeBex.Core
 				query.Append(" \r\n\t\t\t\t\t\t\t\t\tLEFT JOIN " + database + ".dbo.tArtikel ON tGutschriftPos.tArtikel_kArtikel = tArtikel.kArtikel ");
 			}
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 			{
 				query.Append(@"
 									LEFT JOIN " + database + ".dbo.tliefartikel ON tGutschriftPos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel \r\n\t\t\t\t");

@@ -36,7 +36,7 @@ namespace QualeBex.Core
 							" + db.Database + @".dbo.tBestellung ");
 
             if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1 ||
-                filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+                filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(" \r\n" +
                     @"						LEFT JOIN " + db.Database + @".dbo.tbestellpos ON tBestellung.kBestellung = tbestellpos.tBestellung_kBestellung ");
@@ -48,7 +48,7 @@ namespace QualeBex.Core
                     @"						LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(@"
 						LEFT JOIN " + db.Database + @".dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel 
@@ -89,7 +89,7 @@ namespace QualeBex.Core
                    @"								LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(@"
 								LEFT JOIN " + db.Database + @".dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel 
@@ -145,7 +145,7 @@ namespace QualeBex.Core
                     @"						LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(@"
 						LEFT JOIN " + db.Database + @".dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel 
@@ -200,7 +200,7 @@ namespace QualeBex.Core
 									LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel
 									LEFT JOIN " + db.Database + @".dbo.tWarengruppe ON tArtikel.kWarengruppe = tWarengruppe.kWarengruppe");
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(@"
 									LEFT JOIN " + db.Database + @".dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel 
@@ -257,7 +257,7 @@ namespace QualeBex.Core
                     @"						LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(@"
 						LEFT JOIN " + db.Database + @".dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel 
@@ -317,7 +317,7 @@ namespace QualeBex.Core
                     @"									LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(@"
 									LEFT JOIN " + db.Database + @".dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel 
@@ -374,7 +374,7 @@ namespace QualeBex.Core
                     @"						LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(@"
 						LEFT JOIN " + db.Database + @".dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel 
@@ -434,7 +434,7 @@ namespace QualeBex.Core
                     @"									LEFT JOIN " + db.Database + @".dbo.tArtikel ON tbestellpos.tArtikel_kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 builder.Append(@"
 									LEFT JOIN " + db.Database + @".dbo.tliefartikel ON tbestellpos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel 

@@ -239,7 +239,7 @@ namespace QualeBex.Core
 										LEFT JOIN " + database + @".dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 strbQuery.Append(@"
 										LEFT JOIN " + database + @".dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel 
@@ -369,7 +369,7 @@ namespace QualeBex.Core
 									LEFT JOIN " + database + @".dbo.tArtikel ON tGutschriftPos.tArtikel_kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 strbQuery.Append(@"
 									LEFT JOIN " + database + @".dbo.tliefartikel ON tGutschriftPos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel 
@@ -423,7 +423,7 @@ namespace QualeBex.Core
 									LEFT JOIN " + database + @".dbo.tArtikel ON tGutschriftPos.tArtikel_kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 strbQuery.Append(@"
 									LEFT JOIN " + database + @".dbo.tliefartikel ON tGutschriftPos.tArtikel_kArtikel = tliefartikel.tArtikel_kArtikel 

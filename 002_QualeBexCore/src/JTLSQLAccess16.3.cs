@@ -33,7 +33,7 @@ namespace QualeBex.Core
 						FROM
 							{ db.Database}.Verkauf.tAuftrag ");
 			// Join Optional Tables on Filter parameters
-			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1 || filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tArtikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1 || filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@" 
 						LEFT JOIN { db.Database}.Verkauf.tAuftragPosition ON tAuftrag.kAuftrag = tAuftragPosition.kAuftrag ");
 
@@ -41,7 +41,7 @@ namespace QualeBex.Core
 				sb.Append($@" 
 						LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@"
 						LEFT JOIN { db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel 
 				");
@@ -78,7 +78,7 @@ namespace QualeBex.Core
 				sb.Append($@" 
 								LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@"
 								LEFT JOIN { db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel 
 				");
@@ -126,7 +126,7 @@ namespace QualeBex.Core
 				sb.Append($@" 
 						LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@"
 						LEFT JOIN { db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel 
 				");
@@ -178,7 +178,7 @@ namespace QualeBex.Core
 									LEFT JOIN {db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel
 									LEFT JOIN {db.Database}.dbo.tWarengruppe ON tArtikel.kWarengruppe = tWarengruppe.kWarengruppe");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@"
 									LEFT JOIN { db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel 
 				");
@@ -224,7 +224,7 @@ namespace QualeBex.Core
 				sb.Append($@" 
 						LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@"
 						LEFT JOIN { db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel 
 				");
@@ -279,7 +279,7 @@ namespace QualeBex.Core
 				sb.Append($@" 
 									LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@"
 									LEFT JOIN { db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel 
 				");
@@ -325,7 +325,7 @@ namespace QualeBex.Core
 				sb.Append($@" 
 						LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@"
 						LEFT JOIN { db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel 
 				");
@@ -380,7 +380,7 @@ namespace QualeBex.Core
 				sb.Append($@" 
 									LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@"
 									LEFT JOIN { db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel 
 				");
@@ -426,7 +426,7 @@ namespace QualeBex.Core
 				sb.Append($@" 
 						LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@"
 						LEFT JOIN { db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel 
 				");
@@ -481,7 +481,7 @@ namespace QualeBex.Core
 				sb.Append($@" 
 									LEFT JOIN { db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
-			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+			if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
 				sb.Append($@"
 									LEFT JOIN { db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel 
 				");

@@ -24,7 +24,7 @@ namespace QualeBex.Core
                 stringBuilder.Append($" \r\n\t\t\t\t\t\tLEFT JOIN {db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 stringBuilder.Append($@"
 						LEFT JOIN {db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel ");
@@ -74,7 +74,7 @@ namespace QualeBex.Core
 									LEFT JOIN {db.Database}.Verkauf.tAuftragPosition ON tAuftrag.kAuftrag = tAuftragPosition.kAuftrag
 									LEFT JOIN {db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel
 									LEFT JOIN {db.Database}.dbo.tHersteller ON tArtikel.kHersteller = tHersteller.kHersteller");
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 stringBuilder.Append($@"
 								LEFT JOIN {db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel ");
@@ -129,7 +129,7 @@ namespace QualeBex.Core
                 stringBuilder.Append($" \r\n\t\t\t\t\tLEFT JOIN {db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 stringBuilder.Append($@"
 						LEFT JOIN {db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel ");
@@ -181,7 +181,7 @@ namespace QualeBex.Core
                 stringBuilder.Append($" \r\n\t\t\t\t\tLEFT JOIN {db.Database}.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
             }
 
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 stringBuilder.Append($@"
 						LEFT JOIN {db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel ");
@@ -278,7 +278,7 @@ namespace QualeBex.Core
 							LEFT JOIN {db.Database}.dbo.tLieferscheinPos ON tAuftragPosition.kAuftragPosition = tLieferscheinPos.kBestellPos
 							LEFT JOIN {db.Database}.dbo.tWarenLagerAusgang ON tLieferscheinPos.kLieferscheinPos = tWarenLagerAusgang.kLieferscheinPos
 							LEFT JOIN {db.Database}.dbo.tWarenLagerEingang ON tWarenLagerAusgang.kWarenLagerEingang = tWarenLagerEingang.kWarenLagerEingang");
-            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel")) != -1)
+            if (filters.FindIndex(filter => filter.Column.Contains("tliefartikel") && filter.Condition != SQLFILTERCONDITIONS.NULL) != -1)
             {
                 stringBuilder.Append($@"
 							LEFT JOIN {db.Database}.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel ");

@@ -840,7 +840,7 @@ namespace QualeBex.Core
 						LEFT JOIN { db.Database }.Verkauf.tAuftrag ON tAuftragPosition.kAuftrag = tAuftrag.kAuftrag
 						LEFT JOIN { db.Database }.dbo.tArtikel ON tAuftragPosition.kArtikel = tArtikel.kArtikel ");
 
-			if (filters.Exists(f => f.Names("tliefartikel")))
+			if (filters.Exists(f => f.Condition != SQLFILTERCONDITIONS.NULL && f.Names("tliefartikel")))
 			{
 				query.Append($@"
 						LEFT JOIN { db.Database }.dbo.tliefartikel ON tAuftragPosition.kArtikel = tliefartikel.tArtikel_kArtikel ");
