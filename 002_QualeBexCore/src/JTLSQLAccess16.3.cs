@@ -29,7 +29,7 @@ namespace QualeBex.Core
 					(
 						SELECT
 							MONTH(dErstellt) AS 'Month'
-							,COUNT(tAuftrag.kAuftrag) AS 'OrdersCount'
+							,COUNT(DISTINCT tAuftrag.kAuftrag) AS 'OrdersCount'
 						FROM
 							{ db.Database}.Verkauf.tAuftrag ");
 			// Join Optional Tables on Filter parameters
