@@ -429,7 +429,7 @@ namespace QualeBex.Core
 					,OrderValue.RevBrutto AS 'GrossOrdersValue'
 					,OrderValue.RevCanceled AS 'NetCanceledOrdersValue'
 					,OrderValue.RevCanceledBrutto AS 'GrossCanceledOrdersValue'
-					,(OrderValue.Rev - OrderValue.RevCanceled) / (OrdersCount.OrdersCount - ISNULL(CanceledOrdersCount.OrdersCount,0)) AS 'AvgBasket'
+					,(OrderValue.Rev - OrderValue.RevCanceled) / NULLIF(OrdersCount.OrdersCount - ISNULL(CanceledOrdersCount.OrdersCount,0), 0) AS 'AvgBasket'
 					--,OrderValue.kAuftrag
 					,OrderValue.MaxOrder AS 'MaxOrderValue'
 					,OrderValue.MinOrder AS 'MinOrderValue'
