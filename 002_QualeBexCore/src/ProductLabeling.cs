@@ -88,7 +88,7 @@ namespace QualeBex.Core
             foreach (ProductLabelThreshold volThreshold in VolumeThresholds)
             {
                 float initThreshold = (volThreshold.Threshold * InitVolumeSum / 100) / initAvgVolume * nowAvgVolume;
-                VolumeThresholds[i].Threshold = volumeSum / initThreshold;
+                VolumeThresholds[i].Threshold = initThreshold * 100 / volumeSum;
                 i++;
             }
 
@@ -96,7 +96,7 @@ namespace QualeBex.Core
             foreach (ProductLabelThreshold revThreshold in RevenueThresholds)
             {
                 float initThreshold = revThreshold.Threshold * InitProductCount / 100 * nowAvgRevenue;
-                RevenueThresholds[i].Threshold = revenueSum / initThreshold;
+                RevenueThresholds[i].Threshold = initThreshold * 100 / revenueSum;
                 i++;
             }
         }

@@ -156,7 +156,8 @@ namespace QualeBex.Core.Tests
             TopsellerThresholds thresholds = new TopsellerThresholds();
             thresholds.RecalcThresholds(45000, 300000, 8500);
 
-            Assert.DoesNotContain(thresholds.RevenueThresholds, t => float.IsNaN(t.Threshold));
+            Assert.Equal(new[] { 0.5f, 0.2f, 0.1f }, thresholds.RevenueThresholds.Select(t => (float)Math.Round(t.Threshold, 4)));
+            Assert.Equal(new[] { 0.3f, 0.14f, 0.05f }, thresholds.VolumeThresholds.Select(t => (float)Math.Round(t.Threshold, 4)));
         }
 
         /// <summary>
