@@ -325,9 +325,9 @@ namespace QualeBex.Core
                     List<DataColumn> colummns = new List<DataColumn>();
                     foreach (PropertyInfo prop in props)
                     {
-                        // A nullable property type such as int? cannot be a DataColumn type and
-                        // throws here, which the catch reports as a failure.
-                        DataColumn col = new DataColumn(prop.Name, prop.PropertyType);
+                        // A nullable property type such as int? cannot be a DataColumn type, so
+                        // its column takes the underlying type.
+                        DataColumn col = new DataColumn(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
                         colummns.Add(col);
                     }
                     dataTable.Columns.AddRange(colummns.ToArray());
@@ -342,7 +342,7 @@ namespace QualeBex.Core
 
                         // Set Row-Data for every col.
                         foreach (PropertyInfo prop in props)
-                        { dataRow[prop.Name] = prop.GetValue(dataRecord); }
+                        { dataRow[prop.Name] = prop.GetValue(dataRecord) ?? DBNull.Value; }
                         // Add dataRow to dataTable
                         dataTable.Rows.Add(dataRow);
                     }
