@@ -98,8 +98,10 @@ namespace QualeBex.Core
             TargetScore = copy.TargetScore;
             MaxScore = copy.MaxScore;
             InitVolumeSum = copy.InitVolumeSum;
+            InitRevenueSum = copy.InitRevenueSum;
             InitProductCount = copy.InitProductCount;
             UseRelativeThresholds = copy.UseRelativeThresholds;
+            cUseRelativeThresholds = copy.cUseRelativeThresholds;
             ReviewPeriod = copy.ReviewPeriod;
             LabelName = copy.LabelName;
             LongRunnerThreshold = copy.LongRunnerThreshold;
