@@ -492,6 +492,7 @@ namespace QualeBex.Core
         {
             var copy = (RevenueStatisticsCoreFunction)MemberwiseClone();
             copy.Filter = Filter.CreateDeepCopy();
+            copy.Distribution = Distribution.CreateDeepCopy();
 
             return copy;
         }
