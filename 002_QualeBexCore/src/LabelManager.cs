@@ -309,6 +309,7 @@ namespace QualeBex.Core
                         LongRunnerLabeledProduct missedProduct = new LongRunnerLabeledProduct(latest);
                         missedProduct.Labeled = 0;
                         missedProduct.Label = "";
+                        missedProduct.LabelDate = LabelDateFrom;
                         latestSet.Add(missedProduct);
                     }
                 }
