@@ -424,6 +424,15 @@ namespace QualeBex.Core
             // The plain-text password is escaped here, before line 382 encrypts it, because it is
             // placed inside the double-quoted /SAPWD argument. A quote in the password, such as
             // ab"c, becomes ab\"c so the quoted argument stays intact.
+            // A run after an earlier one that failed partway finds the password encrypted
+            // already; it is taken back to plain text first, as AddConnection tells the two apart.
+            try
+            {
+                InstanceConnection.Pass = Helper.Decrypt(InstanceConnection.Pass);
+            }
+            catch (Exception)
+            {
+            }
             var escapedPass = this.InstanceConnection.Pass?.Replace("\"", "\\\"");
             var args = $@"/QUIETSIMPLE=True /ACTION=install  /FEATURES=SQL,Tools  /INSTANCENAME=ECONNECT  /SQLSVCACCOUNT=""NT AUTHORITY\SYSTEM""  /SAPWD=""{escapedPass}"" /SECURITYMODE=SQL  /IAcceptSQLServerLicenseTerms=True";
 
