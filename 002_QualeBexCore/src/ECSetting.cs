@@ -520,6 +520,9 @@ namespace QualeBex.Core
         {
             var copy = (ProductStatisticsCoreFunction)MemberwiseClone();
             copy.Export = Export.CreateDeepCopy();
+            copy.ABCAnalysis = ABCAnalysis.CreateDeepCopy();
+            copy.VariationGroups = VariationGroups.CreateDeepCopy();
+            copy.StockHistory = StockHistory.CreateDeepCopy();
 
             return copy;
         }
