@@ -109,7 +109,7 @@ namespace QualeBex.Core
 											SELECT
 												tRechnung.kRechnung
 												,MONTH(tRechnung.dErstellt) AS 'OrderMonth'
-												,tWarenLagerAusgang.fAnzahl
+												,ISNULL(tWarenLagerAusgang.fAnzahl,tAuftragPosition.fAnzahl) AS 'fAnzahl'
 												,ISNULL( tWarenLagerEingang.fEKEinzel,0) AS 'EKWE'
 												,ISNULL(tliefartikel.fEKNetto,0) AS 'EKSU'
 												,ISNULL(tstandardliefartikel.fEKNetto,0) AS 'EKDFSU'
@@ -180,7 +180,8 @@ namespace QualeBex.Core
             }
 
             // TotalEK clamps a negative chosen price to 0 and treats a missing issue quantity as
-            // 1, then sums quantity times price per invoice month.
+            // the order line's quantity (1 without a line), then sums quantity times price per
+            // invoice month.
             strbQuery.Append(@"
 
 											)CORE
