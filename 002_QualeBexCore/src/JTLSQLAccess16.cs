@@ -60,9 +60,17 @@ namespace QualeBex.Core
 					LEFT JOIN " + db.Database + @".dbo.tBuchungsArt ON tArtikelHistory.kBuchungsart = tBuchungsArt.kBuchungsart
 					LEFT JOIN " + db.Database + @".Verkauf.tAuftragPosition ON tArtikelHistory.kBestellPos = tAuftragPosition.kAuftragPosition
 					LEFT JOIN " + db.Database + @".Verkauf.tAuftrag ON tAuftragPosition.kAuftrag = tAuftrag.kAuftrag
-					LEFT JOIN " + db.Database + @".dbo.tLieferscheinPos ON tAuftragPosition.kAuftragPosition =  tLieferscheinPos.kBestellPos
-					LEFT JOIN " + db.Database + @".dbo.tWarenLagerAusgang ON tLieferscheinPos.kLieferscheinPos = tWarenLagerAusgang.kLieferscheinPos
-					LEFT JOIN " + db.Database + @".dbo.tWarenLagerEingang ON tWarenLagerAusgang.kWarenLagerEingang = tWarenLagerEingang.kWarenLagerEingang
+					LEFT JOIN
+						(
+							SELECT
+								tLieferscheinPos.kBestellPos
+								,SUM(tWarenLagerAusgang.fAnzahl * tWarenLagerEingang.fEKEinzel) / NULLIF(SUM(tWarenLagerAusgang.fAnzahl),0) AS 'fEKEinzel'
+							FROM
+								" + db.Database + @".dbo.tLieferscheinPos
+								JOIN " + db.Database + @".dbo.tWarenLagerAusgang ON tLieferscheinPos.kLieferscheinPos = tWarenLagerAusgang.kLieferscheinPos
+								JOIN " + db.Database + @".dbo.tWarenLagerEingang ON tWarenLagerAusgang.kWarenLagerEingang = tWarenLagerEingang.kWarenLagerEingang
+							GROUP BY tLieferscheinPos.kBestellPos
+						)[tWarenLagerEingang] ON tAuftragPosition.kAuftragPosition = tWarenLagerEingang.kBestellPos
 				WHERE
 					tArtikelHistory.fAnzahl != 0
 					AND tArtikelHistory.kArtikel = @productKey
