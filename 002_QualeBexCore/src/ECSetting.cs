@@ -549,6 +549,7 @@ namespace QualeBex.Core
             var copy = (CustomerStatisticsCoreFunction)MemberwiseClone();
             copy.Export = Export.CreateDeepCopy();
             copy.HealthStatus = HealthStatus.CreateDeepCopy();
+            copy.ABCAnalysis = ABCAnalysis.CreateDeepCopy();
 
             return copy;
         }

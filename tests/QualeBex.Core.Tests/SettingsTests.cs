@@ -109,12 +109,12 @@ namespace QualeBex.Core.Tests
             copy.CustomSQLExporter.Active = copy.RevenueStatistics.Active = copy.ProductStatistics.Active = true;
             copy.CustomerStatistics.Active = copy.ProductLabelManager.Active = true;
             copy.PotentialAnalysis.ProductHistory.Active = copy.PotentialAnalysis.LastOrderDate.Active = true;
-            copy.RevenueStatistics.Distribution.Active = copy.ProductStatistics.StockHistory.Active = true;
+            copy.RevenueStatistics.Distribution.Active = copy.ProductStatistics.StockHistory.Active = copy.CustomerStatistics.ABCAnalysis.Active = true;
 
             Assert.False(original.CustomSQLExporter.Active || original.RevenueStatistics.Active || original.ProductStatistics.Active);
             Assert.False(original.CustomerStatistics.Active || original.ProductLabelManager.Active);
             Assert.False(original.PotentialAnalysis.ProductHistory.Active || original.PotentialAnalysis.LastOrderDate.Active);
-            Assert.False(original.RevenueStatistics.Distribution.Active || original.ProductStatistics.StockHistory.Active);
+            Assert.False(original.RevenueStatistics.Distribution.Active || original.ProductStatistics.StockHistory.Active || original.CustomerStatistics.ABCAnalysis.Active);
         }
     }
 }
