@@ -300,7 +300,7 @@ namespace QualeBex.Core
 					,MAX(Topseller.dLabelDate) AS 'LastTopsellerLabelDate'
 					,SUM(Topseller.DaysLabeledAsTopseller) AS 'DaysLabeledAsTopseller'
 					,DATEDIFF(DAY,DATEADD(MONTH,-@months,@labelDate) , DATEADD(DAY,1,@labelDate)) AS 'ReviewPeriod'
-					,SUM(Topseller.DaysLabeledAsTopseller) * 100 / DATEDIFF(DAY,DATEADD(MONTH,-@months,@labelDate) , DATEADD(DAY,1,@labelDate)) AS 'TopsellerQuote'
+					,SUM(Topseller.DaysLabeledAsTopseller) * 100.0 / DATEDIFF(DAY,DATEADD(MONTH,-@months,@labelDate) , DATEADD(DAY,1,@labelDate)) AS 'TopsellerQuote'
 				FROM
 					(
 						SELECT
