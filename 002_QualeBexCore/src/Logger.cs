@@ -10,7 +10,7 @@ namespace QualeBex.Core
         {
             //Log To Console
             string json = JsonConvert.SerializeObject(value);
-            Console.WriteLine(head, json);
+            Console.WriteLine("{0} {1}", head, json);
 
             DateTime date = DateTime.Now;
             //Log To SQLite
