@@ -440,9 +440,9 @@ USE {0};
 													WHEN PS < RD
 														THEN
 															CASE
-																WHEN RD < FB
-																	THEN RD
-																ELSE PS
+																WHEN RD > FB
+																	THEN FB
+																ELSE RD
 															END
 													ELSE PS
 												END
