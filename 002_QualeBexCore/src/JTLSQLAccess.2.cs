@@ -628,7 +628,7 @@ $@"
 								Core.kArtikel
 								,CASE
 									WHEN PS IS NOT NULL
-										THEN CASE WHEN PS < RD THEN CASE WHEN RD < FB THEN RD ELSE PS END ELSE PS END
+										THEN CASE WHEN PS < RD THEN CASE WHEN RD > FB THEN FB ELSE RD END ELSE PS END
 									ELSE CASE WHEN RD > FB THEN FB ELSE RD END
 								END AS 'CommonReleaseDate'
 							FROM

@@ -376,9 +376,9 @@ namespace QualeBex.Core
 													WHEN PS < RD
 														THEN
 															CASE
-																WHEN RD < FB
-																	THEN RD
-																ELSE PS
+																WHEN RD > FB
+																	THEN FB
+																ELSE RD
 															END
 													ELSE PS
 												END
