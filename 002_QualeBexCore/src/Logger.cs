@@ -21,7 +21,7 @@ namespace QualeBex.Core
         public static void Log(string head, string content, LogLevel level = LogLevel.Warning)
         {
             //Log To Console
-            Console.WriteLine(head, content);
+            Console.WriteLine("{0} {1}", head, content);
 
             DateTime date = DateTime.Now;
             //Log To SQLite
