@@ -237,7 +237,7 @@ namespace QualeBex.Core
 			// database rather than db.Database.
 			sb.Append(@"
 				SELECT
-					Core.kKunde AS 'Key'
+					@kKunde AS 'Key'
 					,SalesMonth AS 'Month'
 					,ISNULL(Orders,0) AS 'OrdersCount'
 				FROM
