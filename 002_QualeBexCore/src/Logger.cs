@@ -39,7 +39,7 @@ namespace QualeBex.Core
 
             DateTime date = DateTime.Now;
 
-            Console.WriteLine(head, e.Message, e.StackTrace);
+            Console.WriteLine("{0} {1} {2}", head, e.Message, e.StackTrace);
             SQLiteDB.Execute("INSERT INTO tErrorLogs (dDate,cHead,cMessage, cStackTrace, cExceptionJson, cLevel,cData) VALUES (@dDate,@cHead,@cMessage, @cStackTrace,@cExceptionJson,@cLevel,@cData)",
                 new { dDate = date, cHead = head, cMessage = e.Message, cStackTrace = e.StackTrace, cExceptionJson = exceptionJson, cLevel = level.ToString(), cData = dataJson }, SQLITEDB.Logs);
         }
