@@ -90,7 +90,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return false;
                 }
             }
@@ -110,7 +110,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Info(ex);
                 }
             }
@@ -132,7 +132,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     // On failure the caller gets a fresh T rather than null, so the Info must be
                     // checked to tell an error from real data.
                     return new Transact<T>(new T(), new Info(ex));
@@ -156,7 +156,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Transact<T>(new T(), new Info(ex));
                 }
             }
@@ -176,7 +176,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Transact<List<T>>(new List<T>(), new Info(ex));
                 }
             }
@@ -193,7 +193,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Transact<List<T>>(new List<T>(), new Info(ex));
                 }
             }
@@ -212,7 +212,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Transact<List<string>>(new List<string>(), new Info(ex));
                 }
             }
@@ -230,7 +230,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Transact<List<T>>(new List<T>(), new Info(ex));
                 }
             }
@@ -247,7 +247,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Transact<List<T>>(new List<T>(), new Info(ex));
                 }
             }
@@ -266,7 +266,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Info(ex);
                 }
             }
@@ -284,7 +284,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Info(ex);
                 }
             }
@@ -355,7 +355,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Info(ex);
                 }
             }

@@ -2046,7 +2046,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return false;
                 }
             }
@@ -2068,7 +2068,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Info(ex);
                 }
             }
@@ -2091,7 +2091,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Transact<T>(new T(), new Info(ex));
                 }
             }
@@ -2112,7 +2112,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Transact<string>("", new Info(ex));
                 }
             }
@@ -2134,7 +2134,7 @@ namespace QualeBex.Core
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message, ex.StackTrace);
+                    Console.WriteLine("{0} {1}", ex.Message, ex.StackTrace);
                     return new Transact<List<T>>(new List<T>(), new Info(ex));
                 }
             }
