@@ -16,8 +16,9 @@ namespace QualeBex.Core
 		{
 			
 			StringBuilder sb = new StringBuilder();
-			// Returns and credits are summed per order and article before they are joined, so an
-			// article with several return or credit lines in one order keeps one row per position.
+			// Returns and credits are summed per order and article, with the credit price weighted
+			// by quantity, before they are joined, so an article with several return or credit
+			// lines in one order keeps one row per position.
 			sb.Append(
 				@"
 				WITH 
@@ -40,7 +41,7 @@ namespace QualeBex.Core
 								tBestellung.kBestellung
 								,tGutschriftPos.tArtikel_kArtikel AS 'kArtikel'
 								,SUM(tGutschriftPos.nAnzahl) AS 'nAnzahl'
-								,SUM(tGutschriftPos.nAnzahl * tGutschriftPos.fVKNetto) AS 'CreditValue'
+								,SUM(tGutschriftPos.nAnzahl * tGutschriftPos.fVKNetto) / NULLIF(SUM(tGutschriftPos.nAnzahl), 0) AS 'fVKNetto'
 							FROM
 								"+db.Database+@".dbo.tGutschriftPos
 								LEFT JOIN "+db.Database+@".dbo.tgutschrift ON tGutschriftPos.tGutschrift_kGutschrift = tgutschrift.kGutschrift
@@ -61,7 +62,7 @@ namespace QualeBex.Core
 								,tbestellpos.nAnzahl
 								,ISNULL(RetPos.fAnzahl,0) AS 'fAnzahl'
 								,ISNULL(CreditPos.nAnzahl,0) AS 'CreditCount'
-								,ISNULL(CreditPos.CreditValue,0) AS 'CreditNetto'
+								,ISNULL(CreditPos.fVKNetto,0) AS 'CreditNetto'
 							FROM
 								"+db.Database+@".dbo.tbestellpos
 								LEFT JOIN "+db.Database+@".dbo.tBestellung ON tbestellpos.tBestellung_kBestellung = tBestellung.kBestellung
@@ -129,7 +130,7 @@ namespace QualeBex.Core
 										,SUM(OrderPos.nAnzahl) AS 'QtySum'
 										,SUM(OrderPos.fAnzahl) AS 'RetQtySum'
 										,SUM(OrderPos.CreditCount) AS 'CreditCount'
-										,SUM(OrderPos.CreditNetto) AS 'CreditValue'
+										,SUM(OrderPos.CreditCount * OrderPos.CreditNetto) AS 'CreditValue'
 					
 									FROM
 										OrderPos
