@@ -92,9 +92,7 @@ namespace QualeBex.Core
         {
             RadWindow win = new RadWindow();
             win.Content = "Interne Datenbanken wirklich löschen? Betroffen sind nur programminterne Datenbanken. Der Vorgang kann nicht rückgängig gemacht werden. Sie müssen die Datenbanken neu Installieren und alle Einstellungen neu setzen.";
-            string appDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-
-            string dbFolderPath = Path.Combine(appDataPath, "Northwind Studio", System.Windows.Forms.Application.ProductName, "Databases");
+            string dbFolderPath = APPPATH.GetDbPath();
 
 
             if (Directory.Exists(dbFolderPath) && System.Windows.Forms.MessageBox.Show((string)win.Content, "Interne Datenbanken löschen?", System.Windows.Forms.MessageBoxButtons.OKCancel) == System.Windows.Forms.DialogResult.OK)
@@ -112,9 +110,7 @@ namespace QualeBex.Core
         public void DeleteDatabases2()        {
             RadWindow win = new RadWindow();
             win.Content = "Interne Datenbanken wirklich löschen? Betroffen sind nur programminterne Datenbanken. Der Vorgang kann nicht rückgängig gemacht werden. Sie müssen die Datenbanken neu Installieren und alle Einstellungen neu setzen.";
-            string appDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-
-            string dbFolderPath = Path.Combine(appDataPath, "Northwind Studio", System.Windows.Forms.Application.ProductName, "Databases");
+            string dbFolderPath = APPPATH.GetDbPath();
 
             if (Directory.Exists(dbFolderPath))
             {
