@@ -25,7 +25,7 @@ namespace QualeBex
             ViewModel.MySalesPerDayGridView = this.SalesPerDayGridView;
             ViewModel.MySalesPerMonthGridView = this.SalesPerMonthGridView;
             ViewModel.MyProductHistoryGridView = this.ProductHistoryGridView;
-            ViewModel.SalesChart = this.test;
+            ViewModel.SalesChart = this.SalesChart;
             ViewModel.MyRadDocking = this.MyRadDocking;
 
             this.Loaded += PotentialAnalysisPage_Loaded;

@@ -25,7 +25,7 @@ namespace QualeBex
             ViewModel.MyRadDocking = MyRadDocking;
             ViewModel.MyRevGridView = RevGridView;
             ViewModel.MySalesGridView = SalesGridView;
-            ViewModel.SalesChart = test;
+            ViewModel.SalesChart = SalesChart;
             ViewModel.RevenueChart = UmsatzPalette;
             ViewModel.ProductGroupDoughnut = ProductGroupDoughnut;
             ViewModel.ManufacturerDoughnut = ManufacturerDoughnut;
