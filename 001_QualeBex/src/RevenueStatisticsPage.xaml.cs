@@ -26,7 +26,7 @@ namespace QualeBex
             ViewModel.MyRevGridView = RevGridView;
             ViewModel.MySalesGridView = SalesGridView;
             ViewModel.SalesChart = SalesChart;
-            ViewModel.RevenueChart = UmsatzPalette;
+            ViewModel.RevenueChart = RevenueChart;
             ViewModel.ProductGroupDoughnut = ProductGroupDoughnut;
             ViewModel.ManufacturerDoughnut = ManufacturerDoughnut;
             ViewModel.ShopDoughnut = ShopDoughnut;
