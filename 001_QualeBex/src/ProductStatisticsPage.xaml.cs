@@ -31,7 +31,7 @@ namespace QualeBex
             ViewModel.ComboBox3 = ComboBox3;
             ViewModel.ProductHistoryChart = productHistoryChart;
             ViewModel.QtyClassDoughnut = QtyClassDoughnut;
-            ViewModel.RevenueClassDoughnut = ProductGroupDoughnut;
+            ViewModel.RevenueClassDoughnut = RevenueClassDoughnut;
 
             ViewModel.MyRadDocking = MyRadDocking;
 
