@@ -14,20 +14,12 @@ namespace QualeBex
             // default branch, which also returns the JTLVERSION list.
             if (Enum.TryParse((string)value, out SQLCONTYPES result))
             {
-                var test = Enum.Parse(typeof(SQLCONTYPES), (string)value);
-                if (test is SQLCONTYPES)
+                switch (result)
                 {
-                    switch ((SQLCONTYPES)test)
-                    {
-                        case SQLCONTYPES.JTL: { return Enum.GetValues(typeof(JTLVERSION)); }
-                        case SQLCONTYPES.Custom: { return Enum.GetValues(typeof(CUSTOMVERSION)); }
-                        case SQLCONTYPES.eConnect: { return Enum.GetValues(typeof(ECONNECTDBVERSION)); }
-                        default: { return Enum.GetValues(typeof(JTLVERSION)); }
-                    }
-                }
-                else
-                {
-                    return Enum.GetValues(typeof(JTLVERSION));
+                    case SQLCONTYPES.JTL: { return Enum.GetValues(typeof(JTLVERSION)); }
+                    case SQLCONTYPES.Custom: { return Enum.GetValues(typeof(CUSTOMVERSION)); }
+                    case SQLCONTYPES.eConnect: { return Enum.GetValues(typeof(ECONNECTDBVERSION)); }
+                    default: { return Enum.GetValues(typeof(JTLVERSION)); }
                 }
             }
             else

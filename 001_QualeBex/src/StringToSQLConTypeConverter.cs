@@ -14,7 +14,7 @@ namespace QualeBex
             if (Enum.TryParse((string)value,out SQLCONTYPES result))
             {
 
-                return Enum.Parse(typeof(SQLCONTYPES), (string)value);
+                return result;
             }
             else
             {

@@ -18,53 +18,45 @@ namespace QualeBex
             // type string falls back to JTLVERSION.v14xx.
             if(Enum.TryParse((string)value[0], out SQLCONTYPES result))
             {
-                var sqlType = Enum.Parse(typeof(SQLCONTYPES), (string)value[0]);
-                if (sqlType is SQLCONTYPES)
+                switch (result)
                 {
-                    switch ((SQLCONTYPES)sqlType)
-                    {
-                        case SQLCONTYPES.JTL: 
+                    case SQLCONTYPES.JTL: 
+                        {
+                            // A null or unknown version string gives the default version of that
+                            // type's enum instead of an exception. A value that is not a
+                            // string throws on the cast.
+                            if (Enum.TryParse((string)value[1], out JTLVERSION version))
                             {
-                                // A null or unknown version string gives the default version of that
-                                // type's enum instead of an exception. A value that is not a
-                                // string throws on the cast.
-                                if (Enum.TryParse((string)value[1], out JTLVERSION result2))
-                                {
-                                    return Enum.Parse(typeof(JTLVERSION), (string)value[1]);
-                                }
-                                else
-                                {
-                                    return JTLVERSION.v14xx;
-                                }
+                                return version;
                             }
-                        case SQLCONTYPES.Custom:
+                            else
                             {
-                                if (Enum.TryParse((string)value[1], out CUSTOMVERSION result2))
-                                {
-                                    return Enum.Parse(typeof(CUSTOMVERSION), (string)value[1]);
-                                }
-                                else
-                                {
-                                    return CUSTOMVERSION.vXXX;
-                                }
+                                return JTLVERSION.v14xx;
                             }
-                        case SQLCONTYPES.eConnect:
+                        }
+                    case SQLCONTYPES.Custom:
+                        {
+                            if (Enum.TryParse((string)value[1], out CUSTOMVERSION version))
                             {
-                                if (Enum.TryParse((string)value[1], out ECONNECTDBVERSION result2))
-                                {
-                                    return Enum.Parse(typeof(ECONNECTDBVERSION), (string)value[1]);
-                                }
-                                else
-                                {
-                                    return ECONNECTDBVERSION.v100;
-                                }
+                                return version;
                             }
-                        default: { return JTLVERSION.v14xx; };
-                    }
-                }
-                else
-                {
-                    return JTLVERSION.v14xx;
+                            else
+                            {
+                                return CUSTOMVERSION.vXXX;
+                            }
+                        }
+                    case SQLCONTYPES.eConnect:
+                        {
+                            if (Enum.TryParse((string)value[1], out ECONNECTDBVERSION version))
+                            {
+                                return version;
+                            }
+                            else
+                            {
+                                return ECONNECTDBVERSION.v100;
+                            }
+                        }
+                    default: { return JTLVERSION.v14xx; };
                 }
             }
             else
