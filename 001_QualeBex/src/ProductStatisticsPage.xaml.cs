@@ -26,9 +26,9 @@ namespace QualeBex
             this.InitializeComponent();
 
             ViewModel.MyResultGridView = ResultGridView;
-            ViewModel.ComboBox1 = ComboBox1;
-            ViewModel.ComboBox2 = ComboBox2;
-            ViewModel.ComboBox3 = ComboBox3;
+            ViewModel.VarGroup1ComboBox = VarGroup1ComboBox;
+            ViewModel.VarGroup2ComboBox = VarGroup2ComboBox;
+            ViewModel.VarGroup3ComboBox = VarGroup3ComboBox;
             ViewModel.ProductHistoryChart = productHistoryChart;
             ViewModel.QtyClassDoughnut = QtyClassDoughnut;
             ViewModel.RevenueClassDoughnut = RevenueClassDoughnut;

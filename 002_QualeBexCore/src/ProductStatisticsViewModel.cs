@@ -29,9 +29,9 @@ namespace QualeBex.Core
 
         // Controls in object fields, as in AnalysisViewModel, so the view model loads without WPF.
         private object _myResultGridView;
-        private object _comboBox1;
-        private object _comboBox2;
-        private object _comboBox3;
+        private object _varGroup1ComboBox;
+        private object _varGroup2ComboBox;
+        private object _varGroup3ComboBox;
         private object _productHistoryChart;
         private object _qtyClassDoughnut;
         private object _revenueClassDoughnut;
@@ -52,9 +52,9 @@ namespace QualeBex.Core
             }
         }
 
-        public RadComboBox ComboBox1 { get { return (RadComboBox)_comboBox1; } set { _comboBox1 = value; } }
-        public RadComboBox ComboBox2 { get { return (RadComboBox)_comboBox2; } set { _comboBox2 = value; } }
-        public RadComboBox ComboBox3 { get { return (RadComboBox)_comboBox3; } set { _comboBox3 = value; } }
+        public RadComboBox VarGroup1ComboBox { get { return (RadComboBox)_varGroup1ComboBox; } set { _varGroup1ComboBox = value; } }
+        public RadComboBox VarGroup2ComboBox { get { return (RadComboBox)_varGroup2ComboBox; } set { _varGroup2ComboBox = value; } }
+        public RadComboBox VarGroup3ComboBox { get { return (RadComboBox)_varGroup3ComboBox; } set { _varGroup3ComboBox = value; } }
 
         public RadCartesianChart ProductHistoryChart { get { return (RadCartesianChart)_productHistoryChart; } set { _productHistoryChart = value; } }
         public DoughnutSeries QtyClassDoughnut { get { return (DoughnutSeries)_qtyClassDoughnut; } set { _qtyClassDoughnut = value; } }
@@ -149,11 +149,11 @@ namespace QualeBex.Core
             if (variationGroups && VariationNames == null)
             {
                 VariationNames = (await JTLSQLAccess.GetAllVariationNames(SelectedSQLConnection)).Data ?? new List<string>();
-                if (_comboBox1 != null)
+                if (_varGroup1ComboBox != null)
                 {
                     Dispatch(() =>
                     {
-                        foreach (RadComboBox box in new[] { ComboBox1, ComboBox2, ComboBox3 })
+                        foreach (RadComboBox box in new[] { VarGroup1ComboBox, VarGroup2ComboBox, VarGroup3ComboBox })
                         {
                             box.ItemsSource = VariationNames;
                         }
