@@ -24,7 +24,7 @@ namespace QualeBex
         {
             this.InitializeComponent();
 
-            ViewModel.GridView = RadGridView;
+            ViewModel.TopsellerGridView = TopsellerGridView;
             ViewModel.LongrunnerGridView = LongrunnerGridView;
             ViewModel.MyRadDocking = MyRadDocking;
 

@@ -20,10 +20,10 @@ namespace QualeBex.Core
         private const int SQLConnectionType = 1;
 
         // Controls are kept in object fields, so the view model also loads where WPF is missing.
-        private object _gridView;
+        private object _topsellerGridView;
         private object _longrunnerGridView;
 
-        public RadGridView GridView { get { return (RadGridView)_gridView; } set { _gridView = value; } }
+        public RadGridView TopsellerGridView { get { return (RadGridView)_topsellerGridView; } set { _topsellerGridView = value; } }
 
         public RadGridView LongrunnerGridView { get { return (RadGridView)_longrunnerGridView; } set { _longrunnerGridView = value; } }
 
@@ -115,7 +115,7 @@ namespace QualeBex.Core
             UpdateCommand = new RelayCommand(async () => await Update());
             ImportCommand = new RelayCommand(async () => await Import());
             SettingsCommand = new RelayCommand(async () => await OpenSettings());
-            ExportCommand = new RelayCommand(() => Export(GridView, Setting.ProductLabelManager.Export));
+            ExportCommand = new RelayCommand(() => Export(TopsellerGridView, Setting.ProductLabelManager.Export));
             ExportLongrunnerCommand = new RelayCommand(() => Export(LongrunnerGridView, Setting.ProductLabelManager.Export));
         }
 
@@ -175,7 +175,7 @@ namespace QualeBex.Core
                     }
                     Longrunners = (v16 ? await JTLSQLAccess16.GetLatestLongrunnerLabels(db) : await JTLSQLAccess.GetLatestLongrunnerLabels(db)).Data ?? new List<LongRunnerLabeledProduct>();
                 }
-                if (_gridView != null || _longrunnerGridView != null)
+                if (_topsellerGridView != null || _longrunnerGridView != null)
                 {
                     Dispatch(FillGrids);
                 }
@@ -200,7 +200,7 @@ namespace QualeBex.Core
 
         private void FillGrids()
         {
-            if (GridView != null) GridView.ItemsSource = Topsellers;
+            if (TopsellerGridView != null) TopsellerGridView.ItemsSource = Topsellers;
             if (LongrunnerGridView != null) LongrunnerGridView.ItemsSource = Longrunners;
         }
 
