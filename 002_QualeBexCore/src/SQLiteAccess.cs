@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.SQLite;
 using System.Linq;
 using System.Text;
-using System.Windows.Forms;
 using Dapper;
 
 namespace QualeBex.Core
@@ -375,11 +374,7 @@ namespace QualeBex.Core
 
             // The files are copied from this folder, so it must be the same folder the connection
             // strings point at.
-            var path = System.IO.Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                    "Northwind Studio",
-                        Application.ProductName,
-                            "Databases");
+            var path = APPPATH.GetDbPath();
 
             // Every database in SQLITEDB is copied before any step runs, not only Base, because
             // updateTo131 also writes to Persistence. The Backup subfolder must already exist,
