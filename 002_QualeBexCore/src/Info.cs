@@ -58,14 +58,12 @@ namespace QualeBex.Core
 
         public TextBlock GetErrorTextBlock(int width = 400)
         {
-            TextBlock ausgabe = new TextBlock()
+            return new TextBlock()
             {
                 TextWrapping = TextWrapping.Wrap,
                 Text = ErrorMessage,
                 Width = width
             };
-
-            return ausgabe;
         }
     }
 }
