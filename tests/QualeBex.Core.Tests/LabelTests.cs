@@ -10,7 +10,7 @@ using Xunit;
 namespace QualeBex.Core.Tests
 {
     /// <summary>
-    /// Product labels (J12): label settings per connection, the labels LabelManager's thresholds
+    /// Product labels: label settings per connection, the labels LabelManager's thresholds
     /// give on rows of the SQL Server stand-in and their way into the history, and the import
     /// through the JTL-Ameise stand-in.
     /// </summary>
