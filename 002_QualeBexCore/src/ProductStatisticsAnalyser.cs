@@ -30,13 +30,13 @@ namespace QualeBex.Core
                 // threshold and become A.
                 statistics = statistics.OrderByDescending(p => p.Revenue).ToList();
                 double percent = 0;
-                double sum1 = statistics.Sum(p => p.Revenue);
+                double revenueTotal = statistics.Sum(p => p.Revenue);
                 foreach (var product in statistics)
                 {
                     // A zero revenue total yields NaN or infinity, so every product drops to C.
                     // Example: revenues 70, 20, 10 with thresholds 80 and 95 give A, C, C, because
                     // the running share reaches 90 on the second product.
-                    percent += (product.Revenue * 100) / sum1;
+                    percent += (product.Revenue * 100) / revenueTotal;
 
                     if (percent < settings.RevClassThreshold1)
                     {
@@ -54,10 +54,10 @@ namespace QualeBex.Core
                 // The returned list ends up ordered by quantity sold, the last key used.
                 statistics = statistics.OrderByDescending(p => p.SoldSum).ToList();
                 percent = 0;
-                double sum2 = statistics.Sum(p => p.SoldSum);
+                double soldTotal = statistics.Sum(p => p.SoldSum);
                 foreach (var product in statistics)
                 {
-                    percent += (product.SoldSum * 100) / sum2;
+                    percent += (product.SoldSum * 100) / soldTotal;
 
                     if (percent < settings.SoldClassThreshold1)
                     {
