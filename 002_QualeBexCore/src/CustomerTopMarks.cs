@@ -16,13 +16,13 @@ namespace QualeBex.Core
 			AvgOrders = (double)(res.Sum(r => r.OrdersCount)) / res.Count;
 
 			HighestRevenueLessCredit = res.Max<CustomerStatistic>(r => r.RevenueLessCredit);
-			AvgRevenueLessCredit = (double)(res.Sum(r => r.RevenueLessCredit)) / res.Count;
+			AvgRevenueLessCredit = res.Sum(r => r.RevenueLessCredit) / res.Count;
 
 			HighestRevenue = res.Max<CustomerStatistic>(r => r.RevenueSum);
-			AvgRevenue = (double)(res.Sum(r => r.RevenueSum)) / res.Count;
+			AvgRevenue = res.Sum(r => r.RevenueSum) / res.Count;
 
 			HighestCreditValue = res.Max<CustomerStatistic>(r => r.CreditValue);
-			AvgCreditValue = (double)(res.Sum(r => r.CreditValue)) / res.Count;
+			AvgCreditValue = res.Sum(r => r.CreditValue) / res.Count;
 
 			HighestCreditCount = res.Max<CustomerStatistic>(r => r.CreditCount);
 			AvgCreditCount = (double)(res.Sum(r => r.CreditCount)) / res.Count;

@@ -395,7 +395,7 @@ namespace QualeBex.Core
             long ms = epoch.ToUnixTimeMilliseconds();
             // The file name is the current Unix time in milliseconds. Two imports in the same
             // millisecond would use the same path.
-            string path = (string)string.Format("{0}\\{1}.csv", APPPATH.GetTempImportPath(), ms);
+            string path = string.Format("{0}\\{1}.csv", APPPATH.GetTempImportPath(), ms);
             // The CSV is semicolon separated, and the file must exist before the import is
             // started.
             CSVHandler.WriteDataCSV(path, labels, false, ';', null);

@@ -279,7 +279,7 @@ namespace QualeBex.Core
                 DateTime toDate = DateTime.Now;
                 // TimeSpan.Days truncates toward zero, so for example 0.9 days counts as 0, which
                 // is urgent.
-                row.DaysToLatestOrderDate = (int)(row.LatestOrderDate - toDate).Days;
+                row.DaysToLatestOrderDate = (row.LatestOrderDate - toDate).Days;
                 if (row.DaysToLatestOrderDate <= 0)
                 {
                     row.OrderPriority = "urgent";
