@@ -391,8 +391,8 @@ namespace QualeBex.Core
 
         private static async Task<Info> ImportLabelAttributes(List<JTLProductAttribute> labels, AmeiseTemplate template, SQLConnectionModel sql)
         {
-            var epoch = DateTimeOffset.UtcNow;
-            long ms = epoch.ToUnixTimeMilliseconds();
+            var now = DateTimeOffset.UtcNow;
+            long ms = now.ToUnixTimeMilliseconds();
             // The file name is the current Unix time in milliseconds. Two imports in the same
             // millisecond would use the same path.
             string path = string.Format("{0}\\{1}.csv", APPPATH.GetTempImportPath(), ms);
