@@ -118,10 +118,7 @@ namespace QualeBex.Core
 				ORDER BY OrdersCore.Month
 				");
 
-            var offset = new { year };
-
-
-            return await SQLAccess.GetAllByDataAsync<YearSalesStatistics, object>(builder.ToString(), offset, db);
+            return await SQLAccess.GetAllByDataAsync<YearSalesStatistics, object>(builder.ToString(), new { year }, db);
         }
 
 
@@ -231,10 +228,7 @@ namespace QualeBex.Core
 				
 				");
 
-            var offset = new { level, year };
-
-
-            return await SQLAccess.GetAllByDataAsync<GroupedDistribution, object>(builder.ToString(), offset, db);
+            return await SQLAccess.GetAllByDataAsync<GroupedDistribution, object>(builder.ToString(), new { level, year }, db);
         }
 
         public static async Task<Transact<List<GroupedDistribution>>> GetCompanyDistributionsByYear(SQLConnectionModel db, int year, double level, List<SQLFilter> filters)
@@ -348,10 +342,7 @@ namespace QualeBex.Core
 				
 				");
 
-            var offset = new { level, year };
-
-
-            return await SQLAccess.GetAllByDataAsync<GroupedDistribution, object>(builder.ToString(), offset, db);
+            return await SQLAccess.GetAllByDataAsync<GroupedDistribution, object>(builder.ToString(), new { level, year }, db);
         }
 
         public static async Task<Transact<List<GroupedDistribution>>> GetPlatformDistributionsByYear(SQLConnectionModel db, int year, double level, List<SQLFilter> filters)
@@ -465,10 +456,7 @@ namespace QualeBex.Core
 				
 				");
 
-            var offset = new { level, year };
-
-
-            return await SQLAccess.GetAllByDataAsync<GroupedDistribution, object>(builder.ToString(), offset, db);
+            return await SQLAccess.GetAllByDataAsync<GroupedDistribution, object>(builder.ToString(), new { level, year }, db);
         }
 
      
