@@ -206,9 +206,7 @@ namespace QualeBex.Core
 		public static async Task<Info> DeleteAllTopsellerLabels(SQLConnectionModel db)
 		{
 			// This removes every row and keeps the table. The identity counter is not reset.
-			var stmt = @"DELETE FROM " + QuoteDatabaseName(db.Database) + ".dbo.tTORMELINTopsellerHistory";
-			
-			return await ExecuteAsync(stmt, db);
+			return await ExecuteAsync(@"DELETE FROM " + QuoteDatabaseName(db.Database) + ".dbo.tTORMELINTopsellerHistory", db);
 		}
 
 		/// <summary>
@@ -412,9 +410,7 @@ namespace QualeBex.Core
 		/// <returns>Task<Info>></returns>
 		public static async Task<Info> DeleteAllLongrunnerLabels(SQLConnectionModel db)
 		{
-			var stmt = @"DELETE FROM " + QuoteDatabaseName(db.Database) + ".dbo.tTORMELINLongrunnerHistory";
-
-			return await ExecuteAsync(stmt, db);
+			return await ExecuteAsync(@"DELETE FROM " + QuoteDatabaseName(db.Database) + ".dbo.tTORMELINLongrunnerHistory", db);
 		}
 
 		/// <summary>
