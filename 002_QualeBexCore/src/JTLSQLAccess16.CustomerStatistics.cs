@@ -277,7 +277,7 @@ USE {0};
             // the inner LEFT JOIN into an inner one, so only months that actually have orders in
             // that year come from the subquery. YEAR() on the column rules out an index seek on
             // dErstellt.
-            sb.Append(String.Format(@"
+            sb.Append(@"
 				SELECT
 					Core.kKunde AS 'Key'
 					,SalesMonth AS 'Month'
@@ -302,7 +302,7 @@ USE {0};
 						)[Core] ON SalesMonth = Core.Month
 				ORDER BY 
 					SalesMonth
-			"));
+			");
 
             // The query names no database and relies on the connection's default catalog, unlike
             // the other queries here, which prefix every table with db.Database.
