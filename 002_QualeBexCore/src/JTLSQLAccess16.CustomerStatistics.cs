@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
-using System.Net.Sockets;
 
 using System.Data.SqlClient;
 using Dapper;
