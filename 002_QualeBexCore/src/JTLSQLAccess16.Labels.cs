@@ -289,8 +289,8 @@ namespace QualeBex.Core
 
             StringBuilder stmt = new StringBuilder();
             // ReviewPeriod counts both end days. If the start lies 91 days before labelDate, the
-            // DATEDIFF to labelDate + 1 gives 92. TopsellerQuote is SUM * 100 / ReviewPeriod on
-            // integer operands, so it is truncated: 46 days of 92 gives 50, and 45 of 92 gives 48.
+            // DATEDIFF to labelDate + 1 gives 92. TopsellerQuote is SUM * 100.0 / ReviewPeriod in
+            // decimals, so a fraction is kept: 46 days of 92 gives 50, and 45 of 92 gives 48.91.
             stmt.Append(@"
 				SELECT
 					Topseller.kArtikel AS 'Key'
