@@ -310,7 +310,7 @@ namespace QualeBex.Core
 					AND tbestellpos.tArtikel_kArtikel != 0
 				GROUP BY Products.InitProductCount");
 
-			return await GetSingleByDataAsnyc<TopsellerInitialValues, dynamic>(sb.ToString(), new {labelDate = labelDate,lastDays = lastDays},db);
+			return await GetSingleByDataAsync<TopsellerInitialValues, dynamic>(sb.ToString(), new {labelDate = labelDate,lastDays = lastDays},db);
 		}
 
 		/// <summary>

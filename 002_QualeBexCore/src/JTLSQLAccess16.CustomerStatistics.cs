@@ -364,7 +364,7 @@ USE {0};
 
             // Only labelDate and lastDays are bound as parameters. The database name is placed
             // into the SQL text itself.
-            return await GetSingleByDataAsnyc<TopsellerInitialValues, dynamic>(
+            return await GetSingleByDataAsync<TopsellerInitialValues, dynamic>(
                 sb.ToString()
                 , new { labelDate, lastDays }
                 , db);

@@ -140,7 +140,7 @@ namespace QualeBex.Core
             }
         }
 
-        protected static async Task<Transact<T>> GetSingleByDataAsnyc<T, R>(string query, R data, SQLConnectionModel db) where T : new()
+        protected static async Task<Transact<T>> GetSingleByDataAsync<T, R>(string query, R data, SQLConnectionModel db) where T : new()
         {
             using (IDbConnection dbconnection = new SqlConnection(Helper.GetSQLString(db)))
             {
