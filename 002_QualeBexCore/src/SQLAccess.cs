@@ -322,15 +322,15 @@ namespace QualeBex.Core
                     PropertyInfo[] props = firstData.GetType().GetProperties();
 
                     // Create Col
-                    List<DataColumn> colummns = new List<DataColumn>();
+                    List<DataColumn> columns = new List<DataColumn>();
                     foreach (PropertyInfo prop in props)
                     {
                         // A nullable property type such as int? cannot be a DataColumn type, so
                         // its column takes the underlying type.
                         DataColumn col = new DataColumn(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
-                        colummns.Add(col);
+                        columns.Add(col);
                     }
-                    dataTable.Columns.AddRange(colummns.ToArray());
+                    dataTable.Columns.AddRange(columns.ToArray());
 
                     // Add Data to Col's
                     // Create DataRow.NewRow()
