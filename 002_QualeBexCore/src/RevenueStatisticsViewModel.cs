@@ -109,7 +109,7 @@ namespace QualeBex.Core
                 : await JTLSQLAccess.GetRevenuesAndOrdersStatisticsByYear(db, Year, filters)));
             if (jtl16)
             {
-                YearRevenues = YearRevenueStatistics.CalcYearSalesStatistics(
+                YearRevenues = YearRevenueStatistics.CalcYearRevenueStatistics(
                     Rows(await JTLSQLAccess16.GetYearRevenues(db, Year, filters)),
                     Rows(await JTLSQLAccess16.GetYearCosts(db, Year, costs.FallbackFactor, costs.PlausibilityFactor, filters)),
                     Rows(await JTLSQLAccess16.GetYearRetoures(db, Year, filters)));

@@ -60,7 +60,7 @@ namespace QualeBex.Core
         /// padding loop never reaches its month. costs and retoures are matched by Month, in any
         /// order; a month missing from them counts as zero.
         /// </summary>
-        public static List<YearRevenueStatistics> CalcYearSalesStatistics(List<MonthRevenueSum> revenues, List<MonthCostSum> costs, List<MonthRetoureSum> retoures)
+        public static List<YearRevenueStatistics> CalcYearRevenueStatistics(List<MonthRevenueSum> revenues, List<MonthCostSum> costs, List<MonthRetoureSum> retoures)
         {
             List<YearRevenueStatistics> result = new List<YearRevenueStatistics>();
             int monthIndex = 0;

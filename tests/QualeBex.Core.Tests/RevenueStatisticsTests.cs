@@ -48,9 +48,9 @@ namespace QualeBex.Core.Tests
         }
 
         [Fact]
-        public void CalcYearSalesStatisticsGivesEachMonthItsOwnCostsAndReturnsAndCarriesTotalsOverAnEmptyMonth()
+        public void CalcYearRevenueStatisticsGivesEachMonthItsOwnCostsAndReturnsAndCarriesTotalsOverAnEmptyMonth()
         {
-            List<YearRevenueStatistics> rows = YearRevenueStatistics.CalcYearSalesStatistics(
+            List<YearRevenueStatistics> rows = YearRevenueStatistics.CalcYearRevenueStatistics(
                 new List<MonthRevenueSum> { new MonthRevenueSum { Month = 1, Revenue = 100 }, new MonthRevenueSum { Month = 2, Revenue = 200 }, new MonthRevenueSum { Month = 4, Revenue = 400 } },
                 new List<MonthCostSum> { new MonthCostSum { Month = 4, Cost = 40 }, new MonthCostSum { Month = 1, Cost = 10 } },
                 new List<MonthRetoureSum> { new MonthRetoureSum { Month = 2, RetouredValue = 2 }, new MonthRetoureSum { Month = 4, RetouredValue = 4 }, new MonthRetoureSum { Month = 1, RetouredValue = 1 } });
