@@ -9,7 +9,7 @@ using TORMELIN.Core;
 namespace QualeBex.Core
 {
     /// <summary>
-    /// Product label manager (J12): the label settings of the selected JTL connection, top-seller
+    /// Product label manager: the label settings of the selected JTL connection, top-seller
     /// and long-runner labels calculated by LabelManager and kept in the history tables of the JTL
     /// database, and their import into JTL through JTL-Ameise.
     /// </summary>
