@@ -444,7 +444,7 @@ namespace QualeBex.Core
             var vendorFolder = Path.Combine(applicationData, "Northwind Studio");
             var vendorApp = Path.Combine(vendorFolder, Application.ProductName);
 
-            var logDir = Path.Combine(vendorApp, "PersistenceManager");
+            var persistenceDir = Path.Combine(vendorApp, "PersistenceManager");
 
             var databaseDir = Path.Combine(vendorApp, "Databases");
             var backupDir = Path.Combine(databaseDir, "Backup");
@@ -452,7 +452,7 @@ namespace QualeBex.Core
             var tempDir = Path.Combine(vendorApp, "temp");
             var importDir = Path.Combine(tempDir, "imports");
 
-            var logDir2 = Path.Combine(vendorApp, "log");
+            var logDir = Path.Combine(vendorApp, "log");
 
             if (!Directory.Exists(vendorFolder))
             {
@@ -462,9 +462,9 @@ namespace QualeBex.Core
             {
                 Directory.CreateDirectory(vendorApp);
             }
-            if (!Directory.Exists(logDir))
+            if (!Directory.Exists(persistenceDir))
             {
-                Directory.CreateDirectory(logDir);
+                Directory.CreateDirectory(persistenceDir);
             }
             if (!Directory.Exists(databaseDir))
             {
@@ -484,9 +484,9 @@ namespace QualeBex.Core
                 Directory.CreateDirectory(Path.Combine(importDir, "failed"));
             }
 
-            if (!Directory.Exists(logDir2))
+            if (!Directory.Exists(logDir))
             {
-                Directory.CreateDirectory(logDir2);
+                Directory.CreateDirectory(logDir);
             }
             if (!Directory.Exists(backupDir))
             {
