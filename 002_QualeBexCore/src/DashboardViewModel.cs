@@ -107,7 +107,7 @@ namespace QualeBex.Core
         /// Same deletion as DeleteDatabases but without the question and the alert, so
         /// ReinstallDataBases can show a single message at the end.
         /// </summary>
-        public void DeleteDatabases2()        {
+        public void DeleteDatabasesWithoutAsking()        {
             RadWindow win = new RadWindow();
             win.Content = "Interne Datenbanken wirklich löschen? Betroffen sind nur programminterne Datenbanken. Der Vorgang kann nicht rückgängig gemacht werden. Sie müssen die Datenbanken neu Installieren und alle Einstellungen neu setzen.";
             string dbFolderPath = APPPATH.GetDbPath();
@@ -125,7 +125,7 @@ namespace QualeBex.Core
         /// </summary>
         public void ReinstallDataBases()
         {
-            this.DeleteDatabases2();
+            this.DeleteDatabasesWithoutAsking();
 
             string appDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
             string vendorPath = Path.Combine(appDataPath, "Northwind Studio");
