@@ -489,8 +489,8 @@ namespace QualeBex.Core
                         // The history tables are created inside eConnectDB, and the connection
                         // saved below also points there.
                         InstanceConnection.Database = "eConnectDB";
-                        System.Windows.Forms.DialogResult result2 = System.Windows.Forms.MessageBox.Show("Sollen fehlende Tabellen angelegt werden?", "Tabellen anlegen?", System.Windows.Forms.MessageBoxButtons.OKCancel);
-                        if (result2 == System.Windows.Forms.DialogResult.OK)
+                        System.Windows.Forms.DialogResult createTablesResult = System.Windows.Forms.MessageBox.Show("Sollen fehlende Tabellen angelegt werden?", "Tabellen anlegen?", System.Windows.Forms.MessageBoxButtons.OKCancel);
+                        if (createTablesResult == System.Windows.Forms.DialogResult.OK)
                         {
                             await RunCommand(() => InstallingSQL, async () =>
                             {
