@@ -384,8 +384,7 @@ namespace QualeBex.Core
             // dialog returns true.
             openFileDialog.InitialDirectory = "C:\\Program Files (x86)\\JTL-Software";
             openFileDialog.ShowDialog();
-            var res = openFileDialog.DialogResult;
-            if(res == true)
+            if(openFileDialog.DialogResult == true)
             {
                 Installer = openFileDialog.FileName;
             }
