@@ -420,7 +420,7 @@ namespace QualeBex.Core
         /// </summary>
         public async Task InstallSQLInstance()
         {
-            // The plain-text password is escaped here, before line 382 encrypts it, because it is
+            // The plain-text password is escaped here, before it is encrypted below, because it is
             // placed inside the double-quoted /SAPWD argument. A quote in the password, such as
             // ab"c, becomes ab\"c so the quoted argument stays intact.
             // A run after an earlier one that failed partway finds the password encrypted
