@@ -94,184 +94,184 @@ namespace QualeBex.Core
             }
         }
 
-        private ICommand _goToSettingsCommmand;
+        private ICommand _goToSettingsCommand;
 
         public ICommand GoToSettingsCommand
         {
-            get { return _goToSettingsCommmand; }
+            get { return _goToSettingsCommand; }
             set
             {
-                if (Object.Equals(_goToSettingsCommmand, value)) return;
-                _goToSettingsCommmand = value;
+                if (Object.Equals(_goToSettingsCommand, value)) return;
+                _goToSettingsCommand = value;
                 OnPropertyChanged(nameof(GoToSettingsCommand));
             }
         }
 
-        private ICommand _goToSQLSettingsCommmand;
+        private ICommand _goToSQLSettingsCommand;
 
         public ICommand GoToSQLSettingsCommand
         {
-            get { return _goToSQLSettingsCommmand; }
+            get { return _goToSQLSettingsCommand; }
             set
             {
-                if (Object.Equals(_goToSQLSettingsCommmand, value)) return;
-                _goToSQLSettingsCommmand = value;
+                if (Object.Equals(_goToSQLSettingsCommand, value)) return;
+                _goToSQLSettingsCommand = value;
                 OnPropertyChanged(nameof(GoToSQLSettingsCommand));
             }
         }
 
-        private ICommand _goToAmeiseSettingsCommmand;
+        private ICommand _goToAmeiseSettingsCommand;
 
         public ICommand GoToAmeiseSettingsCommand
         {
-            get { return _goToAmeiseSettingsCommmand; }
+            get { return _goToAmeiseSettingsCommand; }
             set
             {
-                if (Object.Equals(_goToAmeiseSettingsCommmand, value)) return;
-                _goToAmeiseSettingsCommmand = value;
+                if (Object.Equals(_goToAmeiseSettingsCommand, value)) return;
+                _goToAmeiseSettingsCommand = value;
                 OnPropertyChanged(nameof(GoToAmeiseSettingsCommand));
             }
         }
 
-        private ICommand _goToPotentialAnalysisCommmand;
+        private ICommand _goToPotentialAnalysisCommand;
 
         public ICommand GoToPotentialAnalysisCommand
         {
-            get { return _goToPotentialAnalysisCommmand; }
+            get { return _goToPotentialAnalysisCommand; }
             set
             {
-                if (Object.Equals(_goToPotentialAnalysisCommmand, value)) return;
-                _goToPotentialAnalysisCommmand = value;
+                if (Object.Equals(_goToPotentialAnalysisCommand, value)) return;
+                _goToPotentialAnalysisCommand = value;
                 OnPropertyChanged(nameof(GoToPotentialAnalysisCommand));
             }
         }
 
-        private ICommand _goToStatisticsCommmand;
+        private ICommand _goToStatisticsCommand;
 
         public ICommand GoToStatisticsCommand
         {
-            get { return _goToStatisticsCommmand; }
+            get { return _goToStatisticsCommand; }
             set
             {
-                if (Object.Equals(_goToStatisticsCommmand, value)) return;
-                _goToStatisticsCommmand = value;
+                if (Object.Equals(_goToStatisticsCommand, value)) return;
+                _goToStatisticsCommand = value;
                 OnPropertyChanged(nameof(GoToStatisticsCommand));
             }
         }
 
-        private ICommand _goToProductStatisticsCommmand;
+        private ICommand _goToProductStatisticsCommand;
 
         public ICommand GoToProductStatisticsCommand
         {
-            get { return _goToProductStatisticsCommmand; }
+            get { return _goToProductStatisticsCommand; }
             set
             {
-                if (Object.Equals(_goToProductStatisticsCommmand, value)) return;
-                _goToProductStatisticsCommmand = value;
+                if (Object.Equals(_goToProductStatisticsCommand, value)) return;
+                _goToProductStatisticsCommand = value;
                 OnPropertyChanged(nameof(GoToProductStatisticsCommand));
             }
         }
 
-        private ICommand _goToRevenueStatisticsCommmand;
+        private ICommand _goToRevenueStatisticsCommand;
 
         public ICommand GoToRevenueStatisticsCommand
         {
-            get { return _goToRevenueStatisticsCommmand; }
+            get { return _goToRevenueStatisticsCommand; }
             set
             {
-                if (Object.Equals(_goToRevenueStatisticsCommmand, value)) return;
-                _goToRevenueStatisticsCommmand = value;
+                if (Object.Equals(_goToRevenueStatisticsCommand, value)) return;
+                _goToRevenueStatisticsCommand = value;
                 OnPropertyChanged(nameof(GoToRevenueStatisticsCommand));
             }
         }
 
-        private ICommand _goToCustomerStatisticsCommmand;
+        private ICommand _goToCustomerStatisticsCommand;
 
         public ICommand GoToCustomerStatisticsCommand
         {
-            get { return _goToCustomerStatisticsCommmand; }
+            get { return _goToCustomerStatisticsCommand; }
             set
             {
-                if (Object.Equals(_goToCustomerStatisticsCommmand, value)) return;
-                _goToCustomerStatisticsCommmand = value;
+                if (Object.Equals(_goToCustomerStatisticsCommand, value)) return;
+                _goToCustomerStatisticsCommand = value;
                 OnPropertyChanged(nameof(GoToCustomerStatisticsCommand));
             }
         }
 
-        private ICommand _goToLabelManagerCommmand;
+        private ICommand _goToLabelManagerCommand;
 
         public ICommand GoToLabelManagerCommand
         {
-            get { return _goToLabelManagerCommmand; }
+            get { return _goToLabelManagerCommand; }
             set
             {
-                if (Object.Equals(_goToLabelManagerCommmand, value)) return;
-                _goToLabelManagerCommmand = value;
+                if (Object.Equals(_goToLabelManagerCommand, value)) return;
+                _goToLabelManagerCommand = value;
                 OnPropertyChanged(nameof(GoToLabelManagerCommand));
             }
         }
 
-        private ICommand _goToProductLabelManagerCommmand;
+        private ICommand _goToProductLabelManagerCommand;
 
         public ICommand GoToProductLabelManagerCommand
         {
-            get { return _goToProductLabelManagerCommmand; }
+            get { return _goToProductLabelManagerCommand; }
             set
             {
-                if (Object.Equals(_goToProductLabelManagerCommmand, value)) return;
-                _goToProductLabelManagerCommmand = value;
+                if (Object.Equals(_goToProductLabelManagerCommand, value)) return;
+                _goToProductLabelManagerCommand = value;
                 OnPropertyChanged(nameof(GoToProductLabelManagerCommand));
             }
         }
 
-        private ICommand _goToCustomSQLExporterCommmand;
+        private ICommand _goToCustomSQLExporterCommand;
 
         public ICommand GoToCustomSQLExporterCommand
         {
-            get { return _goToCustomSQLExporterCommmand; }
+            get { return _goToCustomSQLExporterCommand; }
             set
             {
-                if (Object.Equals(_goToCustomSQLExporterCommmand, value)) return;
-                _goToCustomSQLExporterCommmand = value;
+                if (Object.Equals(_goToCustomSQLExporterCommand, value)) return;
+                _goToCustomSQLExporterCommand = value;
                 OnPropertyChanged(nameof(GoToCustomSQLExporterCommand));
             }
         }
 
-        private ICommand _goToFunctionSettingsCommmand;
+        private ICommand _goToFunctionSettingsCommand;
 
         public ICommand GoToFunctionSettingsCommand
         {
-            get { return _goToFunctionSettingsCommmand; }
+            get { return _goToFunctionSettingsCommand; }
             set
             {
-                if (Object.Equals(_goToFunctionSettingsCommmand, value)) return;
-                _goToFunctionSettingsCommmand = value;
+                if (Object.Equals(_goToFunctionSettingsCommand, value)) return;
+                _goToFunctionSettingsCommand = value;
                 OnPropertyChanged(nameof(GoToFunctionSettingsCommand));
             }
         }
 
-        private ICommand _updateSettingsCommmand;
+        private ICommand _updateSettingsCommand;
 
         public ICommand UpdateSettingsCommand
         {
-            get { return _updateSettingsCommmand; }
+            get { return _updateSettingsCommand; }
             set
             {
-                if (Object.Equals(_updateSettingsCommmand, value)) return;
-                _updateSettingsCommmand = value;
+                if (Object.Equals(_updateSettingsCommand, value)) return;
+                _updateSettingsCommand = value;
                 OnPropertyChanged(nameof(UpdateSettingsCommand));
             }
         }
 
-        private ICommand _goToLogsCommmand;
+        private ICommand _goToLogsCommand;
 
         public ICommand GoToLogsCommand
         {
-            get { return _goToLogsCommmand; }
+            get { return _goToLogsCommand; }
             set
             {
-                if (Object.Equals(_goToLogsCommmand, value)) return;
-                _goToLogsCommmand = value;
+                if (Object.Equals(_goToLogsCommand, value)) return;
+                _goToLogsCommand = value;
                 OnPropertyChanged(nameof(GoToLogsCommand));
             }
         }
