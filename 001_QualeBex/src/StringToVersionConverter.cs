@@ -12,11 +12,11 @@ namespace QualeBex
     /// </summary>
     public class StringToVersionConverter : BaseMultiValueConverter<StringToVersionConverter>
     {
-        public override object Convert(object[] value, Type targetType, object parameter, CultureInfo culture)
+        public override object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             // values[0] decides which version enum values[1] is parsed into. A null or unknown
             // type string falls back to JTLVERSION.v14xx.
-            if(Enum.TryParse((string)value[0], out SQLCONTYPES result))
+            if(Enum.TryParse((string)values[0], out SQLCONTYPES result))
             {
                 switch (result)
                 {
@@ -25,7 +25,7 @@ namespace QualeBex
                             // A null or unknown version string gives the default version of that
                             // type's enum instead of an exception. A value that is not a
                             // string throws on the cast.
-                            if (Enum.TryParse((string)value[1], out JTLVERSION version))
+                            if (Enum.TryParse((string)values[1], out JTLVERSION version))
                             {
                                 return version;
                             }
@@ -36,7 +36,7 @@ namespace QualeBex
                         }
                     case SQLCONTYPES.Custom:
                         {
-                            if (Enum.TryParse((string)value[1], out CUSTOMVERSION version))
+                            if (Enum.TryParse((string)values[1], out CUSTOMVERSION version))
                             {
                                 return version;
                             }
@@ -47,7 +47,7 @@ namespace QualeBex
                         }
                     case SQLCONTYPES.eConnect:
                         {
-                            if (Enum.TryParse((string)value[1], out ECONNECTDBVERSION version))
+                            if (Enum.TryParse((string)values[1], out ECONNECTDBVERSION version))
                             {
                                 return version;
                             }
@@ -72,7 +72,7 @@ namespace QualeBex
         /// "econnect" plus a version name converts to an ECONNECTDBVERSION value, which converts
         /// back to SQLCONTYPES.eConnect and the same name.
         /// </summary>
-        public override object[] ConvertBack(object value, Type[] targetType, object parameter, CultureInfo culture)
+        public override object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
             if (value == null) { return null; }
             Type type = value.GetType();
